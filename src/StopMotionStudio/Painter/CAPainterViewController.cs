@@ -1,0 +1,38 @@
+using calvirix.stopmotionstudio.log;
+using StopMotionStudio.Component;
+using Microsoft.UI.Input;
+using Windows.UI.Core;
+using Windows.Storage.Streams;
+using Microsoft.UI.Xaml.Shapes;
+using Microsoft.UI;
+using Microsoft.UI.Xaml;
+using Microsoft.UI.Xaml.Controls;
+using Microsoft.UI.Xaml.Input;
+using Microsoft.UI.Xaml.Media;
+using Microsoft.UI.Xaml.Media.Imaging;
+using Windows.Foundation;
+using Windows.Storage;
+using StopMotionStudio.Painter.Commands;
+using WinUI = Microsoft.UI;
+using Canvas = Microsoft.Graphics.Canvas;
+using SmsImage = calvirix.stopmotionstudio.model.image;
+
+namespace StopMotionStudio.Painter
+{
+    public enum CAPainterViewControllerMode
+    {
+        Paint,
+        Mask,
+        AnimationGuide
+    }
+
+    /// <summary>
+    /// Left is fixed at 0, and the later members follow in order.
+    /// </summary>
+    public enum CATextAlignment
+    {
+        Left = 0,
+        Center,
+        Right,
+    }
+}
