@@ -18,6 +18,7 @@ namespace StopMotionStudio.Log
 			// The format uses only arguments 0 and 3, so level and event id are dropped; needs one
 			// payload item.
 			string message = string.Format(m_Format, DateTime.Now, eventData.Level, eventData.EventId, eventData.Payload[0]);
+			Console.WriteLine(message);
 		}
 
 		protected override void OnEventSourceCreated(EventSource eventSource)
