@@ -1,4 +1,3 @@
-using CommunityToolkit.WinUI.Media;
 using calvirix.stopmotion.frameeditor;
 using calvirix.stopmotionstudio.project;
 using calvirix.stopmotionstudio.util;

@@ -8,7 +8,6 @@ using System.Text;
 using System.Threading.Tasks;
 using Windows.Storage;
 using Windows.Storage.Streams;
-using CommunityToolkit.WinUI.Media;
 using Stop_Motion_Studio;
 using Stop_Motion_Studio.FrameEditor;
 using Stop_Motion_Studio.FrameEditor.Audio;

@@ -7,7 +7,6 @@ using calvirix.stopmotionstudio.log;
 using calvirix.stopmotionstudio.log.ui;
 using calvirix.stopmotionstudio.project;
 using calvirix.stopmotionstudio.util;
-using CommunityToolkit.WinUI.Controls;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.Windows.AppLifecycle;

@@ -15,8 +15,6 @@ using Windows.Media.Core;
 using Windows.Media.Playback;
 using Windows.UI;
 using Windows.ApplicationModel.Contacts;
-using CommunityToolkit.WinUI.Media;
-using CommunityToolkit.WinUI.Animations;
 using calvirix.stopmotionstudio.project;
 using calvirix.stopmotionstudio.log;
 using calvirix.stopmotionstudio.frameeditor;

@@ -1,4 +1,3 @@
-using CommunityToolkit.WinUI.Controls;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -1,8 +1,6 @@
 using calvirix.stopmotionstudio.log;
 using calvirix.stopmotionstudio.project;
 using calvirix.stopmotionstudio.util;
-using CommunityToolkit.WinUI.Animations;
-using CommunityToolkit.WinUI.Controls;
 using Microsoft.UI.Text;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;

@@ -32,7 +32,6 @@ using Microsoft.UI.Xaml.Navigation;
 using StopMotionStudio.Dialog;
 using Windows.UI;
 using CommunityToolkit.WinUI;
-using CommunityToolkit.WinUI.Media;
 using Stop_Motion_Studio.Painter;
 using static Stop_Motion_Studio.Painter.CAPainterMediaImageLayer;
 using Stop_Motion_Studio.Painter.Animation_Guides;

@@ -1,4 +1,3 @@
-using CommunityToolkit.WinUI.Controls;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -16,18 +15,15 @@ using Windows.UI;
 using Windows.Foundation;
 using Windows.Storage.Streams;
 using Windows.ApplicationModel.DataTransfer;
-using CommunityToolkit.WinUI.Extensions;
 using System.Collections.Specialized;
 using calvirix.stopmotionstudio.util;
 using Microsoft.UI.Input;
 using calvirix.stopmotionstudio.log;
 using System.IO;
-using static CommunityToolkit.WinUI.Animations.Expressions.ExpressionValues;
 using Windows.Graphics.Imaging;
 using Stop_Motion_Studio.Util;
 using StopMotionStudio.Util;
 using Microsoft.Win32;
-using CommunityToolkit.WinUI.Animations;
 
 namespace StopMotionStudio.Painter
 {

@@ -1,6 +1,5 @@
 using calvirix.stopmotionstudio.log;
 using calvirix.stopmotionstudio.util;
-using CommunityToolkit.WinUI.Extensions;
 using Microsoft.UI.Dispatching;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;

@@ -2,7 +2,6 @@ using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Media.Animation;
 using Microsoft.UI.Xaml.Media.Imaging;
-using CommunityToolkit.WinUI.Animations;
 using Claunia.PropertyList;
 using calvirix.stopmotionstudio.log;
 using Stop_Motion_Studio;
