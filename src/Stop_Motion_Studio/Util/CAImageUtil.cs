@@ -29,7 +29,7 @@ namespace Stop_Motion_Studio.Util
                                 device,
                                 imageTop.PixelWidth,
                                 imageTop.PixelHeight,
-                                imageTop.DpiX);
+                                (float)imageTop.DpiX);
 
             using (CanvasDrawingSession ds = renderTarget.CreateDrawingSession())
             {

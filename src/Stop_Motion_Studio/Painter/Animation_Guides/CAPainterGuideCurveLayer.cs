@@ -392,7 +392,7 @@ namespace Stop_Motion_Studio.Painter.Animation_Guides
                 Vector2 tangent = new Vector2();
 
                 // Note: ComputePointOnPath is the path-length version
-                p = geometry.ComputePointOnPath(easedT, ref tangent);
+                p = geometry.ComputePointOnPath(easedT, out tangent);
 
                 // 4. Calculate Normal (Perpendicular to the curve direction)
                 Vector2 normal = new Vector2(-tangent.Y, tangent.X);
