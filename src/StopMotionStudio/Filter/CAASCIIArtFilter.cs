@@ -37,8 +37,9 @@ namespace StopMotionStudio.Filter
                     float distX = (float)(x - (width / 2)) / (width / 2);
                     float distY = (float)(y - (height / 2)) / (height / 2);
                     int curveOffset = (int)(distX * distY * distY * 20);
-                    // Clamped so the 8 pixel sample stays inside the row.
-                    int shiftedX = Math.Clamp(x + curveOffset, 0, width - 8);
+                    // Clamped so the 8 pixel sample stays inside the row; an image narrower
+                    // than a cell samples from its left edge.
+                    int shiftedX = Math.Clamp(x + curveOffset, 0, Math.Max(0, width - 8));
 
                     // Calculate the average brightness under this block
                     int blockLuma = GetBlockLuma(shiftedX, y, width, height, 8) / 64;

@@ -61,8 +61,8 @@ namespace Stop_Motion_Studio.Filter
         };
 
         /// <summary>
-        /// Returns null for a null or empty name and for "None" in any case. Names that are not
-        /// registered throw ArgumentException rather than returning null.
+        /// Returns null for a null or empty name, for "None" in any case and for names that are not
+        /// registered, so callers show the frame without a filter.
         /// </summary>
         public static CABitmapFilter? GetFilter(string filterName)
         {
@@ -86,7 +86,8 @@ namespace Stop_Motion_Studio.Filter
                     throw;
                 }
             }
-            throw new ArgumentException($"Filter '{filterName}' is not registered in the factory.");
+            DLog.Debug("Filter is not registered: " + filterName);
+            return null;
         }
 
         public static IEnumerable<string> GetAvailableFilterNames()
