@@ -13,6 +13,9 @@ namespace Stop_Motion_Studio.Store
     public class CALicenseCheckInService
     {
         private const string CheckInUrl = "https://activation.example/checkin.php";
+
+        // The setting that points the check-in at another server.
+        private const string CheckInUrlKey = "LicenseCheckInURL";
         private static readonly HttpClient _http = new HttpClient { Timeout = TimeSpan.FromSeconds(15) };
 
         // How often to call home (days)
@@ -64,7 +67,7 @@ namespace Stop_Motion_Studio.Store
         private static async Task<CheckInResponse> PostCheckInAsync(string payload)
         {
             var content  = new StringContent(payload, Encoding.UTF8, "application/json");
-            var httpResp = await _http.PostAsync(CheckInUrl, content);
+            var httpResp = await _http.PostAsync(CADataManager.StringValueForKey(CheckInUrlKey, CheckInUrl), content);
             httpResp.EnsureSuccessStatusCode();
 
             string json = await httpResp.Content.ReadAsStringAsync();
@@ -117,8 +120,8 @@ namespace Stop_Motion_Studio.Store
         {
             try
             {
-                string raw = CADataManager.StringValueForKey(LastCheckInKey);
-                return DateTime.Parse(raw);
+                string raw = CADataManager.StringValueForKey(LastCheckInKey, null);
+                return DateTime.Parse(raw, null, System.Globalization.DateTimeStyles.RoundtripKind);
             }
             catch { }
             return DateTime.MinValue;
@@ -128,7 +131,7 @@ namespace Stop_Motion_Studio.Store
         {
             try
             {
-                string raw = CADataManager.StringValueForKey(LicenseStatusKey);
+                string raw = CADataManager.StringValueForKey(LicenseStatusKey, null);
                 return Enum.Parse<LicenseStatus>(raw, ignoreCase: true);
             }
             catch { }
