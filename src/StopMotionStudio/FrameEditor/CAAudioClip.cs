@@ -1,4 +1,3 @@
-using calvirix.stopmotionstudio.audio;
 using calvirix.stopmotionstudio.util;
 using StopMotionStudio.Project;
 using System;

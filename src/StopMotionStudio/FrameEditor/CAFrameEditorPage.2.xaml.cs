@@ -22,15 +22,12 @@ using Microsoft.UI.Xaml;
 using Microsoft.UI.Windowing;
 using Microsoft.UI.Composition.SystemBackdrops;
 using StopMotionStudio.Configuration;
-using StopMotionStudio_ProjectExplorer;
 using Windows.Graphics;
-using calvirix.stopmotionstudio.user;
 using Windows.Storage.Pickers;
 using Windows.Foundation.Metadata;
 using Microsoft.Windows.AppLifecycle;
 using Windows.Storage;
 using Microsoft.UI.Xaml.Input;
-using calvirix.stopmotionstudio.stopmotionstudio;
 using Microsoft.UI.Dispatching;
 
 

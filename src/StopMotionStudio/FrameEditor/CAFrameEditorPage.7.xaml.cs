@@ -23,7 +23,6 @@ using Microsoft.UI.Xaml.Markup;
 
 using Microsoft.UI.Xaml.Media.Imaging;
 using System.Runtime.InteropServices.WindowsRuntime;
-using static calvirix.stopmotionstudio.project.CAFilmStripColorizerAction;
 using StopMotionStudio.Util;
 using StopMotionStudio.Capture;
 using System.Linq;

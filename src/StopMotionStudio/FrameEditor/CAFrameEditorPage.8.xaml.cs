@@ -1,10 +1,5 @@
-using calvirix.stopmotionstudio.animation;
-using calvirix.stopmotionstudio.cameracontroller;
-using calvirix.stopmotionstudio.cameramodel;
 using calvirix.stopmotionstudio.frameeditor;
-using calvirix.stopmotionstudio.library;
 using calvirix.stopmotionstudio.log;
-using calvirix.stopmotionstudio.log.ui;
 using calvirix.stopmotionstudio.project;
 using calvirix.stopmotionstudio.util;
 using CommunityToolkit.WinUI.Controls;
@@ -16,13 +11,10 @@ using Stop_Motion_Studio;
 using Stop_Motion_Studio.Capture;
 using Stop_Motion_Studio.FrameEditor;
 using Stop_Motion_Studio.FrameEditor.Audio;
-using Stop_Motion_Studio.FrameEditor.Effect;
-using Stop_Motion_Studio.Library;
 using Stop_Motion_Studio.ProjectExplorer;
 using Stop_Motion_Studio.Util;
 using StopMotionStudio.Capture;
 using StopMotionStudio.FrameEditor;
-using StopMotionStudio.FrameEditor.Animatic;
 using StopMotionStudio.Util;
 using System;
 using System.Collections.Generic;
@@ -41,7 +33,6 @@ using Windows.Storage.Streams;
 using WinRT;
 using DataPackage = Windows.ApplicationModel.DataTransfer.DataPackage;
 using DataPackageOperation = Windows.ApplicationModel.DataTransfer.DataPackageOperation;
-using Info = Stop_Motion_Studio.FrameEditor.CAInfoPanelData;
 using Symbols = Microsoft.UI.Xaml.Controls.Symbol;
 
 namespace StopMotionStudio.FrameEditor

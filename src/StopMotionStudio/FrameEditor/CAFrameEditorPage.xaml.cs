@@ -20,14 +20,12 @@ using calvirix.stopmotionstudio.log;
 using calvirix.stopmotionstudio.project;
 using calvirix.stopmotionstudio.util;
 using StopMotionStudio.Capture;
-using StopMotionStudio.Core.Library;
 using StopMotionStudio.ProjectExplorer;
 using StopMotionStudio.Util;
 using Stop_Motion_Studio;
 using Stop_Motion_Studio.Capture;
 using Stop_Motion_Studio.ProjectExplorer;
 using Stop_Motion_Studio.Util;
-using Stop_Motion_Studio.Core.Library;
 using Page = Microsoft.UI.Xaml.Controls.Page;
 
 namespace StopMotionStudio.FrameEditor

@@ -5,14 +5,10 @@ using StopMotionStudio.Util;
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
-using calvirix.stopmotionstudio.config;
 using calvirix.stopmotionstudio.frameeditor;
-using calvirix.stopmotionstudio.frameeditor.effect;
-using calvirix.stopmotionstudio.global;
 using calvirix.stopmotionstudio.log;
 using calvirix.stopmotionstudio.project;
 using calvirix.stopmotionstudio.util;
-using calvirix.stopmotionstudio.video;
 
 using Microsoft.UI;
 using Microsoft.UI.Input;

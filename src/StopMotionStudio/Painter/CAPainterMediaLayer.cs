@@ -1,4 +1,3 @@
-using calvirix.stopmotionstudio.data;
 using calvirix.stopmotionstudio.util;
 using CommunityToolkit.WinUI;
 using Microsoft.Graphics.Canvas;
@@ -7,7 +6,6 @@ using Microsoft.UI;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Media;
 using Stop_Motion_Studio.Util;
-using StopMotionStudio.Frame;
 using StopMotionStudio.Util;
 using System.Numerics;
 using System.Runtime.CompilerServices;

@@ -9,7 +9,6 @@ using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Navigation;
 using Windows.ApplicationModel.DataTransfer;
 using Windows.Storage.Streams;
-using calvirix.stopmotionstudio.core;
 using calvirix.stopmotionstudio.log;
 using calvirix.stopmotionstudio.project;
 using calvirix.stopmotionstudio.util;

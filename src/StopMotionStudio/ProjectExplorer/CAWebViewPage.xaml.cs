@@ -13,7 +13,6 @@ namespace StopMotionStudio.ProjectExplorer
     using Microsoft.UI.Xaml.Navigation;
 
     using calvirix.stopmotionstudio.log;
-    using static Microsoft.UI.Xaml.Controls.Primitives.TransportControlsTemplateSettings;
     using Stop_Motion_Studio.Capture;
     using Microsoft.UI.Xaml.Input;
     using Microsoft.UI.Input;

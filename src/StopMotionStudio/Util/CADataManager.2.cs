@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using Windows.Storage;
 
-using StopMotionStudio.Core;
 using calvirix.stopmotionstudio.util;
 
 namespace StopMotionStudio.Util

@@ -1,6 +1,5 @@
 using PdfSharp;
 using PdfSharp.Drawing;
-using StopMotionStudio.Core;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using StopMotionStudio.Core;
 using calvirix.stopmotionstudio.log;
 
 namespace StopMotionStudio.Util

@@ -1,4 +1,3 @@
-using calvirix.stopmotionstudio.history;
 using calvirix.stopmotionstudio.log;
 using calvirix.stopmotionstudio.project;
 using Microsoft.UI.Xaml;

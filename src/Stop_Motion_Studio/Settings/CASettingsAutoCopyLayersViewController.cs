@@ -1,4 +1,3 @@
-using calvirix.stopmotionstudio.config;
 using calvirix.stopmotionstudio.project;
 using StopMotionStudio.Configuration;
 using StopMotionStudio.Util;

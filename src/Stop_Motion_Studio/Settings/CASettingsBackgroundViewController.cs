@@ -1,4 +1,3 @@
-using calvirix.stopmotionstudio.config;
 using StopMotionStudio.Configuration;
 using StopMotionStudio.Util;
 using System;

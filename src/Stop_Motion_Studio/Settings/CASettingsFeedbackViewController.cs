@@ -1,4 +1,3 @@
-using calvirix.stopmotionstudio.config;
 using Stop_Motion_Studio.Util;
 using StopMotionStudio.Configuration;
 using StopMotionStudio.Util;

@@ -1,4 +1,3 @@
-using calvirix.stopmotionstudio.config;
 using StopMotionStudio.Configuration;
 using StopMotionStudio.FrameEditor;
 using StopMotionStudio.Util;

@@ -1,4 +1,3 @@
-using calvirix.stopmotionstudio.config;
 using Stop_Motion_Studio.UI;
 using Stop_Motion_Studio.Util;
 using StopMotionStudio.Configuration;

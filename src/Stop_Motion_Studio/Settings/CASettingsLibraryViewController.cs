@@ -1,9 +1,6 @@
-using calvirix.stopmotionstudio.config;
-using calvirix.stopmotionstudio.datastore;
 using calvirix.stopmotionstudio.log;
 using calvirix.stopmotionstudio.project;
 using StopMotionStudio.Configuration;
-using StopMotionStudio.OperatingSystem;
 using StopMotionStudio.Util;
 using System;
 using Windows.ApplicationModel.Core;

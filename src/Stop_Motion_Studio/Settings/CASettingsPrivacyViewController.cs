@@ -1,15 +1,11 @@
 using System;
-using calvirix.stopmotionstudio.app;
-using calvirix.stopmotionstudio.animation;
 using calvirix.stopmotionstudio.project;
-using calvirix.stopmotionstudio.encode;
 using StopMotionStudio.FrameEditor.ProjectSettings;
 using StopMotionStudio.FrameEditor;
 using StopMotionStudio.Configuration;
 using Stop_Motion_Studio.FrameEditor.ProjectSettings;
 using Stop_Motion_Studio.FrameEditor;
 using Stop_Motion_Studio.Util;
-using calvirix.stopmotionstudio.animation;
 using calvirix.stopmotionstudio.util;
 using StopMotionStudio.Util;
 using System.IO;

@@ -6,7 +6,6 @@ using System;
 using System.Collections.Generic;
 using StopMotionStudio.Configuration;
 using StopMotionStudio.Util;
-using Stop_Motion_Studio.PlatformSpecific;
 
 namespace Stop_Motion_Studio.Share
 {

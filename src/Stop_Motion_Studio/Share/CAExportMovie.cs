@@ -16,8 +16,6 @@ using Windows.Media.Transcoding;
 using calvirix.stopmotionstudio;
 using calvirix.stopmotionstudio.log;
 using calvirix.stopmotionstudio.project;
-using StopMotionStudio.Share.Watermark;
-using Stop_Motion_Studio.Concurrency;
 using WinRT;
 using StopMotionStudio.Filter;
 

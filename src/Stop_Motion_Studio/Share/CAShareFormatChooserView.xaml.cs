@@ -1,4 +1,3 @@
-using calvirix.stopmotionstudio.environment;
 using calvirix.stopmotionstudio.project;
 using calvirix.stopmotionstudio.util;
 using Microsoft.UI.Xaml;
@@ -6,7 +5,6 @@ using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Media.Imaging;
 using StopMotionStudio.Configuration;
-using StopMotionStudio.Native;
 using StopMotionStudio.Util;
 using Stop_Motion_Studio.FrameEditor.ProjectSettings;
 using Stop_Motion_Studio.UI;

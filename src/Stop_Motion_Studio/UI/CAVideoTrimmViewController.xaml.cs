@@ -16,7 +16,6 @@ using System.Diagnostics;
 using System.Threading;
 using System.Threading.Tasks;
 using Windows.Graphics.Imaging;
-using Windows.Media.Characteristics;
 using Windows.Media.Core;
 using Windows.Media.Editing;
 using Windows.Media.Playback;

@@ -3,7 +3,6 @@ using StopMotionStudio.Util;
 
 using System;
 using System.Collections.Generic;
-using calvirix.stopmotionstudio.frameeditor.preroll;
 using calvirix.stopmotionstudio.util;
 using Stop_Motion_Studio.UI;
 using StopMotionStudio.Configuration;
@@ -13,7 +12,6 @@ using calvirix.stopmotionstudio.project;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Media.Imaging;
 using Windows.Foundation.Collections;
-using calvirix.stopmotionstudio.alert;
 using Windows.Storage.Provider;
 
 namespace StopMotionStudio.FrameEditor.ProjectSettings

@@ -1,7 +1,6 @@
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Media;
-using Sharpen;
 using StopMotionStudio.Util;
 using Stop_Motion_Studio.ProjectExplorer;
 using System;

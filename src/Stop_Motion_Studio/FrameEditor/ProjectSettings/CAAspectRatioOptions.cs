@@ -1,5 +1,4 @@
 using Microsoft.UI.Xaml.Media.Imaging;
-using Sharpen;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

@@ -1,9 +1,7 @@
 using CommunityToolkit.WinUI.Controls;
 using Microsoft.UI.Xaml.Controls;
-using Sharpen;
 using StopMotionStudio.Configuration;
 using StopMotionStudio.Util;
-using Stop_Motion_Studio.Cinema;
 using Stop_Motion_Studio.Configuration;
 using Stop_Motion_Studio.Filter;
 using Stop_Motion_Studio.Util;

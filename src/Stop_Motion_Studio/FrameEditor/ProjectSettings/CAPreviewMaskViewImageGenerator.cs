@@ -1,6 +1,5 @@
 using Microsoft.Graphics.Canvas;
 using Microsoft.Graphics.Canvas.UI.Xaml;
-using Sharpen;
 using Windows.UI;
 
 namespace Stop_Motion_Studio.FrameEditor.ProjectSettings

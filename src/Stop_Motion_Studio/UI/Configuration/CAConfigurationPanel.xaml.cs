@@ -1,7 +1,6 @@
 using Stop_Motion_Studio.Util;
 using StopMotionStudio.Capture;
 using System;
-using StopMotionStudio.View;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Controls.Primitives;

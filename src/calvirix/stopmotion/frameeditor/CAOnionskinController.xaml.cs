@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Stop_Motion_Studio.UI;
-using calvirix.stopmotion.assetmgmt;
 using calvirix.stopmotionstudio;
 using calvirix.stopmotionstudio.log;
 using Microsoft.UI;

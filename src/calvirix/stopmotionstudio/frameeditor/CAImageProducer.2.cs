@@ -1,4 +1,3 @@
-using calvirix.stopmotionstudio.exception;
 using calvirix.stopmotionstudio.log;
 using calvirix.stopmotionstudio.project;
 using calvirix.stopmotionstudio.util;

@@ -7,7 +7,6 @@ using Claunia.PropertyList;
 using calvirix.stopmotionstudio.log;
 using Stop_Motion_Studio;
 using Stop_Motion_Studio.Capture;
-using StopMotionStudio.Project.Data;
 using StopMotionStudio.Util;
 using System;
 using System.Collections.Generic;
@@ -28,8 +27,6 @@ using System.Drawing.Text;
 using System.Runtime.InteropServices;
 using System.Runtime.InteropServices.WindowsRuntime;
 using System.Text;
-using StopMotionStudio.Views;
-using StopMotionStudio.Project.ViewModels;
 
 namespace calvirix.stopmotionstudio.util
 {

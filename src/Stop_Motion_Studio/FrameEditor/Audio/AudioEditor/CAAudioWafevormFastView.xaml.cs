@@ -5,11 +5,9 @@ using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Markup;
 using System;
-using System.Inception.Utils;
 using System.Numerics;
 using Microsoft.UI.Xaml.Media;
 using Windows.UI;
-using Windows.UI.Xaml.Input;
 
 namespace Stop_Motion_Studio.FrameEditor.Audio.AudioEditor
 {

@@ -6,11 +6,9 @@ using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Markup;
 using System;
 using System.Collections.Generic;
-using System.Inception.Utils;
 using System.Numerics;
 using Microsoft.UI.Xaml.Media;
 using Windows.UI;
-using Windows.UI.Xaml.Input;
 
 namespace Stop_Motion_Studio.FrameEditor.Audio.AudioEditor
 {
