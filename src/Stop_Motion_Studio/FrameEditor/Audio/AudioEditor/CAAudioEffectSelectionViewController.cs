@@ -52,7 +52,7 @@ namespace Stop_Motion_Studio.FrameEditor.Audio.AudioEditor
                 var s = content[i];
                 // The English name is passed to the localizer as the key, and the identifier is
                 // its position in the list.
-                items.Add(new CASelectionItem(identifier: i, toggleColor: null, bitmapImage: null, label: CALocalize.LocalizedString(s)));
+                items.Add(new CASelectionItem(identifier: i, Label: CALocalize.LocalizedString(s)));
             }
 
             SetItems(items);
