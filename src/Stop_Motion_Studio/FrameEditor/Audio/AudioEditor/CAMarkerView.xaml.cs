@@ -50,6 +50,14 @@ namespace Stop_Motion_Studio.FrameEditor.Audio.AudioEditor
         }
 
         /// <summary>
+        /// Named values for SetMarkerType; VERTICAL is the playhead line.
+        /// </summary>
+        public static class MarkerType
+        {
+            public const int VERTICAL = 5;
+        }
+
+        /// <summary>
         /// 0 trim left, 1 trim right, 2 fade left, 3 fade right, 5 playhead; any other value leaves
         /// every glyph collapsed.
         /// </summary>
