@@ -45,5 +45,13 @@ namespace calvirix.stopmotionstudio.log
 			GC.KeepAlive(listener);
 			MetroEventSource.Log.Error(ex?.ToString());
 		}
+
+		/// <summary>
+		/// Logs a debug message on behalf of an object, prefixed with its type name.
+		/// </summary>
+		public static void Log(this object sender, string message)
+		{
+			Debug(sender?.GetType().Name + ": " + message);
+		}
 	}
 }

@@ -7,7 +7,6 @@ using System.Linq;
 using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
-using calvirix.stopmotionstudio.message;
 using calvirix.stopmotionstudio.util;
 using StopMotionStudio.Util;
 using Windows.Storage;

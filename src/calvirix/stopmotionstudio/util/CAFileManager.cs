@@ -2,12 +2,10 @@ using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Media.Animation;
 using Microsoft.UI.Xaml.Media.Imaging;
-using CommunityToolkit.WinUI.Animations;
 using Claunia.PropertyList;
 using calvirix.stopmotionstudio.log;
 using Stop_Motion_Studio;
 using Stop_Motion_Studio.Capture;
-using StopMotionStudio.Project.Data;
 using StopMotionStudio.Util;
 using System;
 using System.Collections.Generic;
@@ -28,8 +26,6 @@ using System.Drawing.Text;
 using System.Runtime.InteropServices;
 using System.Runtime.InteropServices.WindowsRuntime;
 using System.Text;
-using StopMotionStudio.Views;
-using StopMotionStudio.Project.ViewModels;
 
 namespace calvirix.stopmotionstudio.util
 {
