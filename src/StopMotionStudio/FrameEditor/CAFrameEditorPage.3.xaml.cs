@@ -184,10 +184,21 @@ public sealed partial class CAFrameEditorPage : Page, CACaptureView.CACaptureVie
         UpdateGUIWithStatus(true);
     }
 
-    async void ShowWaitView ()
+    /// <summary>
+    /// Shows at most one wait overlay. Later calls return while one is set. The overlay shares
+    /// the page's cancellation source, so cancelling it reaches the running operation.
+    /// </summary>
+    private async void ShowWaitView()
     {
-        CAWaitView view = new CAWaitView ();
-        waitView = ShowTransient (ConfigurationAnchor, view);
+        if (waitView != null)
+        {
+            return;
+        }
+
+        waitView = new CAWaitView(null);
+        waitView.CancellationTokenSource = mCancellationTokenSource;
+        waitView.XamlRoot = ModalBlockView.XamlRoot;
+        await waitView.ShowAsync();
     }
 
     void HideWaitView ()
@@ -198,7 +209,8 @@ public sealed partial class CAFrameEditorPage : Page, CACaptureView.CACaptureVie
 
     private async Task<ContentDialogResult> ShowDialogAsync(FrameworkElement element, ContentDialog dialog)
     {
-       return await element.ShowCADialog(dialog);
+       dialog.XamlRoot = element.XamlRoot;
+       return await dialog.ShowAsync();
     }
 
     void HandleShortcutPlay()
@@ -326,7 +338,7 @@ public sealed partial class CAFrameEditorPage : Page, CACaptureView.CACaptureVie
             var dialog = new CANavigationView();
             CAProjectMediaLibraryViewController mediaLibraryVC =  new CAProjectMediaLibraryViewController(mProject);
             mediaLibraryVC.SetNavigationView(dialog);
-             mediaLibraryVC.DidSelectHandler = (element) =>
+             mediaLibraryVC.DidSelectHandler = async (element) =>
              {
                  // The dialog is closed before the selection is checked, so it also closes when
                  // nothing was chosen.
@@ -337,14 +349,20 @@ public sealed partial class CAFrameEditorPage : Page, CACaptureView.CACaptureVie
                  }
                  
                  
-                 if (element is CAAudioItem audioItem)
+                 // The item's identifier is the media file's path and its label the name.
+                 StorageFile file = await StorageFile.GetFileFromPathAsync((string)element.Identifier);
+                 if (file.ContentType.StartsWith("audio/", StringComparison.OrdinalIgnoreCase))
                  {
                      // Library audio is attached to the frame at the playhead as background music.
-                     AddAudioToFrame (mProject.GetFrameList().FrameAtPlayhead, audioItem.pathOrUrl, audioItem.title, CAAudioClip.AudioClipType.BackgroundMusic);
-                 } else if (element is CAVideoItem videoItem)
+                     AddAudioToFrame (mProject.GetFrameList().FrameAtPlayhead, file, element.Label, CAAudioClip.AudioClipType.BackgroundMusic);
+                 } else if (file.ContentType.StartsWith("video/", StringComparison.OrdinalIgnoreCase))
                  {
                      CAVideoImportTask videoTask = new CAVideoImportTask(this);
-                     videoTask.ImportVideo(mProject, (CAStorageFile)videoItem.sourceFile);
+                     var frameList = await videoTask.ImportVideo(mProject, file);
+                     if (frameList != null)
+                     {
+                         AddFrames (frameList, mProject.GetFrameList().GetIndexOfFrame (mProject.GetFrameList().FrameAtPlayhead));
+                     }
                  }
                  
             };
@@ -367,10 +385,6 @@ public sealed partial class CAFrameEditorPage : Page, CACaptureView.CACaptureVie
         try
         {
             string[] allowedFileTypes = null;
-            MemoryStream ms = new MemoryStream ();
-            // The whole project is saved to a memory stream before the picker opens; the stream is
-            // not used afterwards.
-            await mProject.SaveCompletlyToStream(ms);
             allowedFileTypes = new[] { ".jpg", ".jpeg", ".png", ".mpeg", ".mpg", ".mp4", ".mov", ".wav", ".mp3" };
             var picker = new FileOpenPicker()
             {
@@ -379,7 +393,7 @@ public sealed partial class CAFrameEditorPage : Page, CACaptureView.CACaptureVie
                 ViewMode = PickerViewMode.Thumbnail
         };
         
-            WinRT.Interop.InitializeWithWindow.Initialize(picker, AppWindowUtil.HWND);
+            WinRT.Interop.InitializeWithWindow.Initialize(picker, App.WindowHandle);
             foreach (string ext in allowedFileTypes)
             {
                 picker.FileTypeFilter.Add(ext);
@@ -399,29 +413,30 @@ public sealed partial class CAFrameEditorPage : Page, CACaptureView.CACaptureVie
 
     static async Task<IReadOnlyList<StorageFile> > CopyFilesWithoutPathAsync(IReadOnlyList<StorageFile> files)
     {
-        List<StorageFile> outputFiles = new List<StorageFile>();
-        string outputPath = CAFileManager.GetUserTemporaryMediaDirectory();
-        try
+        // If every file already has a file-system path, the list is returned unchanged.
+        // Otherwise only the files with no path are copied into the cache, and the order of
+        // the list is kept.
+        if (files.All(f => !String.IsNullOrEmpty(f.Path)))
         {
-            // A failure to create the directory is ignored here; a real problem then shows up in
-            // CopyAsync.
-            Directory.CreateDirectory(outputPath);
+            return files;
         }
-        catch
+        else
         {
-            // ignored
+
+            // Copy all files to cache directory to handle external source
+            var cacheFolder = await CAFileManager.GetCacheFolderWithNameAsync("Import");
+            var destinationFiles = new List<StorageFile>();
+
+            foreach (var f in files)
+            {
+                // GenerateUniqueName keeps two picked files that share a name from overwriting
+                // each other in the Import cache.
+                destinationFiles.Add(String.IsNullOrEmpty(f.Path) ? await f.CopyAsync(cacheFolder, f.Name, NameCollisionOption.GenerateUniqueName) : f);
+            }
+
+            return destinationFiles;
         }
 
-        foreach (StorageFile file in files)
-        {
-            // Only the file name is kept, so two picked files with the same name overwrite each
-            // other, and the last one wins.
-            string outputFile = outputPath + Path.DirectorySeparatorChar + file.Name;
-            await file.CopyAsync (await StorageFolder.GetFolderFromPathAsync (outputPath), file.Name, NameCollisionOption.ReplaceExisting);
-            outputFiles.Add (await CAStorageFile.GetFileFromPath (outputFile));
-        }
-
-        return outputFiles;
     }
     
     async Task ImportDocumentsFromFiles (IReadOnlyList<StorageFile> files)
@@ -489,7 +504,7 @@ public sealed partial class CAFrameEditorPage : Page, CACaptureView.CACaptureVie
             //
             // To work around this problem, we simply add types to an existing list instead of replacing the list.
             picker.FileTypeFilter.Add ("*");
-            WinRT.Interop.InitializeWithWindow.Initialize(picker, AppWindowUtil.HWND);
+            WinRT.Interop.InitializeWithWindow.Initialize(picker, App.WindowHandle);
             var files = await picker.PickMultipleFilesAsync();
             var copiedFiles = await CopyFilesWithoutPathAsync(files);
 
@@ -531,7 +546,7 @@ public sealed partial class CAFrameEditorPage : Page, CACaptureView.CACaptureVie
             };
             picker.FileTypeFilter.Add(".mp4");
             picker.FileTypeFilter.Add(".mov");
-            WinRT.Interop.InitializeWithWindow.Initialize(picker, AppWindowUtil.HWND);
+            WinRT.Interop.InitializeWithWindow.Initialize(picker, App.WindowHandle);
             // When the picker is cancelled, file is null and goes straight to ImportVideo.
             var file = await picker.PickSingleFileAsync();
 
@@ -551,15 +566,6 @@ public sealed partial class CAFrameEditorPage : Page, CACaptureView.CACaptureVie
         }
     }
 
-    void AddFrames(List<CAFrame> frameList, int position)
-    {
-        // Frames are added through the undo manager so the insert can be undone; the playhead and
-        // the undo state are refreshed afterwards.
-        UndoManager.InsertAction(new CAActionPatternAddFrames(mProject, frameList, position));
-        UpdatePlayhead();
-        UpdateUndoInformation();
-    }
-    
 
     void ProjectSettingsButton_Click(object sender, RoutedEventArgs e)
     {
@@ -681,7 +687,7 @@ public sealed partial class CAFrameEditorPage : Page, CACaptureView.CACaptureVie
         // frame stack. Returning false means the back request was not handled.
         if (Frame.CanGoBack)
         {
-            NavigateToPage(typeof(ProjectExplorer.CAProjectExplorerPage));
+            NavigateToPage(typeof(ProjectExplorer.CAProjectExplorerPage), null);
             return true;
         }
 

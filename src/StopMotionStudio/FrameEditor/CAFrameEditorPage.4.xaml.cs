@@ -3,7 +3,7 @@ using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Input;
 using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Media.Animation;
-using StopMotionStudio.Capture.CACaptureView;
+using static StopMotionStudio.Capture.CACaptureView;
 using StopMotionStudio.Painter;
 using StopMotionStudio.UI;
 using StopMotionStudio.Util;
@@ -97,10 +97,10 @@ public sealed partial class CAFrameEditorPage : Page, CACaptureViewListener
 
         var picker = new CAAudioPickerSideBarMenuViewController(mProject);
         picker.SetNavigationView(dialog);
-        picker.DidSelectAudioHandler = (audio) => {
+        picker.DidSelectAudioHandler = async (audio) => {
 
             var frame = mProject.GetFrameList().FrameAtPlayhead;
-            AddAudioToFrame(frame, audio.File, audio.Name, audio.Metadata.type);
+            AddAudioToFrame(frame, await StorageFile.GetFileFromPathAsync(audio.Path), audio.Name, audio.Type);
         };
         dialog.Show(picker, ConfigurationAnchor);
     }
@@ -302,7 +302,84 @@ public sealed partial class CAFrameEditorPage : Page, CACaptureViewListener
 
     async void AddAudioToFrame(CAFrame frame, StorageFile file, String name, CAAudioClip.AudioClipType type)
     {
-        mProject.GetFrameList().SetAudio(file, name, type, frame);
+        string filePath = null;
+        string toFilename = null;
+        if (!await AskUserToReplaceAudio())
+        {
+            DLog.Debug("do not replace audio.");
+            return;
+        }
+        filePath = file.Path;
+        try
+        {
+            if (name != null)
+            {
+                toFilename = String.Format("{0}.m4a", name);
+            }
+            else
+            {
+                toFilename = String.Format("audio-{0}.m4a", CAUtil.createUUID());
+            }
+
+            // Only a file whose content type is exactly "audio/mp4" (compared
+            // case-insensitively) is copied as it is. Any other type, or a null content type,
+            // goes through the transcode, so every stored clip gets the .m4a name built above.
+            if (file.ContentType != null && file.ContentType.ToLower().Equals("audio/mp4"))
+            {
+                DLog.Debug("m4a detected. Skip trancode.");
+            }
+            else
+            {
+                // Transcode
+                var cacheImportFolder = await CAFileManager.GetCacheFolderWithNameAsync("audioimportcache");
+
+                var ai = new CAAudioImportTask(this);
+                // ReplaceExisting makes a second import with the same name overwrite the
+                // earlier cached transcode instead of failing.
+                var tempExport = await cacheImportFolder.CreateFileAsync(toFilename, CreationCollisionOption.ReplaceExisting);
+                if (await ai.WriteMP4AudioTrack(file, tempExport))
+                {
+                    filePath = tempExport.Path;
+                }
+                else
+                {
+                    // If the transcode fails, the method stops before anything is copied into
+                    // the project, and the frame keeps its old audio. The finally block still
+                    // refreshes the GUI.
+                    return;
+                }
+            }
+
+            // This copies either the original file or the transcoded cache file into the
+            // project under toFilename, so the clip's FileName always matches the copied file.
+            await this.mProject.CopyFileFromExternal(filePath, toFilename);
+
+            CAAudioClip clip = new CAAudioClip
+            {
+                Type = type,
+                Name = name,
+                FileName = toFilename,
+            };
+            // Setting the new clip replaces any earlier audio on the frame. The user has
+            // already agreed to this in the prompt above.
+            frame.Audio = clip;
+            UpdateAudioAndSaveProject();
+            // Cleared after the clip is attached to the frame and the project is saved.
+            // Nothing later in this method reads it.
+            toFilename = null;
+
+        }
+        catch (Exception excp)
+        {
+            CAUtil.ShowErrorMessage(excp, "CAFrameEditor", 2514);
+        }
+        finally
+        {
+            // Runs on success, on a caught error and on the transcode-failure return. It does
+            // not run when the user declines the replacement, because that return comes before
+            // the try.
+            this.UpdateGUIWithStatus(true);
+        }
     }
 
     // Edit Menu
@@ -486,80 +563,103 @@ public sealed partial class CAFrameEditorPage : Page, CACaptureViewListener
     }
 
     /// <summary>
-    /// The project is encoded and loaded again so the selected frames come from a fresh copy; those
-    /// frames then replace the list through SetFrames.
+    /// Replaces every non-capture frame in the selection with a blend of itself and up to two
+    /// preceding frames. Each original image is first saved to an undo folder shared by the
+    /// whole run, so a single undo restores every frame changed here.
     /// </summary>
-    async void MergeFrames(NSRange selection)
+    private async void MergeFrames(NSRange selection)
     {
-        var encoder = new CAProjectEncoder();
-        encoder.Start((id, current, total) => {
+        string undoID = CAUtil.createUUID();
+        List<CAFrame> undoFrames = new List<CAFrame>();
+        CAImageProducer imageProducer = new CAImageProducer(mProject);
 
-        });
-        var undoID = "";
-        var file = await encoder.EncodeProject(mProject);
-
-        var project = await mProject.ApplyChanges(file);
-        var frames = project.GetFrameList().SubarrayWithRange(selection);
-
-        mProject.GetFrameList().SetFrames(frames, this.mProject);
-        mProject.CleanCacheFolder();
-        // The earlier awaits may resume off the UI thread, so views are only touched after
-        // switching back.
-        await Util.CAUIHelper.SwichToUIThread();
-
-        FramePreviewView.UpdateFrameList(mProject.GetFrameList());
-        FrameByFrameView.UpdateFrameList(mProject.GetFrameList());
-        FrameByFrameView.ClearSelection();
-        mProject.Save();
-
-        foreach (var f in frames)
+        for (int i = 0; i < selection.length; i++)
         {
-            DLog.Debug("-FRAME_INFO- (Merged Frames) -OF- " + f.File.Name);
+            CAFrame frame = mProject.GetFrameList().GetFrameAtIndex(selection.location + i);
+            // Capture frames stay as they are. They are also never used as blend sources
+            // below, so a capture neighbour counts as missing.
+            if (frame.type == CAFrame.FrameType.FrameTypeCapture)
+            {
+                continue;
+            }
+
+            SoftwareBitmap image = await imageProducer.GetSoftwareBitmapForFrameAsync(frame, CAImageProducer.ImageProducerType.ImageProducerTypeFrame, null);
+
+            // Either earlier image may remain null. This happens for the first frames of the
+            // list or beside capture frames, and MergeImage receives the nulls as they are.
+            SoftwareBitmap previousImage = null;
+            CAFrame previousFrame = mProject.GetFrameList().GetPreviousFrame(frame);
+            if (previousFrame != null && previousFrame.type != CAFrame.FrameType.FrameTypeCapture)
+            {
+                previousImage = await imageProducer.GetSoftwareBitmapForFrameAsync(previousFrame, CAImageProducer.ImageProducerType.ImageProducerTypeFrame, null);
+            }
+
+            SoftwareBitmap secondPreviousImage = null;
+            // The second earlier frame is looked up even when the first earlier one is a
+            // capture frame. Only the capture frame's own image is skipped.
+            if (previousFrame != null)
+            {
+                CAFrame secondPreviousFrame = mProject.GetFrameList().GetPreviousFrame(previousFrame);
+                if (secondPreviousFrame != null && secondPreviousFrame.type != CAFrame.FrameType.FrameTypeCapture)
+                {
+                    secondPreviousImage = await imageProducer.GetSoftwareBitmapForFrameAsync(secondPreviousFrame, CAImageProducer.ImageProducerType.ImageProducerTypeFrame, null);
+                }
+            }
+
+            SoftwareBitmap mergedImage = await CAImageUtil.MergeImage(image, previousImage, secondPreviousImage);
+
+            // The original image is written before the merged one is stored. If saving fails,
+            // the frame is left unchanged instead of losing its only copy.
+            StorageFolder undoFolder = await GetUndoCacheWithID(undoID, true);
+            // Undo files are named by frame ID, so each frame has one file in this undo
+            // folder. ReplaceExisting overwrites any file left behind.
+            StorageFile undoFile = await undoFolder.CreateFileAsync(frame.frameID, CreationCollisionOption.ReplaceExisting);
+            await CAFileManager.SaveSoftwareBitmapToFileAsync(image, undoFile.Path, CACaptureImageFormatDefinition.CACaptureImageFormat.PNG, 1d, mProject.GetProjectImageSize());
+            undoFrames.Add(frame);
+
+            await imageProducer.StoreImageForFrame(mergedImage, frame);
         }
 
-
-        // undoID is captured by the closure and filled in by this assignment, so the undo sees the
-        // real ID when it runs.
-        undoID = CAUndoManager.Instance.prepareWithInvocationTarget(CALocalize.LocalizedString("Merge Frames"),
-        () =>
-        {
-            UndoMergeFrames(frames, undoID);
-        });
-
-        var newframeslist = mProject.GetFrameList().Where(x => x.type == CAFrame.FrameType.FrameTypeCacheUnique).Except(frames).ToList();
-        DLog.Debug($"{newframeslist.Count}");
-        foreach (var f in newframeslist)
-        {
-            DLog.Debug("NEW frames -NEW_FRAME_INFO- (Merged Frames Details) -OF- " + f.File.Name);
-        }
+        // The undo action is registered after the loop only. If an exception stops the loop
+        // partway, the frames already merged have no undo entry.
+        CAUndoManager.Instance.prepareWithInvocationTarget(CALocalize.LocalizedString("Merge"), () => RestoreFramesFromUndoCache(undoID, undoFrames));
+        FrameByFrameView.UpdateFrames(undoFrames);
+        FramePreviewView.UpdateFrame(mProject.GetFrameList().FrameAtPlayhead);
     }
 
-    async void UndoMergeFrames(List<CAFrame> frames, String undoID)
+    private async void RestoreFramesFromUndoCache(string undoID, List<CAFrame> frames)
     {
-        var encoder = new CAProjectEncoder();
-        encoder.Start((id, current, total) => {
-
-        });
-        var file = await encoder.EncodeProject(mProject);
-
-        var project = await this.mProject.ApplyChanges(file);
-
-        mProject.GetFrameList().SetFrames(project.GetFrameList().ToList(), this.mProject, frames);
-        mProject.CleanCacheFolder();
-        await Util.CAUIHelper.SwichToUIThread();
-
-        FramePreviewView.UpdateFrameList(mProject.GetFrameList());
-        FrameByFrameView.UpdateFrameList(mProject.GetFrameList());
-        FrameByFrameView.ClearSelection();
-        mProject.Save();
-        foreach (var f in frames)
+        // Restores each listed frame's image from the undo cache folder named by undoID,
+        // writing it back through the image producer.
+        var imageProducer = new CAImageProducer(mProject);
+        try
         {
-            DLog.Debug("-FRAME_INFO- (Unmerged Frames) -OF- " + f.File.Name);
+            // Any failure to open the cache folder or a file ends the whole loop and is
+            // reported once; frames after the failing one are not restored.
+            StorageFolder imageCacheFolder = await GetUndoCacheWithID(undoID,false);
+           
+            foreach (var frame in frames)
+            {
+                // Get the image bytes from the Undo stack
+                var file = await imageCacheFolder.GetFileAsync(frame.frameID);
+                // Images are decoded at the project image size, so a cached file of another
+                // size is brought to the project's dimensions.
+                var bitmap = await CAFileManager.GetSoftwareBitmapFromFileAsync(file.Path,mProject.GetProjectImageSize());
+                await imageProducer.StoreImageForFrame(bitmap, frame);
+           }
         }
-        var undoManager = CAUndoManager.Instance;
-        // Merge undo can't be redone, so its entries are removed from both stacks after running.
-        undoManager.RemoveUndoForID(undoID);
-        undoManager.RemoveRedoForID(undoID);
+        catch (Exception e)
+        {
+            CAUtil.ShowErrorMessage(e, "CAFrameEditor");
+        }
+        finally
+        {
+            // Runs even after a failure, so frames restored before the error still reach both
+            // views; if the first frame fails, the views are refreshed with whatever images
+            // they already had.
+            FrameByFrameView.UpdateFrames(frames);
+            FramePreviewView.UpdateFrame(mProject.GetFrameList().FrameAtPlayhead);
+        }
     }
     async void HoldFrames(List<CAFrame> frames)
     {
@@ -815,91 +915,69 @@ public sealed partial class CAFrameEditorPage : Page, CACaptureViewListener
 
     }
 
-    private async Task<(String, List<CAFrame>)> ReadFramesFromPasteboardAsync()
+    /// <summary>
+    /// Returns (null, null) when the clipboard holds no readable data for this format. It
+    /// returns the location with an empty list when the data has no frame array. Entries that
+    /// are not dictionaries are skipped, so the list can be shorter than what was copied.
+    /// </summary>
+    private async Task<(string location, List<CAFrame> frames)> ReadFramesFromPasteboardAsync()
     {
-        var content = Clipboard.GetContent();
-
-
-        // Frames are only read from text holding a JSON array of objects; any other clipboard
-        // format throws.
-        if (content.Contains(StandardDataFormats.Text))
+        DataPackageView content = Clipboard.GetContent();
+        if (!content.Contains("UIPASTEBOARD_STOPMOTIONSTUDIO"))
         {
-            String data = await content.GetTextAsync();
-            try
+            DLog.Debug("No valid pasteboard data.");
+            return (null, null);
+        }
+
+        object data = await content.GetDataAsync("UIPASTEBOARD_STOPMOTIONSTUDIO");
+        IRandomAccessStream stream = data as IRandomAccessStream;
+        if (stream == null)
+        {
+            DLog.Debug("Clipboard data is not in expected stream format.");
+            return (null, null);
+        }
+
+        string xml;
+        using (DataReader reader = new DataReader(stream.GetInputStreamAt(0)))
+        {
+            // Reads the whole stream at once. The size is cast to uint, so this assumes the
+            // payload is under 4 GB.
+            await reader.LoadAsync((uint)stream.Size);
+            byte[] bytes = new byte[stream.Size];
+            reader.ReadBytes(bytes);
+            xml = Encoding.UTF8.GetString(bytes);
+        }
+
+        Dictionary<string, object> dictionary = CAFileManager.GetDictonaryFromXML(xml);
+        if (dictionary == null)
+        {
+            DLog.Debug("Failed to deserialize clipboard XML data.");
+            return (null, null);
+        }
+
+        // The indexer throws KeyNotFoundException if either key is missing. The "as" casts
+        // only handle values of the wrong type.
+        string location = dictionary["UIPASTEBOARD_LOCATION"] as string;
+        object[] frameEntries = dictionary["UIPASTEBOARD_FRAMES"] as object[];
+        if (frameEntries == null)
+        {
+            DLog.Debug("No frames found in clipboard data.");
+            return (location, new List<CAFrame>());
+        }
+
+        List<CAFrame> frames = new List<CAFrame>();
+        foreach (object entry in frameEntries)
+        {
+            if (entry is Dictionary<string, object> frameDictionary)
             {
-                var obj = JsonValue.Parse(data);
-                if(obj.ValueType == JsonValueType.Array)
-                {
-                    var jsonFrames = obj.GetArray();
-                    String type = null;
-                    var frames = new List<CAFrame>();
-                    foreach(var jsonframe in jsonFrames)
-                    {
-                        if (jsonframe.ValueType != JsonValueType.Object)
-                        {
-                            DLog.Debug("Clipboard data not readable: array object failed");
-                            TelemetryErrorReporting.ReportError("Clipboard data not readable: array object failed");
-                            return (null, null);
-                        }
-
-                        var jsonframe1 = jsonframe.GetObject();
-                        if (jsonframe1 == null)
-                        {
-                            DLog.Debug("Clipboard data not readable: invalid parent array object");
-                            TelemetryErrorReporting.ReportError("Clipboard data not readable: invalid parent array object");
-                            return (null, null);
-                        }
-                        else
-                        {
-                            // Each element needs a "type1" key; without it the whole paste is
-                            // rejected.
-                            if (jsonframe1.Keys.Contains("type1"))
-                            {
-                                // The first element whose "type1" is not "frame" ends reading, and
-                                // the frames gathered up to it are returned.
-                                if (jsonframe1.GetNamedString("type1") == "frame")
-                                {
-                                    // TryGetFrame may set type through ref; the type from the
-                                    // clipboard goes back with the frames.
-                                    var frame = TryGetFrame(ref type, jsonframe1);
-                                    if (frame == null)
-                                    {
-                                        DLog.Debug("Clipboard data not readable: no frame1 object");
-                                        TelemetryErrorReporting.ReportError("Clipboard data not readable: no frame1 object");
-                                        return (null, null);
-                                    }
-                                    frames.Add(frame);
-                                } else
-                                {
-                                    return (type, frames);
-                                }
-                            }
-                            else
-                            {
-                                DLog.Debug("Clipboard data invalid 1");
-                                TelemetryErrorReporting.ReportError("Clipboard data invalid 1");
-
-                                return (null, null);
-                            }
-                        }
-                        
-                    }
-                    DLog.Debug($"Found {frames.Count} frames");
-                    return (type, frames);
-                } else
-                {
-                    DLog.Debug("Clipboard data not readable: not array");
-                    TelemetryErrorReporting.ReportError("Clipboard data not readable: not array");
-                    return (null, null);
-                }
+                frames.Add(new CAFrame(frameDictionary));
             }
-            catch (Exception e)
+            else
             {
-                DLog.Debug("Clipboard data not readable: " + e.Message);
-                TelemetryErrorReporting.ReportError("Clipboard data not readable: " + e.Message);
-                return (null, null);
+                DLog.Debug("Skipping invalid frame entry: " + (entry?.GetType().Name ?? "null"));
             }
         }
-        throw new UnauthorizedAccessException("Invalid clipboard type");
+
+        return (location, frames);
     }
 }

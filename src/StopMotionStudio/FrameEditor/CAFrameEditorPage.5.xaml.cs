@@ -166,14 +166,62 @@ public sealed partial class CAFrameEditorPage : Page, CACaptureView.CACaptureVie
     }
 
     /// <summary>
-    /// The frames are written to the pasteboard together with this project's path so a paste can
-    /// find their files and tell whether it comes from another project.
+    /// Frames whose CanCopy is false are dropped from the selection. If none are left, an empty
+    /// frame list is still placed on the clipboard together with the project path.
     /// </summary>
-    async Task CopyFramesAsync(NSRange selection)
+    private async Task CopyFramesAsync(NSRange selection)
     {
-        var frames = mProject.GetFrameList().SubarrayWithRange(selection);
+        DLog.Debug($"Copy {selection.length} frames from index:{selection.location}");
+        var framesToCopy = mProject.GetFrameList().SubarrayWithRange(selection);
 
-        await WriteFramesToPasteboardAsync(mProject.projectPath, frames);
+        var notCopibleFrames = new List<CAFrame>();
+        foreach (var frame in framesToCopy)
+        {
+            if (!frame.CanCopy)
+            {
+                notCopibleFrames.Add(frame);
+            }
+        }
+
+        // The non-copyable frames are gathered first and removed in a second pass, because
+        // removing items while enumerating the same collection would throw.
+        foreach (var invalidFrame in notCopibleFrames)
+        {
+            framesToCopy.Remove(invalidFrame);
+        }
+
+        // Build pasteBoard dictionary with framesTo copy, and project folder path
+        var framesEncoded = new List<object>();
+        foreach (var frame in framesToCopy)
+        {
+            framesEncoded.Add(frame.encode());
+        }
+
+        // The project path goes along with the frames, so a paste can locate the source
+        // project's files.
+        Dictionary<string, object> pasteBoardItems = new Dictionary<string, object>{
+                    { "UIPASTEBOARD_FRAMES" ,framesEncoded},
+                    { "UIPASTEBOARD_LOCATION" , this.mProject.projectPath } };
+
+        string plist = CAFileManager.GetXMLFromDictionary(pasteBoardItems);
+        Byte[] plistDataInBytes = Encoding.UTF8.GetBytes(plist);
+
+        InMemoryRandomAccessStream dataStream = new InMemoryRandomAccessStream();
+        // The writer is disposed after StoreAsync, so the bytes are already committed to
+        // dataStream when it is handed to the DataPackage.
+        using (DataWriter writer = new DataWriter(dataStream.GetOutputStreamAt(0)))
+        {
+            writer.WriteBytes(plistDataInBytes);
+            await writer.StoreAsync();
+        }
+
+        var data = new DataPackage
+        {
+            RequestedOperation = DataPackageOperation.Copy
+        };
+        data.SetData("UIPASTEBOARD_STOPMOTIONSTUDIO", dataStream);
+
+        await CAUtil.SetClipboardContentAsync(data);
     }
 
     private void FrameEditMenuDelete_Click(Object sender, RoutedEventArgs e)

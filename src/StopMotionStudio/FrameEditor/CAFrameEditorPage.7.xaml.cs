@@ -35,87 +35,6 @@ namespace StopMotionStudio.FrameEditor
 {
     public sealed partial class CAFrameEditorPage : Page, CACaptureView.CACaptureViewListener
     {
-        private async void AddAudioToFrame(CAAudioClip.AudioClipType type, Windows.Storage.StorageFile file, string name, CAFrame frame)
-        {
-            string filePath = null;
-            string toFilename = null;
-            if (!await AskUserToReplaceAudio())
-            {
-                DLog.Debug("do not replace audio.");
-                return;
-            }
-            filePath = file.Path;
-            try
-            {
-                if (name != null)
-                {
-                    toFilename = String.Format("{0}.m4a", name);
-                }
-                else
-                {
-                    toFilename = String.Format("audio-{0}.m4a", CAUtil.createUUID());
-                }
-
-                // Only a file whose content type is exactly "audio/mp4" (compared
-                // case-insensitively) is copied as it is. Any other type, or a null content type,
-                // goes through the transcode, so every stored clip gets the .m4a name built above.
-                if (file.ContentType != null && file.ContentType.ToLower().Equals("audio/mp4"))
-                {
-                    DLog.Debug("m4a detected. Skip trancode.");
-                }
-                else
-                {
-                    // Transcode
-                    var cacheImportFolder = await CAFileManager.GetCacheFolderWithNameAsync("audioimportcache");
-
-                    var ai = new CAAudioImportTask(this);
-                    // ReplaceExisting makes a second import with the same name overwrite the
-                    // earlier cached transcode instead of failing.
-                    var tempExport = await cacheImportFolder.CreateFileAsync(toFilename, CreationCollisionOption.ReplaceExisting);
-                    if (await ai.WriteMP4AudioTrack(file, tempExport))
-                    {
-                        filePath = tempExport.Path;
-                    }
-                    else
-                    {
-                        // If the transcode fails, the method stops before anything is copied into
-                        // the project, and the frame keeps its old audio. The finally block still
-                        // refreshes the GUI.
-                        return;
-                    }
-                }
-
-                // This copies either the original file or the transcoded cache file into the
-                // project under toFilename, so the clip's FileName always matches the copied file.
-                await this.mProject.CopyFileFromExternal(filePath, toFilename);
-
-                CAAudioClip clip = new CAAudioClip
-                {
-                    Type = type,
-                    Name = name,
-                    FileName = toFilename,
-                };
-                // Setting the new clip replaces any earlier audio on the frame. The user has
-                // already agreed to this in the prompt above.
-                frame.Audio = clip;
-                UpdateAudioAndSaveProject();
-                // Cleared after the clip is attached to the frame and the project is saved.
-                // Nothing later in this method reads it.
-                toFilename = null;
-
-            }
-            catch (Exception excp)
-            {
-                CAUtil.ShowErrorMessage(excp, "CAFrameEditor", 2514);
-            }
-            finally
-            {
-                // Runs on success, on a caught error and on the transcode-failure return. It does
-                // not run when the user declines the replacement, because that return comes before
-                // the try.
-                this.UpdateGUIWithStatus(true);
-            }
-        }
         private async void ClearUndoCacheFolder()
         {
             try
@@ -131,33 +50,6 @@ namespace StopMotionStudio.FrameEditor
                 // handle them.
                 DLog.Error(exp.Message);
             }
-        }
-        private async Task<IReadOnlyList<StorageFile>> ForceCopyAllExternalImportFiles(IReadOnlyList<StorageFile> files)
-        {
-            // If every file already has a file-system path, the list is returned unchanged.
-            // Otherwise only the files with no path are copied into the cache, and the order of
-            // the list is kept.
-            if (files.All(f => !String.IsNullOrEmpty(f.Path)))
-            {
-                return files;
-            }
-            else
-            {
-
-                // Copy all files to cache directory to handle external source
-                var cacheFolder = await CAFileManager.GetCacheFolderWithNameAsync("Import");
-                var destinationFiles = new List<StorageFile>();
-
-                foreach (var f in files)
-                {
-                    // GenerateUniqueName keeps two picked files that share a name from overwriting
-                    // each other in the Import cache.
-                    destinationFiles.Add(String.IsNullOrEmpty(f.Path) ? await f.CopyAsync(cacheFolder, f.Name, NameCollisionOption.GenerateUniqueName) : f);
-                }
-
-                return destinationFiles;
-            }
-
         }
 
         private async Task<StorageFolder> NewCurrentFolder(string undoID)
@@ -221,63 +113,5 @@ namespace StopMotionStudio.FrameEditor
             }
         }
 
-        /// <summary>
-        /// Frames whose CanCopy is false are dropped from the selection. If none are left, an empty
-        /// frame list is still placed on the clipboard together with the project path.
-        /// </summary>
-        private async Task CopyFramesAsync(NSRange selection)
-        {
-            DLog.Debug($"Copy {selection.length} frames from index:{selection.location}");
-            var framesToCopy = mProject.GetFrameList().SubarrayWithRange(selection);
-
-            var notCopibleFrames = new List<CAFrame>();
-            foreach (var frame in framesToCopy)
-            {
-                if (!frame.CanCopy)
-                {
-                    notCopibleFrames.Add(frame);
-                }
-            }
-
-            // The non-copyable frames are gathered first and removed in a second pass, because
-            // removing items while enumerating the same collection would throw.
-            foreach (var invalidFrame in notCopibleFrames)
-            {
-                framesToCopy.Remove(invalidFrame);
-            }
-
-            // Build pasteBoard dictionary with framesTo copy, and project folder path
-            var framesEncoded = new List<object>();
-            foreach (var frame in framesToCopy)
-            {
-                framesEncoded.Add(frame.encode());
-            }
-
-            // The project path goes along with the frames, so a paste can locate the source
-            // project's files.
-            Dictionary<string, object> pasteBoardItems = new Dictionary<string, object>{
-                        { "UIPASTEBOARD_FRAMES" ,framesEncoded},
-                        { "UIPASTEBOARD_LOCATION" , this.mProject.projectPath } };
-
-            string plist = CAFileManager.GetXMLFromDictionary(pasteBoardItems);
-            Byte[] plistDataInBytes = Encoding.UTF8.GetBytes(plist);
-
-            InMemoryRandomAccessStream dataStream = new InMemoryRandomAccessStream();
-            // The writer is disposed after StoreAsync, so the bytes are already committed to
-            // dataStream when it is handed to the DataPackage.
-            using (DataWriter writer = new DataWriter(dataStream.GetOutputStreamAt(0)))
-            {
-                writer.WriteBytes(plistDataInBytes);
-                await writer.StoreAsync();
-            }
-
-            var data = new DataPackage
-            {
-                RequestedOperation = DataPackageOperation.Copy
-            };
-            data.SetData("UIPASTEBOARD_STOPMOTIONSTUDIO", dataStream);
-
-            await CAUtil.SetClipboardContentAsync(data);
-        }
     }
 }
