@@ -251,6 +251,10 @@ namespace StopMotionStudio.FrameEditor
                 ZoomTo(zoomLevel);
             };
             OnionskinController.Update();
+            ZoomController.actionZoomTo = (double zoomLevel) =>
+            {
+                OnionskinController.ZoomLevel = zoomLevel;
+            };
 
             //we need this, because the layout changes only on the first size change event to something not zoomed 
             ViewUpperScreen.SizeChanged += (a, e) => ZoomTo(OnionskinController.ZoomLevel);

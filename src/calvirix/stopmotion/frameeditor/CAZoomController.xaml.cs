@@ -23,6 +23,7 @@ namespace calvirix.stopmotion.frameeditor
 {
     public sealed partial class CAZoomController : UserControl
     {
+        public Action<double> actionZoomTo;
 
         public CAZoomController()
         {
@@ -45,6 +46,7 @@ namespace calvirix.stopmotion.frameeditor
         private void SliderOnionSkin_ValueChanged(object sender, Microsoft.UI.Xaml.Controls.Primitives.RangeBaseValueChangedEventArgs e)
         {
             var v = ConvertRange01(e.NewValue);    
+            actionZoomTo?.Invoke(v);
             
         }
     }
