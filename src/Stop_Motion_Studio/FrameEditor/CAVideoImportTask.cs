@@ -89,6 +89,10 @@ internal class CAVideoImportTask
             mCancellationTokenSource = new CancellationTokenSource();
             ct = mCancellationTokenSource.Token;
         }
+        if (file == null)
+        {
+            return null;
+        }
         var videoProperties = await file.Properties.GetVideoPropertiesAsync();
         var duration = videoProperties.Duration;
         // Zero duration or zero width is rejected before any dialog opens, so the user is never
@@ -113,11 +117,6 @@ internal class CAVideoImportTask
         endInMS = trimmingViewController.End;
 
         mProject = project;
-
-        if (file == null)
-        {
-            return null;
-        }
 
         var projectSize = mProject.GetProjectImageSize();
         List<Windows.Storage.StorageFile> filesToProcess = new();
