@@ -514,6 +514,11 @@ namespace StopMotionStudio.FrameEditor
 
         public void UpdateFrames(List<CAFrame> frames)
         {
+            // The frames' images were stored again, so their thumbnails are read anew.
+            foreach (CAFrame f in frames)
+            {
+                f.ThumbImage = this._imageProducer.GetThumbnailImageForFrame(f);
+            }
         }
 
         private void Gridview_SelectionChanged(object sender, SelectionChangedEventArgs e)
