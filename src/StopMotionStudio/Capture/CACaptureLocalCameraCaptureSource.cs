@@ -30,9 +30,7 @@ namespace StopMotionStudio.Capture
 
         public override CaptureSourceType GetSourceType()
         {
-            // Reports None, the same type the no-camera and simulator sources use, not a distinct
-            // local camera type.
-            return CaptureSourceType.None;
+            return CaptureSourceType.LocalCamera;
         }
 
         public override CACameraController Create()

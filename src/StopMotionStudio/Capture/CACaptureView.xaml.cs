@@ -206,9 +206,9 @@ namespace StopMotionStudio.Capture
 
             FocusOverlay.ShowFocusAt(point2, captureViewSize);
 
-            // The overlay is shown in every mode, but focus is only driven in SIMPLE mode. Other
+            // The overlay is shown in every mode, but focus is only driven in Auto (smart) mode. Other
             // modes report false.
-            if (mCameraController.CameraMode == CACameraMode.SIMPLE)
+            if (mCameraController.CameraMode == CACameraMode.Auto)
             {
                 var didFocus = mCameraController.FocusAtPoint(point);
                 if (didFocus)
@@ -405,9 +405,9 @@ namespace StopMotionStudio.Capture
 
             if (mCameraController != null && mCameraController.IsReadyToCapture())
             {
-                if (mCameraController.CameraMode == CACameraMode.SIMPLE)
+                if (mCameraController.CameraMode == CACameraMode.Auto)
                 {
-                    // In SIMPLE mode it focuses the centre and meters again, so all settings end
+                    // In Auto (smart) mode it focuses the centre and meters again, so all settings end
                     // up locked about 1000 ms after that. Other modes only lock focus.
                     FocusAtPoint(new calvirix.stopmotionstudio.util.CAPoint(0.5, 0.5));
                     RetriggerMeter();

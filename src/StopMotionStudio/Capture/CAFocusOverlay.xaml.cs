@@ -8,6 +8,7 @@ using Microsoft.UI.Xaml.Media.Animation;
 using Microsoft.UI.Xaml.Shapes;
 using Windows.Foundation;
 using Windows.UI;
+using Path = Microsoft.UI.Xaml.Shapes.Path;
 
 namespace StopMotionStudio.Capture
 {
@@ -226,6 +227,7 @@ namespace StopMotionStudio.Capture
             // Marking the tap handled keeps it from reaching the preview underneath and moving the
             // focus point.
             e.Handled = true;
+            LightButtonTapped?.Invoke(this, EventArgs.Empty);
         }
 
         private static double Clamp(double v, double min, double max) =>

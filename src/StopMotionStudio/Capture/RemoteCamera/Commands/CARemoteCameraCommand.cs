@@ -28,6 +28,11 @@ internal class CARemoteCameraCommand : CACameraCommand
 		mCommand = command;
 	}
 
+	/// <summary>
+	/// A plain command is keyed by its path, so a repeated status request replaces the queued one.
+	/// </summary>
+	public override string CommandKey => mCommand;
+
 	public async override Task<bool> ExecuteAsync()
 	{
 		// Subclasses change only the path and query through EncodeCommand; the host and scheme are
