@@ -4,16 +4,13 @@ namespace StopMotionStudio.Capture
     using System.Collections.Generic;
     using System.Linq;
     using Microsoft.UI.Xaml.Controls;
-    using StopMotionStudio.Capture.Windows;
     using StopMotionStudio.Util;
     using global::Windows.Graphics.Imaging;
 
     using calvirix.stopmotionstudio;
-    using calvirix.stopmotionstudio.core;
     using calvirix.stopmotionstudio.log;
     using calvirix.stopmotionstudio.project;
     using StopMotionStudio.Project;
-    using StopMotionStudio.Settings;
     using calvirix.stopmotionstudio.util;
     /// <summary>
     /// Base camera controller: holds the capture source and the capability lists, and gives neutral

@@ -15,7 +15,6 @@ namespace StopMotionStudio.Capture
     using StopMotionStudio.Util;
     using StopMotionStudio.Project;
     using calvirix.stopmotionstudio.project;
-    using StopMotionStudio.Settings;
 
     // To learn more about WinUI, the WinUI project structure,
     // and more about our project templates, see: http://aka.ms/winui-project-info.

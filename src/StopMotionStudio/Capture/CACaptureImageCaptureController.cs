@@ -13,7 +13,6 @@ using Microsoft.UI.Dispatching;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Media.Imaging;
-using Stop_Motion_Studio.Experimental;
 using StopMotionStudio.Util;
 using Windows.Graphics.Effects;
 using Windows.Graphics.Imaging;

@@ -23,9 +23,7 @@ using Windows.UI.Composition;
 using Microsoft.Graphics.Canvas.Effects;
 using Microsoft.UI.Xaml.Automation;
 using Microsoft.Graphics.DirectX;
-using calvirix.stopmotionstudio.camera;
 using calvirix.stopmotionstudio.project;
-using calvirix.stopmotionstudio.common;
 using StopMotionStudio.Util;
 using StopMotionStudio.Configuration;
 

@@ -3,7 +3,6 @@ using Windows.Graphics.Display;
 using calvirix.stopmotionstudio.util;
 using calvirix.stopmotionstudio;
 using Windows.Media.Capture.Frames;
-using StopMotionStudio.Capture.Native;
 using WinRT;
 using Windows.Storage;
 

@@ -1,4 +1,3 @@
-using Stop_Motion_Studio.Classes.Capture;
 
 namespace Stop_Motion_Studio.Capture
 {

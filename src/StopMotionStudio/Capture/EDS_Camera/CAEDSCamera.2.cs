@@ -2,7 +2,6 @@ using Microsoft.UI.Dispatching;
 using Microsoft.UI.Xaml.Controls;
 using Stop_Motion_Studio;
 using Stop_Motion_Studio.Util;
-using StopMotionStudio.Capture.Plugins_AbstractImplementation;
 using StopMotionStudio.Util;
 using calvirix.stopmotionstudio.log;
 using calvirix.stopmotionstudio.util;

@@ -2,8 +2,6 @@ using Stop_Motion_Studio.Capture.Legacy_Camera;
 using Stop_Motion_Studio.Capture.Local_Camera;
 using calvirix.stopmotionstudio.log;
 using calvirix.stopmotionstudio.util;
-using calvirix.stopmotionstudio.threading;
-using calvirix.stopmotionstudio.interfaces;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using System;

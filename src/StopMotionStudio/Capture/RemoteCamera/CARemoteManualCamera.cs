@@ -1,5 +1,3 @@
-using calvirix.stopmotionstudio.core;
-using calvirix.stopmotionstudio.ui;
 using Microsoft.UI.Xaml.Controls;
 using Stop_Motion_Studio;
 using StopMotionStudio.Util;

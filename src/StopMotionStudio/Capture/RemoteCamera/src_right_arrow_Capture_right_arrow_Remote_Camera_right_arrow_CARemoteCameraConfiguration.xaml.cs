@@ -1,9 +1,6 @@
-using calvirix.stopmotionstudio.platformservices;
-using calvirix.stopmotionstudio.ui;
 using calvirix.stopmotionstudio.util;
 using CommunityToolkit.WinUI;
 using Stop_Motion_Studio.Util;
-using Stop_Motion_Studio.Util.UIHandlers;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using StopMotionStudio.Util;

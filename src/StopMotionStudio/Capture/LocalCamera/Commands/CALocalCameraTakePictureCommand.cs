@@ -2,8 +2,6 @@ using System;
 using System.Text;
 using System.Threading.Tasks;
 using Windows.Foundation;
-using StopMotionStudio.Core.Threading;
-using StopMotionStudio.Core.Capture.LocalCamera.Commands;
 using Windows.Media.Capture;
 using Windows.Graphics.Imaging;
 using Windows.Media.MediaProperties;
