@@ -471,7 +471,7 @@ namespace StopMotionStudio.Capture
             {
                 // A stored mode is kept only if this device offers it; otherwise the first offered
                 // mode is used, and Manual is returned when none is offered.
-                CACameraMode mode = (CACameraMode)CADataManager.IntValueForKey("CameraMode");
+                CACameraMode mode = (CACameraMode)CADataManager.IntValueForKey("CameraMode", 0);
                 if (GetCameraModeValues().Contains(mode))
                 {
                     return mode;

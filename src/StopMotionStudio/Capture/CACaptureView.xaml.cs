@@ -123,13 +123,13 @@ namespace StopMotionStudio.Capture
             }
             var allSources = sources.GetAvailableCaptureSources().ToList();
 
-            var storedID = CADataManager.StringValueForKey(SelectedCaptureSourceKey);
+            var storedID = CADataManager.StringValueForKey(SelectedCaptureSourceKey, null);
             // Only used when no selection is stored under the new key. The old "none_camera" value
             // is not carried over, so the automatic choice below applies instead.
             if (storedID == null)
             {
                 // One-time migration from the old last-used key
-                var legacy = CADataManager.StringValueForKey(LegacyCaptureSourceKey);
+                var legacy = CADataManager.StringValueForKey(LegacyCaptureSourceKey, null);
                 if (legacy != "none_camera")
                 {
                     storedID = legacy;

@@ -801,7 +801,7 @@ namespace StopMotionStudio.Capture.LocalCamera
 
         public override void SetWhiteBalanceMode(CAWhiteBalanceMode mode)
         {
-            if (mode > CAWhiteBalanceMode.Manual) { return; }
+            if (mode > CAWhiteBalanceMode.Custom) { return; }
         }
 
         /// <summary>

@@ -505,7 +505,7 @@ namespace StopMotionStudio.Capture.RemoteCamera {
 
 		public override int GetWhiteBalanceValue() {
 			int closest = 3000;
-			foreach (int gain in GetExposureValues().Keys) {
+			foreach (int gain in GetWhiteBalanceValues().Keys) {
 				if (Math.Abs(mCurrentWhitebalanceGains - gain) < Math.Abs(closest - mCurrentWhitebalanceGains)) {
 					closest = gain;
 				}
