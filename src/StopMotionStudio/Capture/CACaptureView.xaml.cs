@@ -123,13 +123,13 @@ namespace StopMotionStudio.Capture
             }
             var allSources = sources.GetAvailableCaptureSources().ToList();
 
-            var storedID = CADataManager.StringValueForKey(SelectedCaptureSourceKey);
+            var storedID = CADataManager.StringValueForKey(SelectedCaptureSourceKey, null);
             // Only used when no selection is stored under the new key. The old "none_camera" value
             // is not carried over, so the automatic choice below applies instead.
             if (storedID == null)
             {
                 // One-time migration from the old last-used key
-                var legacy = CADataManager.StringValueForKey(LegacyCaptureSourceKey);
+                var legacy = CADataManager.StringValueForKey(LegacyCaptureSourceKey, null);
                 if (legacy != "none_camera")
                 {
                     storedID = legacy;
@@ -206,9 +206,9 @@ namespace StopMotionStudio.Capture
 
             FocusOverlay.ShowFocusAt(point2, captureViewSize);
 
-            // The overlay is shown in every mode, but focus is only driven in SIMPLE mode. Other
+            // The overlay is shown in every mode, but focus is only driven in Auto (smart) mode. Other
             // modes report false.
-            if (mCameraController.CameraMode == CACameraMode.SIMPLE)
+            if (mCameraController.CameraMode == CACameraMode.Auto)
             {
                 var didFocus = mCameraController.FocusAtPoint(point);
                 if (didFocus)
@@ -405,9 +405,9 @@ namespace StopMotionStudio.Capture
 
             if (mCameraController != null && mCameraController.IsReadyToCapture())
             {
-                if (mCameraController.CameraMode == CACameraMode.SIMPLE)
+                if (mCameraController.CameraMode == CACameraMode.Auto)
                 {
-                    // In SIMPLE mode it focuses the centre and meters again, so all settings end
+                    // In Auto (smart) mode it focuses the centre and meters again, so all settings end
                     // up locked about 1000 ms after that. Other modes only lock focus.
                     FocusAtPoint(new calvirix.stopmotionstudio.util.CAPoint(0.5, 0.5));
                     RetriggerMeter();
