@@ -1,5 +1,4 @@
 using calvirix.stopmotionstudio.log;
-using calvirix.stopmotionstudio.util;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
