@@ -316,7 +316,7 @@ namespace StopMotionStudio.FrameEditor
                     }
                 }
 
-                if (clip.Type == CAAudioClip.AudioClipType.FX)
+                if (clip.Type == CAAudioClip.AudioClipType.SoundEffect)
                 {
                     if (clip.Duration > 60000)
                     {
