@@ -428,6 +428,31 @@ namespace StopMotionStudio.Painter
         {
             return false;
         }
+
+        /// <summary>
+        /// Releases the Win2D canvases the layer draws with, so their device resources go with
+        /// the layer once it leaves the view.
+        /// </summary>
+        public void ReleaseCanvases()
+        {
+            ReleaseCanvases(this);
+        }
+
+        private static void ReleaseCanvases(DependencyObject parent)
+        {
+            for (int i = VisualTreeHelper.GetChildrenCount(parent) - 1; i >= 0; i--)
+            {
+                DependencyObject child = VisualTreeHelper.GetChild(parent, i);
+                if (child is Microsoft.Graphics.Canvas.UI.Xaml.CanvasControl canvas)
+                {
+                    canvas.RemoveFromVisualTree();
+                }
+                else
+                {
+                    ReleaseCanvases(child);
+                }
+            }
+        }
     }
 
     /// <summary>

@@ -22,6 +22,7 @@ using calvirix.stopmotionstudio.util;
 using Microsoft.UI.Input;
 using calvirix.stopmotionstudio.log;
 using System.IO;
+using System.Text;
 using static CommunityToolkit.WinUI.Animations.Expressions.ExpressionValues;
 using Windows.Graphics.Imaging;
 using Stop_Motion_Studio.Util;
@@ -193,7 +194,7 @@ namespace StopMotionStudio.Painter
         }
 
 
-        private void HandleShortCutCut()
+        private async void HandleShortCutCut()
         {
             // Cut needs both copy and delete to be possible, so nothing is copied if the selection
             // cannot be removed afterwards.
@@ -203,11 +204,8 @@ namespace StopMotionStudio.Painter
             }
             try
             {
-                // Copy runs as async void and is not awaited, so the delete can start before the
-                // layers are serialized into the clipboard.
-                this.HandleShortCutCopy();
-                // Exceptions thrown inside the async copy after its first await do not reach this
-                // catch.
+                // The layers are serialized into the clipboard before they are deleted.
+                await this.HandleShortCutCopy();
                 this.HandleShortCutDelete();
             } catch (Exception ex)
             {
@@ -228,7 +226,7 @@ namespace StopMotionStudio.Painter
         /// <summary>
         /// Handle shortcut  copy.
         /// </summary>
-        private async void HandleShortCutCopy()
+        private async Task HandleShortCutCopy()
         {
             if (!CanPerformAction("copy"))
             {
@@ -237,28 +235,65 @@ namespace StopMotionStudio.Painter
             try
             {
                 List<CAPainterLayer> selectedLayers = this.GetSelectedLayers();
-                // Not awaited, so a failure while building or setting the clipboard data does not
-                // reach the catch below.
-                CopyLayersIntoPasteboardAsync(selectedLayers);
+                await CopyLayersIntoPasteboardAsync(selectedLayers);
             } catch (Exception ex)
             {
                 CAUtil.ShowErrorMessage(ex, "CAPainterPage", 1295);
             }
         }
 
-        private async void CopyLayersIntoPasteboardAsync(List<CAPainterLayer> selectedLayers)
+        private async Task CopyLayersIntoPasteboardAsync(List<CAPainterLayer> selectedLayers)
         {
-            DataPackage dataPackage = new DataPackage
+            //Write the selected layer to the clipboard.
+
+            // create xml with the selected layers informations
+            List<object> layers = new List<object>();
+
+            foreach (CAPainterLayer layer in selectedLayers)
             {
-                RequestedOperation = DataPackageOperation.Copy
-            };
-            // The selected layers are serialized into a dictionary under a custom format id that
-            // paste and CanPerformAction("paste") look for.
-            Dictionary<string, object> dict = await SaveLayerListToDictonary(selectedLayers);
-            // The same format string must be used wherever the clipboard is read, or pasted data
-            // will not be found.
-            dataPackage.SetData("com.calvirix.layers.data", dict);
-            Clipboard.DangerousSetContent(dataPackage);
+                // Layers that refuse copying are left out; if none remain, an empty "layer" list
+                // is still written.
+                if (layer.CanCopy() != true) continue;
+                Dictionary<string, object> encodedLayer = await layer.Encode(true);
+                layers.Add(encodedLayer);
+            }
+            string xml = CAFileManager.GetXMLFromDictionary(
+                new Dictionary<string, object>() {
+                    { "layer", layers}
+                }
+            );
+
+            // clipboard data in a xml string (utf8)
+            byte[] xmlData = Encoding.UTF8.GetBytes(xml);
+            // The stream is handed to the clipboard package, so it is not disposed here.
+            IRandomAccessStream stream = new InMemoryRandomAccessStream();
+            
+            // StoreAsync must finish before the writer is disposed, or the bytes may never reach
+            // the stream.
+            using (DataWriter writer = new DataWriter(stream.GetOutputStreamAt(0)))
+            {
+                writer.WriteBytes(xmlData);
+                await writer.StoreAsync();
+            }
+
+            // create new datapackage with the data
+            DataPackage dataPackage = new DataPackage();
+            // Copy is the operation offered to paste targets.
+            dataPackage.RequestedOperation = DataPackageOperation.Copy;  // this will enable copy
+            // This is the same format id that AddLayerFromPasteboardBeforeLayerAsync checks for.
+            dataPackage.SetData("com.calvirix.layers.data", stream);
+
+            // write datapackage to the clipboard of the os
+            try
+            {
+                // Clipboard failures are reported to the user here instead of being thrown to the
+                // caller.
+                await CAUtil.SetClipboardContentAsync(dataPackage);
+            }
+            catch (Exception e)
+            {
+                CAUtil.ShowErrorMessage(e, "CAProjectPainter", 1709);
+            }
         }
 
         /// <summary>
@@ -281,65 +316,90 @@ namespace StopMotionStudio.Painter
             }
         }
 
-        private async Task AddLayerFromPasteboardBeforeLayerAsync(CAPainterLayer? beforelayer)
+        /// <summary>
+        /// Add a layer with the clipboard content before a layer.
+        /// Does nothing if the clipboard contains no layer.
+        /// </summary>
+        /// <param name="beforelayer">Inster position.</param>
+        private async Task AddLayerFromPasteboardBeforeLayerAsync(CAPainterLayer beforelayer)
         {
-            DataPackageView pasteBoardData = Clipboard.GetContent();
-            // Clipboards holding no layer data are ignored without error, so pasting does nothing
-            // for other content.
-            if (pasteBoardData.Contains("com.calvirix.layers.data"))
+            // check if pasteboard has a valid data
+            DataPackageView contnet = Clipboard.GetContent();
+            // The clipboard format id must match the one written in CopyLayersIntoPasteboardAsync,
+            // or pasting finds nothing.
+            if (!contnet.Contains("com.calvirix.layers.data"))
             {
-                var dic = await pasteBoardData.GetDataAsync("com.calvirix.layers.data") as Dictionary<string, object>;
-                // Loading the dictionary is expected to add the pasted layers to mLayers before
-                // the loop below runs.
-                await this.LoadLayerListFromDictonary(dic);
-                // A null target falls back to the first list item, which throws if the list is
-                // empty.
-                if (beforelayer == null)
-                {
-                    beforelayer = this.mLayers[0].Layer;
-                }
-                // The loop walks every item in mLayers, not only the ones just pasted, and inserts
-                // each before the previous one.
-                foreach (CAPainterLayerItem item in this.mLayers)
-                {
-                    CAPainterLayer layer = item.Layer;
-                    //need to ckeck all painter layer types not only drawing layers
-                    switch (layer)
-                    {
-                        case CAPainterDrawLayer drawLayer:
-                            drawLayer.SetBrush(this.ActiveTool);
-                            break;
-                        case CAPainterImageLayer imageLayer:
-                            imageLayer.SetBrush(this.ActiveTool);
-                            break;
-                        case CAPainterTextLayer textLayer:
-                            textLayer.SetBrush(this.ActiveTool);
-                            break;
-                        case CAPainterMatteLayer matteLayer:
-                            matteLayer.SetBrush(this.ActiveTool);
-                            break;
-                        case CAPainterMaskLayer maskLayer:
-                            maskLayer.SetBrush(this.ActiveTool);
-                            break;
-                        case CAPainterGridLayer gridLayer:
-                            gridLayer.SetBrush(this.ActiveTool);
-                            break;
-                    }
-                    // Each layer is inserted before the one handled before it, and the next layer
-                    // is placed relative to this one, so the chain keeps its order.
-                    this.InsertLayerBefore(layer, beforelayer);
-                    // The current layer becomes the next insertion target, keeping the chain
-                    // continuous.
-                    beforelayer = layer;
-                }
+                DLog.Debug("No valid pasteboard data.");
+                return;
+            }
+            // get pasteboard data
+            object data = await contnet.GetDataAsync("com.calvirix.layers.data");
+            // Only a stream payload is read; any other object type under this format is ignored.
+            IRandomAccessStream stream = data as IRandomAccessStream;
+            if (stream == null)
+            {
+                DLog.Debug("Clipboard data is not in expected stream format.");
+                return;
+            }
+            
+            // get xml from pasteboard
+            string xml;
+            // Reading starts at position 0 regardless of the stream's current position, and the
+            // whole stream is loaded at once.
+            using (DataReader reader = new DataReader(stream.GetInputStreamAt(0)))
+            {
+                // The cast to UInt32 limits one read to 4 GiB; the buffer is sized from the same
+                // Size value.
+                await reader.LoadAsync((UInt32)stream.Size);
+                byte[] buffer = new byte[stream.Size];
+                reader.ReadBytes(buffer);
+                xml = Encoding.UTF8.GetString(buffer);
+            }
 
-                // The first list item becomes active, and the resize frame is shown for it.
-                this.SetActiveLayer(this.mLayers[0].Layer);
-                this.ShowResizeRect();
-                // Layers are saved right after pasting, so the change is kept on disk even if the
-                // page is not saved again.
-                this.WriteLayersToDisk();
-                this.UpdateGUI();
+            // get dicitionary with infomations
+            Dictionary<string, object> info = CAFileManager.GetDictonaryFromXML(xml);
+            // A null dictionary means the XML could not be parsed, so nothing is pasted.
+            if (info == null)
+            {
+                DLog.Debug("Failed to deserialize clipboard XML data.");
+                return;
+            }
+
+            // get layer informations from clipborad
+            object[] layerInfos = (object[])info["layer"];
+
+            // add layer from clipboard
+            List<object> layerMutable = new List<object>(layerInfos);
+            for (int i = 0; i < layerMutable.Count; i++)
+            {
+                // load or create layers
+                Dictionary<string, object> dLayer = layerMutable[i] as Dictionary<string, object>;
+                // An Erase entry is loaded into the active layer instead of creating a new one,
+                // and the return ends the paste, so entries after it are skipped.
+                CAPainterLayer.CAPainterLayerType layertype = (CAPainterLayer.CAPainterLayerType)dLayer["layer-type"];
+
+                // load current layer
+                if (layertype == CAPainterLayer.CAPainterLayerType.Erase)
+                {
+                    await GetActiveLayer().Load(dLayer);
+                    return;
+                }
+                else
+                {
+                    // create new layer and insert in canvas
+                    CAPainterLayer layer = CreateLayerWithType(layertype);
+                    // Types that CreateLayerWithType cannot build are skipped and the remaining
+                    // entries still paste.
+                    if (layer == null) continue;
+                    await layer.Load(dLayer);
+                    // The index is looked up on every pass, so each pasted layer goes right after
+                    // beforelayer. With clipboard layers A then B, the result reads beforelayer,
+                    // B, A. If beforelayer is not in the list, IndexOf gives -1 and the insert
+                    // index becomes 0.
+                    int index = GetLayers().IndexOf(beforelayer);
+                    index++;
+                    AddLayer(layer, index);
+                }
             }
         }
 
@@ -356,7 +416,7 @@ namespace StopMotionStudio.Painter
         /// <summary>
         /// Duplicate
         /// </summary>
-        private void HandleShortDuplictae()
+        private async void HandleShortDuplictae()
         {
             if (!CanPerformAction("duplicate"))
             {
@@ -364,9 +424,8 @@ namespace StopMotionStudio.Painter
             }
             try
             {
-                // Copy and paste are both async void and not awaited, so the paste may read the
-                // clipboard before the copy has written it and paste the earlier content.
-                this.HandleShortCutCopy();
+                // The copy is written to the clipboard before the paste reads it.
+                await this.HandleShortCutCopy();
                 this.HandleShortCutPaste();
             } catch (Exception ex)
             {

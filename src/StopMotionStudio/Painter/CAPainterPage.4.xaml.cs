@@ -2,6 +2,7 @@ using calvirix.stopmotion.frameeditor;
 using calvirix.stopmotionstudio.log;
 using calvirix.stopmotionstudio.project;
 using calvirix.stopmotionstudio.util;
+using Microsoft.Graphics.Canvas;
 using Microsoft.UI.Dispatching;
 using Microsoft.UI.Input;
 using Microsoft.UI.Xaml;
@@ -20,6 +21,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Numerics;
 using System.Threading.Tasks;
 using Windows.Graphics.Imaging;
 
@@ -231,7 +233,7 @@ namespace StopMotionStudio.Painter
             {
                 case 2:
                     // All layers
-                    CopyLayersIntoPasteboardAsync(GetLayers());
+                    await CopyLayersIntoPasteboardAsync(GetLayers());
                     isAutoCopyLayersInPasteboard = true;
                     break;
                 case 3:
@@ -245,7 +247,7 @@ namespace StopMotionStudio.Painter
                         }
                     }
 
-                    CopyLayersIntoPasteboardAsync(visibleLayers);
+                    await CopyLayersIntoPasteboardAsync(visibleLayers);
                     isAutoCopyLayersInPasteboard = true;
                     break;
                 case 4:
@@ -253,7 +255,7 @@ namespace StopMotionStudio.Painter
                     CAPainterLayer selectedLayer = GetActiveLayer();
                     if (selectedLayer != null)
                     {
-                        CopyLayersIntoPasteboardAsync(new List<CAPainterLayer> { selectedLayer });
+                        await CopyLayersIntoPasteboardAsync(new List<CAPainterLayer> { selectedLayer });
                     }
                     // The flag is set even when there is no active layer, so the next frame still
                     // runs its paste step.
@@ -602,7 +604,7 @@ namespace StopMotionStudio.Painter
         {
             var layer = GetActiveLayer();
             // Convert that layer to an image and add a draw layer to this frame. The image layer is in the same possition the draw layer
-            var bitmap = await ExportCanvas(new List<CAPainterLayer> { layer }, (int)layer.Width, (int)layer.Height);
+            var bitmap = await RasterizeLayersAsync((int)layer.Width, (int)layer.Height, new List<CAPainterLayer> { layer });
             int indexOfLayerToRasterize = GetLayers().IndexOf(layer);
             CAPainterDrawLayer createdDrawLayer = (CAPainterDrawLayer)CreateLayerWithType(CAPainterLayer.CAPainterLayerType.Drawing);
             createdDrawLayer.SetMaskingImage(bitmap);
@@ -626,8 +628,56 @@ namespace StopMotionStudio.Painter
         protected async Task<SoftwareBitmap> GetImageAsync()
         {
             // The whole canvas size is used, with all layers in their current order.
-            var resultImage = await ExportCanvas(GetLayers(), (int)mCanvasSize.Width, (int)mCanvasSize.Height);
+            var resultImage = await RasterizeLayersAsync((int)mCanvasSize.Width, (int)mCanvasSize.Height, GetLayers());
             return resultImage;
+        }
+
+        /// <summary>
+        /// Rasterize the given layers. Will rasterize the layers in the given order in a image
+        /// with the given size. Will use the opacity value of the layer.
+        /// 
+        /// Do not modify this image after rasterization.
+        /// </summary>
+        /// <param name="width">Width of the image.</param>
+        /// <param name="height">Height of the image.</param>
+        /// <param name="layers">List of laters.</param>
+        /// <returns>Rasterisize image.</returns>
+        async Task<Windows.Graphics.Imaging.SoftwareBitmap> RasterizeLayersAsync(int width, int height, List<CAPainterLayer> layers)
+        {
+            // The shared device is used so that the layer render targets come from the same device
+            // as this target.
+            CanvasDevice device = CanvasDevice.GetSharedDevice();
+            using CanvasRenderTarget rasterizedImage = new CanvasRenderTarget(device, width, height, 96);
+            using (CanvasDrawingSession session = rasterizedImage.CreateDrawingSession())
+            {
+                // Clearing to transparent leaves areas no layer covers empty in the result.
+                session.Clear(Microsoft.UI.Colors.Transparent);
+                // draw all layers in the session ob the bitmap
+                foreach (CAPainterLayer layer in layers)
+                {
+                    // Only Collapsed layers are skipped. List order is draw order, so later layers
+                    // paint over earlier ones.
+                    if (layer.Visibility == Visibility.Collapsed) continue;
+                    CanvasRenderTarget img = await layer.Rasterize();
+                    if (img == null) continue;
+
+                    // Draw the layer at the correct position on the bitmap
+                    Matrix3x2 transform = layer.GetLayerTransformMatrix(width, height);
+                    // Each layer's own matrix places it on the canvas; resetting to identity
+                    // afterward keeps one layer's transform from leaking into the next.
+                    session.Transform = transform;
+                    session.DrawImage(img);
+                    session.Transform = Matrix3x2.Identity;
+                }
+            }
+
+            // copy the image to a SoftwareBitmap
+            Windows.Graphics.Imaging.SoftwareBitmap softwareBitmap = await Windows.Graphics.Imaging.SoftwareBitmap.CreateCopyFromSurfaceAsync(
+                rasterizedImage,
+                Windows.Graphics.Imaging.BitmapAlphaMode.Premultiplied
+            );
+
+            return softwareBitmap;
         }
 
         private void UpdateOverlayCursor(CATool.CAToolType tool)

@@ -70,6 +70,9 @@ public partial class CAPainterPage : Page
         // A handler to the did close function
         public Action DidCloseHandler;
 
+        // File in the project folder that holds the animation guides
+        public const string GUIDES_DP3_FILE_NAME = "guides.dp3";
+
         public CAPainterPage() {
             this.InitializeComponent();
         }
@@ -79,22 +82,49 @@ public partial class CAPainterPage : Page
         }
 
         /// <summary>
-        /// The open arguments are optional. If the parameter is not a CAPainterPageOpenArgs, the
-        /// fields stay unset, and ViewDidLoad reads mProject.Name without checking it.
+        /// Open the painter with a project and the mode. Additional parameters 
         /// </summary>
-        protected override async void OnNavigatedTo(NavigationEventArgs e) {
+        /// <param name="e">Navigation arguments with the parameter dictionary</param>
+         async protected override void OnNavigatedTo(NavigationEventArgs e)
+        {
+            // The navigation parameter is expected to be a dictionary with "project" and "mode";
+            // if either is missing, the lookup throws.
             base.OnNavigatedTo(e);
+            DLog.Debug("Painter opened. Get parameter");
 
-            if (e.Parameter is CAPainterPageOpenArgs args) {
-                mMode = args.Mode;
-                mProject = args.Project;
-                mFrame = args.Frame;
-                mCaptureView = args.CaptureView;
+            // get project
+            Dictionary<string, object> info = e.Parameter as Dictionary<string, object>;
+            this.mProject = info["project"] as CAProject;
+
+            // get view controller mode
+            this.mMode = (CAPainterViewControllerMode)info["mode"];
+
+            // get frame if available
+            if (info.ContainsKey("frame"))
+            {
+                this.mFrame = info["frame"] as CAFrame;
+           }
+
+            // get the canvas size
+            if (info.ContainsKey("size"))
+            {
+                // If "size" is absent, mCanvasSize keeps its earlier value.
+                this.mCanvasSize = info["size"] as CASize;
             }
 
-            // ViewDidLoad is async void and is not awaited, so navigation completes before the
-            // frame has finished loading.
-            ViewDidLoad();
+            // wait for page loaded
+#pragma warning disable VSTHRD101 // Avoid unsupported async delegates
+            void handler(object sender, RoutedEventArgs e)
+            {
+                // ViewDidLoad is async void, so the handler returns before page loading is done.
+                ViewDidLoad();
+                // remove handler to prevent mutliple calls
+                this.Loaded -= handler;
+            }
+            // The handler removes itself after the first Loaded event, so repeated Loaded events
+            // do not run setup again.
+            this.Loaded += handler;
+#pragma warning restore VSTHRD101 
         }
 
         

@@ -23,7 +23,11 @@ namespace StopMotionStudio.Painter
     {
         Paint,
         Mask,
-        AnimationGuide
+        AnimationGuide,
+        // Paint mode draws an animation sequence: its layers are kept per frame and can be
+        // copied on to the next frame.
+        Draw = Paint,
+        AnimationSequence = Paint
     }
 
     /// <summary>
