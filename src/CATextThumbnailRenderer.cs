@@ -1,4 +1,3 @@
-using PdfSharp.Filters;
 using System;
 using System.Runtime.InteropServices.WindowsRuntime;
 using System.Threading.Tasks;

@@ -15,7 +15,6 @@ using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Stop_Motion_Studio.Configuration;
 using Stop_Motion_Studio.Util;
-using StopMotionStudio.Onboarding;
 using Microsoft.UI;
 
 class CAColorPaletteSelectionView : CASelectionViewControl, ICAConfigurationCancelable

@@ -1,4 +1,3 @@
-using CommunityToolkit.WinUI.Media;
 using StopMotionStudio.Configuration;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;

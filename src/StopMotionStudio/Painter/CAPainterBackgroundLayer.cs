@@ -1,4 +1,3 @@
-using CommunityToolkit.WinUI.Media;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

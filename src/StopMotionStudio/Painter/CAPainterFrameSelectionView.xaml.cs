@@ -1,5 +1,3 @@
-using Stop_Motion_Studio.Configuration.Component;
-using Stop_Motion_Studio.FrameEditor.PainterContent;
 using Stop_Motion_Studio.Util;
 using StopMotionStudio.Configuration;
 using Stop_Motion_Studio.Configuration;

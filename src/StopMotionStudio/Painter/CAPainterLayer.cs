@@ -1,5 +1,4 @@
 using calvirix.stopmotionstudio.util;
-using CommunityToolkit.WinUI;
 using Microsoft.Graphics.Canvas;
 using Microsoft.UI;
 using Microsoft.UI.Xaml;

@@ -1,13 +1,10 @@
-using calvirix.stopmotionstudio.data;
 using calvirix.stopmotionstudio.util;
-using CommunityToolkit.WinUI;
 using Microsoft.Graphics.Canvas;
 using Microsoft.Graphics.Canvas.Effects;
 using Microsoft.UI;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Media;
 using Stop_Motion_Studio.Util;
-using StopMotionStudio.Frame;
 using StopMotionStudio.Util;
 using System.Numerics;
 using System.Runtime.CompilerServices;

@@ -1,4 +1,3 @@
-using CommunityToolkit.WinUI.Controls;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -16,19 +15,16 @@ using Windows.UI;
 using Windows.Foundation;
 using Windows.Storage.Streams;
 using Windows.ApplicationModel.DataTransfer;
-using CommunityToolkit.WinUI.Extensions;
 using System.Collections.Specialized;
 using calvirix.stopmotionstudio.util;
 using Microsoft.UI.Input;
 using calvirix.stopmotionstudio.log;
 using System.IO;
 using System.Text;
-using static CommunityToolkit.WinUI.Animations.Expressions.ExpressionValues;
 using Windows.Graphics.Imaging;
 using Stop_Motion_Studio.Util;
 using StopMotionStudio.Util;
 using Microsoft.Win32;
-using CommunityToolkit.WinUI.Animations;
 
 namespace StopMotionStudio.Painter
 {
@@ -857,7 +853,7 @@ namespace StopMotionStudio.Painter
             }
             this.ResizeView.Visibility = Visibility.Visible;
             // The frame is placed using the current zoom, so it lines up with the scaled layer.
-            this.ResizeView.ResizeLayer(layer: this.GetActiveLayer(), scale: this.ViewZoom.Scale.X, scrolViewContent: this.ScrollViewContent);
+            this.ResizeView.ResizeLayer(layer: this.GetActiveLayer(), zoomScale: this.ViewZoom.Scale.X, scrollView: this.ScrollViewContent);
         }
 
         private void HideResizeRect()

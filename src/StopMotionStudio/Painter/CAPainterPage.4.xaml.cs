@@ -47,6 +47,7 @@ namespace StopMotionStudio.Painter
 
             mFrame = frame;
             await LoadFrameIntoPainterAsync(mFrame);
+            RegisterObservers();
 
             // The modal block is lifted before the pasteboard step, so any merge dialog shown
             // below is not covered by it.
@@ -324,11 +325,11 @@ namespace StopMotionStudio.Painter
             ViewDraw.Children.Add(framePreviewView);
             framePreviewView.PrepareForProject(mProject);
             CAPainterFrameSettingsView framSettingsView = new CAPainterFrameSettingsView(mProject, mFrame, CALocalize.Localize("Select Masking Frame"), "\uE3BF", framePreviewView);
-            CANavigationView configurationViewControl = framSettingsView.ConfigurationForLayer();
+            CAConfigurationViewControl configurationViewControl = framSettingsView.ConfigurationForLayer();
             ShowConfigurationView(configurationViewControl);
             configurationViewControl.Closed += (_, __) =>
             {
-                ViewDraw.Children.Remove(framePreviewView);
+                OnFrameSettingsClosed(framePreviewView, framSettingsView, configurationViewControl);
             };
         }
         #endregion
@@ -352,7 +353,7 @@ namespace StopMotionStudio.Painter
                 // Load the fill guides
                 container = CAFileManager.GetDictonaryFromFile(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Assets", "raw", "guides.dp3"));
             }
-            await Load(container);
+            await Load(container, null, null);
         }
 
         private void AddLayerButton_Click(object sender, RoutedEventArgs e)
@@ -505,7 +506,7 @@ namespace StopMotionStudio.Painter
 
             CAPainterImageLayer imageLayer = (CAPainterImageLayer)CreateLayerWithType(layerType);
             AddLayer(imageLayer);
-            imageLayer.Name = name;
+            imageLayer.LayerName = name ?? "";
             imageLayer.SetImage(bitmap);
             imageLayer.SetImageSize(size);
         }
@@ -543,7 +544,7 @@ namespace StopMotionStudio.Painter
                 string name = (string)item.Label;
                 Stop_Motion_Studio.Painter.Animation_Guides.CAPainterGuideMediaVideoLayer videoLayer = (Stop_Motion_Studio.Painter.Animation_Guides.CAPainterGuideMediaVideoLayer)CreateLayerWithType(CAPainterLayer.CAPainterLayerType.GuideMediaVideo);
                 AddLayer(videoLayer);
-                videoLayer.Name = name;
+                videoLayer.LayerName = name;
                 videoLayer.SetVideoFileName(System.IO.Path.GetFileName(filePath));
                 videoLayer.LoadMedia(mProject);
             };

@@ -168,6 +168,7 @@ public partial class CAPainterPage : Page
 
             // Update layer list when changed
             mLayers.CollectionChanged += Layers_CollectionChanged;
+            ApplyLayoutBindings(GridViewLayers, SelectButton, RevealButton, ConcealButton, BrushButton, EraseButton, FillButton, PanButton, ZoomButton);
 
             // Setup onionskin
             DLog.Debug("Setup onionskin");
@@ -270,10 +271,7 @@ public partial class CAPainterPage : Page
                     break;
             }
 
-            CANotificationManager.RegisterObserver(this, "CAUndoManagerWillCloseUndoGroupNotification", NotificationUndoChanged);
-            CANotificationManager.RegisterObserver(this, "CAUndoManagerDidUndoChangeNotification", NotificationUndoChanged);
-            CANotificationManager.RegisterObserver(this, "CAUndoManagerDidRedoChangeNotification", NotificationUndoChanged);
-            CANotificationManager.RegisterObserver(this, "CAPainterDidStartTextEditingNotification", NotificationPainterLayerDidStartTextEdit);
+            RegisterObservers();
 
 
             // Clear history from an older load
@@ -334,6 +332,14 @@ public partial class CAPainterPage : Page
         }
 
                 
+
+        // CloseAsync removes these observers, so they are registered again for every loaded frame.
+        private void RegisterObservers() {
+            CANotificationManager.RegisterObserver(this, "CAUndoManagerWillCloseUndoGroupNotification", NotificationUndoChanged);
+            CANotificationManager.RegisterObserver(this, "CAUndoManagerDidUndoChangeNotification", NotificationUndoChanged);
+            CANotificationManager.RegisterObserver(this, "CAUndoManagerDidRedoChangeNotification", NotificationUndoChanged);
+            CANotificationManager.RegisterObserver(this, "CAPainterDidStartTextEditingNotification", NotificationPainterLayerDidStartTextEdit);
+        }
 
         void NotificationUndoChanged(object sender,Dictionary<string,object> userData) {
             UpdateUndoRedo();

@@ -11,7 +11,6 @@ using Windows.Foundation;
 using calvirix.stopmotionstudio.project;
 using calvirix.stopmotionstudio.util;
 using Microsoft.Graphics.Canvas.Text;
-using calvirix.stopmotionstudio.core;
 using Microsoft.UI;
 using Windows.UI;
 using Windows.Graphics.Capture;
@@ -21,7 +20,6 @@ using Stop_Motion_Studio.Util;
 using System.Linq.Expressions;
 using System.Reflection.Metadata;
 using Microsoft.UI.Xaml.Data;
-using calvirix.stopmotionstudio.localize;
 using System.Reflection.PortableExecutable;
 
 namespace StopMotionStudio.Painter

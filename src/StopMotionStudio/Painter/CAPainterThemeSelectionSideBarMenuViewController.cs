@@ -1,5 +1,3 @@
-using CommunityToolkit.WinUI.Controls;
-using CommunityToolkit.WinUI.Converters;
 using Microsoft.UI;
 using Microsoft.UI.Dispatching;
 using Microsoft.UI.Xaml.Controls;

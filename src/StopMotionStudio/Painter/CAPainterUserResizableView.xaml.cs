@@ -1,4 +1,3 @@
-using CoreGraphics;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Stop_Motion_Studio.Util;

@@ -1,5 +1,4 @@
 using calvirix.stopmotionstudio.log;
-using StopMotionStudio.Component;
 using Microsoft.UI.Input;
 using Windows.UI.Core;
 using Windows.Storage.Streams;
@@ -12,10 +11,8 @@ using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Media.Imaging;
 using Windows.Foundation;
 using Windows.Storage;
-using StopMotionStudio.Painter.Commands;
 using WinUI = Microsoft.UI;
 using Canvas = Microsoft.Graphics.Canvas;
-using SmsImage = calvirix.stopmotionstudio.model.image;
 
 namespace StopMotionStudio.Painter
 {

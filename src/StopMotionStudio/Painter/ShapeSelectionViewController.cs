@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Windows.Foundation;
-using calvirix.stopmotionstudio.io;
 using calvirix.stopmotionstudio.util;
 using System.Diagnostics.Contracts;
 

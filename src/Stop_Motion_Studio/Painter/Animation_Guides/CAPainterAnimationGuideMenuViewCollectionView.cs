@@ -27,7 +27,6 @@ using Microsoft.UI.Composition;
 using System.Numerics;
 
 using StopMotionStudio;
-using StopMotionStudio.Timeline;
 using StopMotionStudio.Util;
 using StopMotionStudio.UI;
 using StopMotionStudio.Painter;
@@ -35,11 +34,9 @@ using StopMotionStudio.Capture;
 using StopMotionStudio.Configuration;
 
 using calvirix;
-using calvirix.core;
 using calvirix.stopmotionstudio.util;
 
 using Stop_Motion_Studio.Util;
-using Stop_Motion_Studio.Painter.Layer;
 
 namespace Stop_Motion_Studio.Painter.Animation_Guides {
     /// <summary>

@@ -15,7 +15,6 @@ using Microsoft.Graphics.Canvas;
 using Microsoft.Graphics.Canvas.Text;
 using Microsoft.Graphics.Canvas.UI.Xaml;
 
-using calvirix.core;
 using calvirix.stopmotionstudio.util;
 
 using StopMotionStudio.Painter;

@@ -2,7 +2,6 @@ using System;
 
 using Microsoft.UI.Xaml;
 
-using calvirix.core;
 using calvirix.stopmotionstudio.util;
 
 using StopMotionStudio.Painter;

@@ -7,7 +7,6 @@ using StopMotionStudio.Configuration;
 using StopMotionStudio.Util;
 using StopMotionStudio.UI;
 
-using Stop_Motion_Studio.Painter.Layer;
 using Windows.UI;
 
 namespace Stop_Motion_Studio.Painter.Animation_Guides {

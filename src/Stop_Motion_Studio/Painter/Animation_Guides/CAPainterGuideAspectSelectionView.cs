@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using StopMotionStudio.Configuration;
 using StopMotionStudio.Util;
 using Stop_Motion_Studio.Util;
-using Stop_Motion_Studio.Painter.Layer;
 
 namespace Stop_Motion_Studio.Painter.Animation_Guides {
     /// <summary>

@@ -1,6 +1,5 @@
 using Stop_Motion_Studio.Util;
 using StopMotionStudio.Configuration;
-using StopMotionStudio.Core.IO;
 using StopMotionStudio.Painter;
 using StopMotionStudio.Util;
 using System.Collections.Generic;

@@ -5,7 +5,6 @@ using Newtonsoft.Json.Converters;
 using StopMotionStudio.Configuration;
 using StopMotionStudio.Painter;
 using StopMotionStudio.Util;
-using Stop_Motion_Studio.Painter.LUTS.Selection;
 using Stop_Motion_Studio.Util;
 using System.Collections.Generic;
 using Windows.Foundation;
