@@ -93,7 +93,7 @@ namespace StopMotionStudio.Painter
                 // The filter works on a copy, so mBitmap stays unfiltered and switching filters
                 // always starts from the source.
                 useSoftwareBitmap = SoftwareBitmap.Copy(this.mBitmap);
-                CAFilter.IFilter filter = CAFilterFactory.GetFilter(mFilterName);
+                StopMotionStudio.Filter.CABitmapFilter filter = CAFilterFactory.GetFilter(mFilterName);
                 // An unknown filter name leaves the copy as is.
                 if (filter != null)
                 {

@@ -37,6 +37,7 @@ using calvirix;
 using calvirix.stopmotionstudio.util;
 
 using Stop_Motion_Studio.Util;
+using Stop_Motion_Studio.UI;
 
 namespace Stop_Motion_Studio.Painter.Animation_Guides {
     /// <summary>

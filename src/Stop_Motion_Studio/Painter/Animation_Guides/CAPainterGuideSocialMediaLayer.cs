@@ -7,6 +7,7 @@ using Microsoft.UI.Xaml.Input;
 using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Media.Imaging;
 using Newtonsoft.Json.Serialization;
+using calvirix.stopmotionstudio.util;
 using Stop_Motion_Studio.Util;
 using StopMotionStudio.Configuration;
 using StopMotionStudio.Painter;
