@@ -163,13 +163,14 @@ namespace Stop_Motion_Studio.Painter.Animation_Guides
                 ttf.X = spacing + (i * spacing);
                 ttf.Y = midY; // Start in the vertical middle
 
-                // Handles made here raise no PositionEnded handler, unlike those from
-                // RebuildHandlesFromPositions, so finishing a drag does not call
-                // OnPropertyChanged.
                 handle.PositionChanged += (s, e) =>
                 {
                     UpdateDataPoints();
                     _drawingCanvas.Invalidate(); // This triggers the re-draw of the curve
+                };
+                handle.PositionEnded += (s, e) =>
+                {
+                    OnPropertyChanged();
                 };
 
                 _handles.Add(handle);
