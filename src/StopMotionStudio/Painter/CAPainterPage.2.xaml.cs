@@ -27,7 +27,6 @@ using Windows.Graphics.Printing.OptionDetails;
 using System.Numerics;
 using Microsoft.UI.Xaml.Navigation;
 using Windows.UI;
-using CommunityToolkit.WinUI;
 using Stop_Motion_Studio.Painter;
 using static Stop_Motion_Studio.Painter.CAPainterMediaImageLayer;
 using Stop_Motion_Studio.Painter.Animation_Guides;
@@ -459,6 +458,7 @@ namespace StopMotionStudio.Painter
                     CAPainterMaskSettingsView maskSettings = new CAPainterMaskSettingsView();
                     maskSettings.SetDrawLayer((CAPainterEraseLayer)layer);
                     maskSettings.SetBrush(this.ActiveTool);
+                    maskSettings.SetBrushPreview(this.BrushPreviewView);
                     configurationViewControl = maskSettings.ConfigurationForLayer();
                     break;
                 case CAPainterLayer.CAPainterLayerType.Shape:
