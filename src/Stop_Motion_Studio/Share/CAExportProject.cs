@@ -21,7 +21,7 @@ internal class CAExportProject : CAExport
             var folder = await GetCleanRenderCacheFolderAsync();
 
             var tmpFile = await folder.CreateFileAsync(file, Windows.Storage.CreationCollisionOption.ReplaceExisting);
-            await CAFileManager.ZipFileAsync(mProject.projectPath, tmpFile.Path, ct);
+            await CAFileManager.ZipFileAsync(mProject.projectPath, tmpFile.Path, this, ct);
             return tmpFile.Path;
         }
         catch (OperationCanceledException)

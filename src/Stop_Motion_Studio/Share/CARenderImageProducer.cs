@@ -229,7 +229,7 @@ internal sealed class CARenderImageProducer
     private async Task<StorageFile> SaveSoftwareBitmapToFile(SoftwareBitmap bitmap, int index, CASize size)
     {
         var outputFilePath = Path.Combine(rendercache.Path, $"frame-{index:D5}.png");
-        await CAFileManager.SaveSoftwareBitmapToFileAsync(bitmap, outputFilePath, CACaptureImageFormatDefinition.CACaptureImageFormat.PNG, size: size);
+        await CAFileManager.SaveSoftwareBitmapToFileAsync(bitmap, outputFilePath, CACaptureImageFormatDefinition.CACaptureImageFormat.PNG, 1d, size: size);
         return await StorageFile.GetFileFromPathAsync(outputFilePath);
     }
 }

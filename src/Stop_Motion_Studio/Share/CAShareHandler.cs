@@ -18,7 +18,6 @@ using StopMotionStudio.MoviePlayer;
 using StopMotionStudio.Util;
 using Window = Microsoft.UI.Xaml.Window;
 using System.Collections.Generic;
-using UWPToWinAppSDKUpgradeHelpers;
 using Stop_Motion_Studio.UI;
 using StopMotionStudio.Configuration;
 
@@ -383,7 +382,7 @@ namespace Stop_Motion_Studio.Share
                     });
                     break;
                 case SaveOrShare.Share:
-                    DataTransferManager.As<IDataTransferManagerInterop>().ShowShareUIForWindow(App.WindowHandle);
+                    DataTransferManagerInterop.ShowShareUIForWindow(App.WindowHandle);
                     break;
                 // `page` is only supplied by Play, so this branch relies on that caller passing a
                 // non-null page.
