@@ -1,5 +1,4 @@
 using calvirix.stopmotionstudio.log;
-using StopMotionStudio.Component;
 using Microsoft.UI.Input;
 using Windows.UI.Core;
 using Windows.Storage.Streams;
@@ -12,10 +11,8 @@ using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Media.Imaging;
 using Windows.Foundation;
 using Windows.Storage;
-using StopMotionStudio.Painter.Commands;
 using WinUI = Microsoft.UI;
 using Canvas = Microsoft.Graphics.Canvas;
-using SmsImage = calvirix.stopmotionstudio.model.image;
 
 namespace StopMotionStudio.Painter
 {
@@ -23,7 +20,11 @@ namespace StopMotionStudio.Painter
     {
         Paint,
         Mask,
-        AnimationGuide
+        AnimationGuide,
+        // Paint mode draws an animation sequence: its layers are kept per frame and can be
+        // copied on to the next frame.
+        Draw = Paint,
+        AnimationSequence = Paint
     }
 
     /// <summary>

@@ -4,15 +4,11 @@ using calvirix.stopmotionstudio.util;
 using Microsoft.UI.Dispatching;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
-using Stop_Motion_Studio.Database;
 using Stop_Motion_Studio.ProjectExplorer;
 using Stop_Motion_Studio.UI;
 using Stop_Motion_Studio.Util;
-using StopMotionStudio.Database;
 using StopMotionStudio.FrameEditor;
 using StopMotionStudio.Util;
-using StopMotionStudio.UI.Abstractions;
-using StopMotionStudio.UI.Services;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -24,14 +20,8 @@ using Windows.Storage.Pickers;
 using Windows.UI.ViewManagement;
 using Windows.UI.Popups;
 
-using static calvirix.stopmotionstudio.frameeditor.CAImageImporterDialog;
-using static StopMotionStudio.FrameEditor.CAFrameEditorDeleteDialog;
-using static StopMotionStudio.ProjectExplorer.CAProjectsGridViewController;
-using static StopMotionStudio.UI.CAUISettingsPopup;
-using static StopMotionStudio.Util.CACameraManager;
 using calvirix.stopmotionstudio.log;
 using StopMotionStudio.UI;
-using StopMotionStudio.UI.Shell;
 using Windows.Graphics.Imaging;
 using Windows.Media.Editing;
 
@@ -89,6 +79,10 @@ internal class CAVideoImportTask
             mCancellationTokenSource = new CancellationTokenSource();
             ct = mCancellationTokenSource.Token;
         }
+        if (file == null)
+        {
+            return null;
+        }
         var videoProperties = await file.Properties.GetVideoPropertiesAsync();
         var duration = videoProperties.Duration;
         // Zero duration or zero width is rejected before any dialog opens, so the user is never
@@ -113,11 +107,6 @@ internal class CAVideoImportTask
         endInMS = trimmingViewController.End;
 
         mProject = project;
-
-        if (file == null)
-        {
-            return null;
-        }
 
         var projectSize = mProject.GetProjectImageSize();
         List<Windows.Storage.StorageFile> filesToProcess = new();

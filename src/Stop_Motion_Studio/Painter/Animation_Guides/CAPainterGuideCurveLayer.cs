@@ -8,12 +8,9 @@ using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Media.Imaging;
 using Stop_Motion_Studio.Util;
-using Stop_Motion_Studio.Util.Shapes;
 using StopMotionStudio.Configuration;
-using StopMotionStudio.Core;
 using StopMotionStudio.Painter;
 using StopMotionStudio.Project;
-using StopMotionStudio.Raptor;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -166,13 +163,14 @@ namespace Stop_Motion_Studio.Painter.Animation_Guides
                 ttf.X = spacing + (i * spacing);
                 ttf.Y = midY; // Start in the vertical middle
 
-                // Handles made here raise no PositionEnded handler, unlike those from
-                // RebuildHandlesFromPositions, so finishing a drag does not call
-                // OnPropertyChanged.
                 handle.PositionChanged += (s, e) =>
                 {
                     UpdateDataPoints();
                     _drawingCanvas.Invalidate(); // This triggers the re-draw of the curve
+                };
+                handle.PositionEnded += (s, e) =>
+                {
+                    OnPropertyChanged();
                 };
 
                 _handles.Add(handle);

@@ -24,17 +24,17 @@ namespace Stop_Motion_Studio.FrameEditor.Audio.AudioEditor
             // selects.
             var content = new string[] { 
                 "None",
-                "Robot",
-                "Radio",
+                "Space",
+                "Broken",
                 "Walkie Talkie",
                 "Echo",
                 "Mystery",
-                "Space",
+                "Robot",
                 "Alien",
                 "Electricity",
                 "Android",
                 "Evil",
-                "Broken",
+                "Radio",
                 "Phaser",
                 "Tunnel",
                 "Distorted",
@@ -52,7 +52,7 @@ namespace Stop_Motion_Studio.FrameEditor.Audio.AudioEditor
                 var s = content[i];
                 // The English name is passed to the localizer as the key, and the identifier is
                 // its position in the list.
-                items.Add(new CASelectionItem(identifier: i, toggleColor: null, bitmapImage: null, label: CALocalize.LocalizedString(s)));
+                items.Add(new CASelectionItem(identifier: i, Label: CALocalize.LocalizedString(s)));
             }
 
             SetItems(items);
