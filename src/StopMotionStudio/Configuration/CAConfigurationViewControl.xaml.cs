@@ -7,13 +7,12 @@ using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Controls.Primitives;
 using Stop_Motion_Studio.Configuration;
 using Stop_Motion_Studio.Util;
-using StopMotionStudio.Util;
 
 namespace StopMotionStudio.Configuration
 {
     /// <summary>
     /// Hosts configuration controls, one at a time, with a tab button per control (its icon, its
-    /// title as tooltip). Done closes and commits every cancelable control; Cancel, shown only
+    /// title as tooltip). Accept closes and commits every cancelable control; Cancel, shown only
     /// when every control can cancel, closes and cancels them. The host removes the view on Closed
     /// and reads IsCanceled.
     /// </summary>
@@ -36,8 +35,6 @@ namespace StopMotionStudio.Configuration
         public CAConfigurationViewControl()
         {
             this.InitializeComponent();
-            CALocalize.Localize(OkButton);
-            CALocalize.Localize(CancelButton);
         }
 
         /// <summary>
