@@ -1,3 +1,4 @@
+using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Media.Imaging;
 using Stop_Motion_Studio.Util;
 
@@ -24,6 +25,8 @@ namespace StopMotionStudio.Configuration
         public string Imagelabel { get; set; }
         /// <summary>Background of the cell as a hex string ("#f8d028").</summary>
         public string Color { get; set; }
+        /// <summary>Color as the brush the cell's background binds to; null when none is set.</summary>
+        public Brush ColorBrush => Color == null ? null : new SolidColorBrush(CAColor.FromString(Color));
 
         public CASelectionItem(object identifier, string image = null, string Label = null)
         {
