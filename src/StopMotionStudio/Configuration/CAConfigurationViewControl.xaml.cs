@@ -12,8 +12,8 @@ namespace StopMotionStudio.Configuration
 {
     /// <summary>
     /// Hosts configuration controls, one at a time, with a tab button per control (its icon, its
-    /// title as tooltip). Accept closes and commits every cancelable control; Cancel, shown only
-    /// when every control can cancel, closes and cancels them. The host removes the view on Closed
+    /// title as tooltip). Accept closes and commits every cancelable control; Cancel, shown when a
+    /// control can cancel, closes and cancels them. The host removes the view on Closed
     /// and reads IsCanceled.
     /// </summary>
     public partial class CAConfigurationViewControl : UserControl
@@ -77,11 +77,11 @@ namespace StopMotionStudio.Configuration
         }
 
         /// <summary>
-        /// Cancel is offered only when every hosted control can take back its changes.
+        /// Cancel is offered when a hosted control can take back its changes.
         /// </summary>
         protected virtual bool IsCancelSupportedByControls()
         {
-            return mControls.Count > 0 && mControls.All(c => c is ICAConfigurationCancelable);
+            return mControls.Any(c => c is ICAConfigurationCancelable);
         }
 
         private void OkButton_Click(object sender, RoutedEventArgs e)
