@@ -93,7 +93,7 @@ namespace StopMotionStudio.ProjectExplorer
             // 0 = Home, 1 = Library, 2 = Learn. Each sidebar handler writes its own value back, so
             // the last view the user picked is restored. Any other stored value falls back to
             // Home.
-            int userView = CADataManager.IntValueForKey("projectBrowserLastView");
+            int userView = CADataManager.IntValueForKey("projectBrowserLastView", 0);
             if (userView == 1)
             {
                 LibraryButton_Click(null, null);
@@ -117,7 +117,7 @@ namespace StopMotionStudio.ProjectExplorer
         private async void CheckActivation()
         {
             DLog.Debug("Check activation status.");
-            if (CADataManager.BoolValueForKey("stopmotion_welcome_screen_seen"))
+            if (CADataManager.BoolValueForKey("stopmotion_welcome_screen_seen", false))
             {
                 if (!await CAActivateViewController.CheckIfActivatedAsync()) {
                     await CheckActivationAsync();           
@@ -312,7 +312,7 @@ namespace StopMotionStudio.ProjectExplorer
             try
             {
 
-                var project = new CAProject();
+                var project = new CAProject(null);
                 await project.CreateAsync(projectName);
                
                 project.MaskRatioName = projectMaskIdentifier;
@@ -732,7 +732,7 @@ namespace StopMotionStudio.ProjectExplorer
 
             try
             {
-                var path = await CAFileManager.DuplicateFolderAsync(project.projectPath, this.mCancellationTokenSource.Token, CancellationToken.None);
+                var path = await CAFileManager.DuplicateFolderAsync(project.projectPath, this, this.mCancellationTokenSource.Token);
                 var duplicatedProject = new CAProject(path);
                 await CAProjects.Instance.AddProject(duplicatedProject);
             }

@@ -34,7 +34,7 @@ public sealed partial class CAWelcomePage : Page
 
     private async void Update()
     {
-        ImageLogo.Source = await new CAIconProvider().GetIcon(CAIconProvider.CAIcon.Project, Colors.White, new CASize(80, 80));
+        ImageLogo.Source = await new CAIconProvider().GetIcon(CAIconProvider.CAIcon.Project, Colors.White, new CASize(80, 80), Colors.Transparent);
     }
 
     protected override void OnNavigatedTo(NavigationEventArgs e)

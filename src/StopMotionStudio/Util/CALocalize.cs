@@ -216,7 +216,7 @@ namespace StopMotionStudio.Util
 				DLog.Debug("String is null.");
 				return str;
 			}
-			else if (localizedStrings.ContainsKey(str))	
+			else if (localizedStrings != null && localizedStrings.ContainsKey(str))	
 			{
 				return localizedStrings[str];
 			}

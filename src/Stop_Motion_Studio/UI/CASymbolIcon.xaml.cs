@@ -14,7 +14,6 @@ using WinRT;
 namespace Stop_Motion_Studio.UI
 {
     [global::WinRT.WinRTRuntimeClassName("Microsoft.UI.Xaml.IUIElementOverrides")]
-    [global::WinRT.WinRTExposedType(typeof(global::WinRT.Stop_Motion_Studio_2VtableClasses.StopMotionStudio_Capture_CACameraFocusSelectionViewWinRTTypeDetails))]
     public sealed partial class CASymbolIcon : UserControl, IComponentConnector
     {
         [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2604")]

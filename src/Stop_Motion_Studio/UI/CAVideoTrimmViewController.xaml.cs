@@ -26,7 +26,6 @@ using WinRT;
 namespace Stop_Motion_Studio.UI
 {
     [global::WinRT.WinRTRuntimeClassName("Microsoft.UI.Xaml.IUIElementOverrides")]
-    [global::WinRT.WinRTExposedType(typeof(global::WinRT.Stop_Motion_Studio_2VtableClasses.Stop_Motion_Studio_UI_CAVideoTrimmViewControllerWinRTTypeDetails))]
     public sealed partial class CAVideoTrimmViewController : ContentDialog, IComponentConnector
     {
         [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2604")]

@@ -3,7 +3,7 @@ using Microsoft.UI;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Data;
 using Microsoft.UI.Xaml.Media.Imaging;
-using StopMotionStudio.Painter.CATool;
+using static StopMotionStudio.Painter.CATool;
 
 namespace Stop_Motion_Studio.UI.XAMLConverter
 {

@@ -281,9 +281,8 @@ namespace calvirix.stopmotionstudio.project
                 CAAspectRatioOptions options = new CAAspectRatioOptions();
                 double ratio = options.GetAspectRatio(valueString);
                 SetValueForKey(ratio, "META_RECORD_ASPECT_RATIO_MASK_FORMAT");
-                // Assigns true exactly when the ratio is 16:9. That is the opposite sense of the
-                // IsMask getter, and it throws when no metadata is loaded.
-                IsMask = CAMath.CompareNearlyEqual(ratio, 16.0d / 9.0d);
+                // A ratio other than 16:9 is a mask, as in CreateMetaData and the IsMask getter.
+                IsMask = !CAMath.CompareNearlyEqual(ratio, 16.0d / 9.0d);
             }
         }
 
@@ -449,14 +448,9 @@ namespace calvirix.stopmotionstudio.project
             }
             set
             {
-                // Calls its own setter with _metadata still null, so any positive value recurses
-                // without end. Values of zero or less simply return.
+                // Without metadata there is nothing to store the value in.
                 if (_metadata == null)
                 {
-                    if (value > 0)
-                    {
-                        FPS = value;
-                    }
                     return;
                 }
                 _metadata["RecordFPS"] = value;

@@ -42,15 +42,16 @@ namespace calvirix.stopmotionstudio.project
             string folderNameOfProject = $"{folderNameOfZip}.{projectExtension}";
 
             StorageFolder tempFolder = await CAFileManager.GetCacheFolderWithNameAsync(folderNameOfProject);
-            // The cache folder is removed at once so the unzip writes into a fresh folder and no
-            // files from an earlier import of the same name are left behind.
+            // The cache folder is removed and made anew so the unzip writes into a fresh folder and
+            // no files from an earlier import of the same name are left behind.
             await tempFolder.DeleteAsync();
+            tempFolder = await CAFileManager.GetCacheFolderWithNameAsync(folderNameOfProject);
 
             this.Log($"Create project temp folder at path [{tempFolder.Path}]");
 
             try
             {
-                await CAFileManager.UnZipFile(file, tempFolder, ct);
+                await CAFileManager.UnZipFile(file, tempFolder, this, ct);
             }
             catch (Exception ex)
             {
@@ -174,7 +175,7 @@ namespace calvirix.stopmotionstudio.project
             {
                 // A failed lookup counts the same as no stored path, so the default library folder
                 // is used.
-                projectPath = CADataManager.StringValueForKey("project_library_path_bookmarkdata");
+                projectPath = CADataManager.StringValueForKey("project_library_path_bookmarkdata", null);
             } catch
             {
                 projectPath = null;
