@@ -984,6 +984,7 @@ namespace StopMotionStudio.ProjectExplorer
         {
             SelectButtonInSidebar(HomeButton);
 
+            GridProjects.SelectionMode = ListViewSelectionMode.Single;
             this.GridProjects.DeselectAll();
             this.WelcomeHeaderView.Visibility = Visibility.Visible;
             this.MostRecentHeader.Visibility = Visibility.Visible;
@@ -1001,6 +1002,7 @@ namespace StopMotionStudio.ProjectExplorer
         {
             SelectButtonInSidebar(FilesButton);
 
+            GridProjects.SelectionMode = ListViewSelectionMode.Single;
             this.GridProjects.DeselectAll();
             // With no stored preferences, the Library view sorts by Date Modified, newest first.
             string sortBy = CADataManager.StringValueForKey("project_sortby", "Date Modified");
@@ -1018,7 +1020,8 @@ namespace StopMotionStudio.ProjectExplorer
 
         private void LearnButton_Click(object sender, RoutedEventArgs e)
         {
-            // The Learn view turns off selection on the project grid.
+            // The Learn view turns off selection on the project grid; Home and Library turn it back
+            // on.
             GridProjects.SelectionMode = ListViewSelectionMode.None;
             this.GridProjects.DeselectAll();
             SelectButtonInSidebar(LearnButton);

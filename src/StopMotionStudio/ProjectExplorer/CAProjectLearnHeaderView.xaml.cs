@@ -29,6 +29,8 @@ namespace StopMotionStudio.ProjectExplorer
         {
             this.headerLabel.Text = title;
             this.helpItems = items;
+            // Set here as well, since the page may set up its header after the one-time binding ran.
+            this.BannerGrid.ItemsSource = this.helpItems;
             this.mClickHandler = clickHandler;
 
             // The arrows are shown only when more than three tiles exist at setup time. AddItem
