@@ -13,7 +13,6 @@ using Microsoft.UI.Windowing;
 using calvirix.stopmotionstudio.log;
 using Microsoft.UI.Input;
 using StopMotionStudio.Util;
-using calvirix.stopmotionstudio.frameeditor;
 
 
 
