@@ -22,5 +22,23 @@ namespace StopMotionStudio.Util
             }
             return null;
         }
+
+        /// <summary>
+        /// Walks up the visual tree from the element and returns the first ancestor of type T, or
+        /// null when there is none.
+        /// </summary>
+        public static T GetFirstAncestorOfType<T>(this DependencyObject from) where T : DependencyObject
+        {
+            DependencyObject parent = VisualTreeHelper.GetParent(from);
+            while (parent != null)
+            {
+                if (parent is T found)
+                {
+                    return found;
+                }
+                parent = VisualTreeHelper.GetParent(parent);
+            }
+            return null;
+        }
     }
 }
