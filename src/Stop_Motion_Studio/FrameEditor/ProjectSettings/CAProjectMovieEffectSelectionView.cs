@@ -47,15 +47,15 @@ namespace Stop_Motion_Studio.FrameEditor.ProjectSettings
         }
 
         /// <summary>
-        /// Posting a null payload tells listeners to drop the preview filter; the project itself
-        /// was never changed.
+        /// Posting a payload without an effect tells listeners to drop the preview filter and go
+        /// back to the project's; the project itself was never changed.
         /// </summary>
         public new void CancelConfiguration()
         {
             CANotificationManager.PostNotification(
                 this,
                 "NotificationDidChangeFilter",
-                null
+                new Dictionary<string, object>()
             );
         }
 
