@@ -109,7 +109,7 @@ namespace StopMotionStudio.Capture
             };
 
             // Find parent
-            var parent = this.FindAncestor("ConfigurationAnchor");
+            var parent = CAVisualTreeHelperExtension.FindAncestor(this, "ConfigurationAnchor");
 
             // Without an ancestor named "ConfigurationAnchor" the media library dialog is never
             // shown.
