@@ -98,7 +98,7 @@ namespace Stop_Motion_Studio.FrameEditor.Audio.AudioEditor
                 mAudioClip = null;
                 Close();
             });
-            mButtonPlay = mConfigurationPanel.SetRightButton("Play", action: result => {
+            mButtonPlay = mConfigurationPanel.SetRightButton("Play", CAConfigurationPanel.CAButtonStyle.CAButtonStyleRegular, action: result => {
                 ActionPlay();
             });
             // Stays disabled until MediaOpened fires, so Play never runs against an unopened
