@@ -8,6 +8,7 @@ using Microsoft.UI.Xaml.Media;
 using StopMotionStudio.Configuration;
 using StopMotionStudio.Util;
 using Stop_Motion_Studio.Configuration;
+using Stop_Motion_Studio.Util;
 
 namespace StopMotionStudio.Painter
 {
