@@ -26,7 +26,7 @@ class CAColorPaletteSelectionView : CASelectionViewControl, ICAConfigurationCanc
 
     private List<string> LoadColors()
     {
-        string colorsPlist = CADataManager.StringValueForKey("painter_colors");
+        string colorsPlist = CADataManager.StringValueForKey("painter_colors", null);
         // Null means nothing was saved yet, which makes the constructor fall back to the
         // predefined colours.
         if (colorsPlist == null)
