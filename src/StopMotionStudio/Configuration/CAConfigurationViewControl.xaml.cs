@@ -7,14 +7,13 @@ using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Controls.Primitives;
 using Stop_Motion_Studio.Configuration;
 using Stop_Motion_Studio.Util;
-using StopMotionStudio.Util;
 
 namespace StopMotionStudio.Configuration
 {
     /// <summary>
     /// Hosts configuration controls, one at a time, with a tab button per control (its icon, its
-    /// title as tooltip). Done closes and commits every cancelable control; Cancel, shown only
-    /// when every control can cancel, closes and cancels them. The host removes the view on Closed
+    /// title as tooltip). Accept closes and commits every cancelable control; Cancel, shown when a
+    /// control can cancel, closes and cancels them. The host removes the view on Closed
     /// and reads IsCanceled.
     /// </summary>
     public partial class CAConfigurationViewControl : UserControl
@@ -36,8 +35,6 @@ namespace StopMotionStudio.Configuration
         public CAConfigurationViewControl()
         {
             this.InitializeComponent();
-            CALocalize.Localize(OkButton);
-            CALocalize.Localize(CancelButton);
         }
 
         /// <summary>
@@ -80,11 +77,11 @@ namespace StopMotionStudio.Configuration
         }
 
         /// <summary>
-        /// Cancel is offered only when every hosted control can take back its changes.
+        /// Cancel is offered when a hosted control can take back its changes.
         /// </summary>
         protected virtual bool IsCancelSupportedByControls()
         {
-            return mControls.Count > 0 && mControls.All(c => c is ICAConfigurationCancelable);
+            return mControls.Any(c => c is ICAConfigurationCancelable);
         }
 
         private void OkButton_Click(object sender, RoutedEventArgs e)
