@@ -26,10 +26,10 @@ public sealed partial class CAActivateWelcomeViewController : ContentDialog
     {
       this.InitializeComponent();
       this.PrimaryButtonText = CALocalize.Localize(this.PrimaryButtonText);
-      CALocalize.Localize((UIElement) this.HelpButton);
-      CALocalize.Localize((UIElement) this.CancelButton);
-      CALocalize.Localize((UIElement) this.LabelTitle);
-      CALocalize.Localize((UIElement) this.LabelDescription);
+      CALocalize.Localize(this.HelpButton);
+      CALocalize.Localize(this.CancelButton);
+      CALocalize.Localize(this.LabelTitle);
+      CALocalize.Localize(this.LabelDescription);
       this.Update();
     }
 
