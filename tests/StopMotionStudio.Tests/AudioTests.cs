@@ -1,4 +1,8 @@
 using System.Reflection;
+using calvirix.stopmotionstudio.project;
+using calvirix.stopmotionstudio.util;
+using Stop_Motion_Studio.FrameEditor.Audio;
+using StopMotionStudio.FrameEditor;
 using StopMotionStudio.Util;
 using Xunit;
 
@@ -8,6 +12,7 @@ namespace StopMotionStudio.Tests
 	/// The audio classes are internal and their sample steps private or protected; the tests reach
 	/// them by reflection, with the arrays ApplyFilter, the muxer and the waveform generator pass.
 	/// </summary>
+	[Collection("Settings and strings")]
 	public class AudioTests
 	{
 		private const BindingFlags Any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
@@ -114,6 +119,80 @@ namespace StopMotionStudio.Tests
 			byte[] pcm = (byte[])Call(filter, "ConvertToByteStereo", left, new[] { -2f });
 			Assert.Equal((short)4915, BitConverter.ToInt16(pcm, 0));
 			Assert.Equal(short.MinValue, BitConverter.ToInt16(pcm, 2));
+		}
+			[Fact]
+		public void EditedClipKeepsItsSettingsThroughTheProjectDictionary()
+		{
+			var clip = new CAAudioClip { Name = "Take", FileName = "record-1.m4a", Begin = 500, End = 2500, Volume = 0.4, FadeIn = 300, FadeOut = 200, Effect = 16, Pitch = 200, Type = CAAudioClip.AudioClipType.Recording };
+			var copy = new CAAudioClip(clip.Encode());
+			Assert.Equal(new object[] { "Take", "record-1.m4a", 500, 2500, 0.4, 300, 200, 16, 200.0, CAAudioClip.AudioClipType.Recording },
+				new object[] { copy.Name, copy.FileName, copy.Begin, copy.End, copy.Volume, copy.FadeIn, copy.FadeOut, copy.Effect, copy.Pitch, copy.Type });
+			Assert.Equal("rendered_record-1_e16_p200.wav", copy.FileNameForRenderedAudio);
+
+			var plain = new CAAudioClip(new CAAudioClip { FileName = "a.m4a" }.Encode());
+			Assert.False(plain.Encode().ContainsKey("FADE_IN") || plain.Encode().ContainsKey("EFFECT"));
+			Assert.False(plain.HasRenderedAudio);
+			Assert.Equal(0, new CAAudioClip(new Dictionary<string, object> { { "FADE_IN", -40 } }).FadeIn);
+		}
+
+		[Fact]
+		public void MuxerPlacesEachClipOnceAtItsFirstFrameFlooredTo100Ms()
+		{
+			string path = Path.Combine(Path.GetTempPath(), "sms-audio-" + Guid.NewGuid().ToString("N"), "Mix.stopmotion");
+			Directory.CreateDirectory(path);
+			var frames = new CAFrameList();
+			int[] durations = { 2, 2, 8, 1, 1 };
+			for (int i = 0; i < durations.Length; i++) frames.InsertFrame(i, new CAFrame(CAFrame.FrameType.FrameTypeImage) { duration = durations[i] });
+			CAFileManager.WriteDictonaryToFile(frames.Encode(), Path.Combine(path, "frames.meta"), true);
+			CAFileManager.WriteDictonaryToFile(new Dictionary<string, object> { { "RecordFPS", 12 } }, Path.Combine(path, "stopmotion.meta"), true);
+			var project = new CAProject(path);
+			project.LoadAsync().GetAwaiter().GetResult();
+			CAFrameList list = project.GetFrameList();
+			CAAudioClip a = new CAAudioClip { FileName = "a.m4a" }, b = new CAAudioClip { FileName = "b.m4a" };
+			list.GetFrameAtIndex(1).Audio = a;
+			list.GetFrameAtIndex(3).Audio = a;
+			list.GetFrameAtIndex(4).Audio = b;
+
+			// Expanded indices 2 and 13 at 12 fps: 167 ms and 1083 ms.
+			object muxer = Activator.CreateInstance(AppType("CAAudioMuxer"));
+			Call(muxer, "PrepareForProject", project);
+			var clips = ((IEnumerable<CAAudioClip>)Call(muxer, "PrepareAudio")).ToList();
+			Assert.Equal(new[] { a, b }, clips);
+			Assert.Equal(new[] { 100, 1000 }, clips.Select(c => c.TimeIndexInAudioTrack));
+		}
+
+		[Fact]
+		public void MixerGainRampsVolumeThroughFadeInAndFadeOut()
+		{
+			object muxer = Activator.CreateInstance(AppType("CAAudioMuxer"));
+			object stream = Activator.CreateInstance(AppType("CAAudioMuxer+CAAudioPCMStream"), true);
+			stream.GetType().GetField("audioClip").SetValue(stream, new CAAudioClip { Volume = 0.5, FadeIn = 1000, FadeOut = 500 });
+			stream.GetType().GetProperty("StartFrame").SetValue(stream, 44100L);
+			stream.GetType().GetProperty("TotalDurationMs").SetValue(stream, 3000);
+			float Gain(double secondsIntoClip) => (float)Call(muxer, "CalculateCurrentGain", stream, (long)(44100 * (1 + secondsIntoClip)), 44100);
+			Assert.Equal(new[] { 0f, 0.25f, 0.5f, 0.25f, 0f }, new[] { Gain(0), Gain(0.5), Gain(2), Gain(2.75), Gain(3.5) });
+		}
+
+		[Fact]
+		public void WaveformIsDownsampledToMagnitudesAndSlicedByTime()
+		{
+			var pcm = new MemoryStream();
+			foreach (short s in new short[] { 0, 5, -32768, 3, -7, 8, 9, 10 }) pcm.Write(BitConverter.GetBytes(s));
+			short[] Peaks(int count)
+			{
+				pcm.Position = 0;
+				return (short[])Call(Activator.CreateInstance(AppType("CAWaveformGenerator")), "GetFromAudioDataFromStream", new BinaryReader(pcm), 16L, count);
+			}
+			Assert.Equal(new short[] { 0, 32767, 7, 9 }, Peaks(4));
+			Assert.Equal(new short[] { 0, 32767, 8 }, Peaks(3));
+
+			// UpdateWaveformData reads the mixed track's length from its music properties.
+			var provider = new CAAudioWaveDataProvider();
+			provider.SetWaveformData(new short[] { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10 });
+			typeof(CAAudioWaveDataProvider).GetField("mDurationinMS", Any).SetValue(provider, 50);
+			Assert.Equal(new short[] { 3, 4, 5, 6 }, provider.GetWaveformData(10, 30));
+			Assert.Equal(new short[] { 9, 10 }, provider.GetWaveformData(40, 90));
+			Assert.Empty(provider.GetWaveformData(30, 30));
 		}
 	}
 }
