@@ -12,7 +12,6 @@ namespace StopMotionStudio.Tests
 	/// The audio classes are internal and their sample steps private or protected; the tests reach
 	/// them by reflection, with the arrays ApplyFilter, the muxer and the waveform generator pass.
 	/// </summary>
-	[Collection("Settings and strings")]
 	public class AudioTests
 	{
 		private const BindingFlags Any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
