@@ -1,11 +1,137 @@
 using calvirix.stopmotion.frameeditor;
+using calvirix.stopmotionstudio.project;
+using calvirix.stopmotionstudio.util;
 using Stop_Motion_Studio.FrameEditor.ProjectSettings;
+using StopMotionStudio.Util;
 using Xunit;
 
 namespace StopMotionStudio.Tests
 {
+	/// <summary>
+	/// The frame operations the editor page runs on the project's frame list, and the preview
+	/// rules that run without WinRT.
+	/// </summary>
 	public class FrameEditorTests
 	{
+		// Image frames A, B, C... followed by the list's own capture frame.
+		private static (CAFrameList list, CAFrame[] frames) List(int count)
+		{
+			var list = new CAFrameList();
+			var frames = new CAFrame[count];
+			for (int i = 0; i < count; i++)
+			{
+				frames[i] = new CAFrame(CAFrame.FrameType.FrameTypeImage);
+				list.InsertFrame(i, frames[i]);
+			}
+			return (list, frames);
+		}
+
+		private static List<CAFrame> Order(CAFrameList list) => list.GetObservableCollection().ToList();
+
+		[Fact]
+		public void DeleteKeepsTheCaptureFrameAndMovesThePlayheadOn()
+		{
+			var (list, f) = List(3);
+			var capture = list.GetFrameAtIndex(3);
+			list.FrameAtPlayhead = f[1];
+
+			list.RemoveFrames(new List<CAFrame> { f[1], capture });
+
+			Assert.Equal(new[] { f[0], f[2], capture }, Order(list));
+			Assert.Same(f[2], list.FrameAtPlayhead);
+			Assert.Equal(2, list.CaptureIndex);
+		}
+
+		[Fact]
+		public void PastedFramesGoInAtThePlayheadAndUndoRemovesThem()
+		{
+			var (list, f) = List(2);
+			var pasted = new List<CAFrame> { f[0].Copy(), f[1].Copy() };
+			Assert.NotEqual(f[0].frameID, pasted[0].frameID);
+
+			// AddFrames gives consecutive slots from the index; its undo deletes the same frames.
+			list.InsertFrames(pasted, new List<int> { 1, 2 });
+			Assert.Equal(new[] { f[0], pasted[0], pasted[1], f[1] }, Order(list).Take(4));
+
+			list.RemoveFrames(pasted);
+			Assert.Equal(new[] { f[0], f[1] }, Order(list).Take(2));
+		}
+
+		[Fact]
+		public void CopiedFramesSurviveThePasteboardPlist()
+		{
+			var (list, f) = List(2);
+			f[1].duration = 4;
+			var pasteBoard = new Dictionary<string, object>
+			{
+				{ "UIPASTEBOARD_FRAMES", f.Select(x => (object)x.encode()).ToList() },
+				{ "UIPASTEBOARD_LOCATION", "/projects/a" },
+			};
+
+			var read = CAFileManager.GetDictonaryFromXML(CAFileManager.GetXMLFromDictionary(pasteBoard));
+			var frames = ((object[])read["UIPASTEBOARD_FRAMES"]).Select(x => new CAFrame((Dictionary<string, object>)x)).ToList();
+
+			Assert.Equal("/projects/a", read["UIPASTEBOARD_LOCATION"]);
+			Assert.Equal(f.Select(x => x.frameID), frames.Select(x => x.frameID));
+			Assert.Equal(4, frames[1].duration);
+			Assert.Equal(CAFrame.FrameType.FrameTypeImage, frames[1].type);
+		}
+
+		[Fact]
+		public void ReverseTurnsTheRangeAroundAndAgainUndoesIt()
+		{
+			var (list, f) = List(4);
+			list.ReverseFrames(new NSRange(1, 3));
+			Assert.Equal(new[] { f[0], f[3], f[2], f[1] }, Order(list).Take(4));
+
+			list.ReverseFrames(new NSRange(1, 3));
+			Assert.Equal(f, Order(list).Take(4));
+		}
+
+		[Fact]
+		public void CameraMovesAndItsUndoMoveBringsItBack()
+		{
+			var (list, f) = List(4);
+			var capture = list.GetFrameAtIndex(4);
+
+			// Insert camera here at index 1; the page's undo for a move left is [1:1] to 1 + 4.
+			list.MoveFramesFrom(new NSRange(4, 1), 1);
+			Assert.Equal(new[] { f[0], capture, f[1], f[2], f[3] }, Order(list));
+			list.MoveFramesFrom(new NSRange(1, 1), 5);
+			Assert.Equal(new[] { f[0], f[1], f[2], f[3], capture }, Order(list));
+
+			// A move right of [0:2] to 4 lands at 2..3; its undo is [2:2] back to 0.
+			list.MoveFramesFrom(new NSRange(0, 2), 4);
+			Assert.Equal(new[] { f[2], f[3], f[0], f[1], capture }, Order(list));
+			list.MoveFramesFrom(new NSRange(2, 2), 0);
+			Assert.Equal(new[] { f[0], f[1], f[2], f[3], capture }, Order(list));
+		}
+
+		[Fact]
+		public void HeldFramesRepeatInTheExpandedListButTheCameraCannotHold()
+		{
+			var (list, f) = List(2);
+			f[0].duration = 3;
+
+			Assert.Equal(new[] { f[0], f[0], f[0], f[1] }, list.GetExpandedFrameListWithoutCaptureFrame());
+			Assert.Equal(5, list.GetExpandedFrameList().Count);
+			Assert.False(list.GetFrameAtIndex(2).CanHold);
+		}
+
+		[Fact]
+		public void FadeWindowIsTwoSecondsOrAThirdOfTheMovie()
+		{
+			// 30 frames at 12 fps: min(24, 29 / 3) = 9 frames each way.
+			Assert.Equal((0f, 1), CAPreviewFadeView.CalculateFade(12, 0, 30, 1, 2));
+			Assert.Equal((1f, 1), CAPreviewFadeView.CalculateFade(12, 9, 30, 1, 2));
+			Assert.Equal((-1f, 1), CAPreviewFadeView.CalculateFade(12, 15, 30, 1, 2));
+			Assert.Equal((0f, 2), CAPreviewFadeView.CalculateFade(12, 29, 30, 1, 2));
+			// 300 frames at 5 fps: the two-second limit, 10 frames.
+			Assert.Equal((0.5f, 2), CAPreviewFadeView.CalculateFade(5, 294, 300, 1, 2));
+			// Three frames or fewer never fade.
+			Assert.Equal((-1f, 1), CAPreviewFadeView.CalculateFade(12, 0, 3, 1, 2));
+		}
+
 		[Fact]
 		public void ZoomSliderMapsOntoQuarterToTwoAndAHalf()
 		{
