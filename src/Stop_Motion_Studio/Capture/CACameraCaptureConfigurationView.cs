@@ -30,7 +30,7 @@ namespace Stop_Motion_Studio.Capture
         CASelectionItem caSelectionItem = new CASelectionItem((object) index, (string) null, string.Format("{0}", (object) index));
         items.Add(caSelectionItem);
       }
-      this.SetSelectionItems((IList<CASelectionItem>) items);
+      this.SetSelectionItems(items);
       // The initial value must be within 1..99 to match an item.
       this.SetSelectedIdentifier((object) this.mCaptureMultipleNumberOfImages);
       this.UpdateSliderSpeed((double) this.mCaptureMultipleNumberOfImages);

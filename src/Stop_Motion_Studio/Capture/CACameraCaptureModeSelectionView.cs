@@ -55,7 +55,7 @@ namespace Stop_Motion_Studio.Capture
             modes.Add(timelapseMode);
             CASelectionItem multiMode = new CASelectionItem((object)CACaptureMode.Multi, CALocalize.LocalizedString("Multi"), CAIconProvider.CAIcon.Images);
             modes.Add(multiMode);
-            this.SetItems((IList<CASelectionItem>)modes);
+            this.SetItems(modes);
             // The label is set only from DidChangeBlock, so it stays empty until the user picks a
             // mode.
             this.SetSelectedIdentifier((object)this.mCaptureMode);

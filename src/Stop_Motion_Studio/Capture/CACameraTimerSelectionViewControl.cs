@@ -64,7 +64,7 @@ namespace Stop_Motion_Studio.Capture
                 caSelectionItem.SetName(CAFormatterUtil.GetFormatedMinuteSecondDuration((double)(index * 60)));
                 items1.Add(caSelectionItem);
             }
-            this.SetSelectionItems((IList<CASelectionItem>)items1);
+            this.SetSelectionItems(items1);
             // The selection matches only when timerValue equals one of the millisecond identifiers
             // exactly.
             this.SetSelectedIdentifier((object)this.mTimerValue);
