@@ -1,11 +1,21 @@
 using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using calvirix.stopmotionstudio.util;
+using Stop_Motion_Studio.Capture.Legacy_Camera;
 using StopMotionStudio.Capture;
+using StopMotionStudio.Capture.LocalCamera;
+using StopMotionStudio.Capture.RemoteCamera.Commands;
 using Xunit;
 
 namespace StopMotionStudio.Tests
 {
 	/// <summary>
-	/// The camera command queue that every camera (remote, local, legacy, simulator) runs its work on.
+	/// The camera command queue that every camera (remote, local, legacy, simulator) runs its work
+	/// on, the remote camera's requests, and the mapping of DirectShow camera properties to the
+	/// settings panels' scales.
 	/// </summary>
 	public class CaptureTests
 	{
@@ -88,6 +98,144 @@ namespace StopMotionStudio.Tests
 			await done.Task.WaitAsync(TimeSpan.FromSeconds(5));
 			processor.Stop();
 			Assert.InRange(nextAt - failedAt, 450, 2000);
+		}
+			/// <summary>
+		/// Answers every request on 127.0.0.1 with the given body and records the request paths.
+		/// </summary>
+		private static (HttpListener, string, List<string>) StartRemoteCameraStandIn(string body)
+		{
+			var listener = new HttpListener();
+			var port = 0;
+			using (var probe = new TcpListener(IPAddress.Loopback, 0))
+			{
+				probe.Start();
+				port = ((IPEndPoint)probe.LocalEndpoint).Port;
+				probe.Stop();
+			}
+			listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+			listener.Start();
+			var paths = new List<string>();
+			_ = Task.Run(async () =>
+			{
+				while (listener.IsListening)
+				{
+					HttpListenerContext context;
+					try { context = await listener.GetContextAsync(); } catch { return; }
+					lock (paths) paths.Add(context.Request.RawUrl);
+					var bytes = Encoding.UTF8.GetBytes(body);
+					context.Response.StatusCode = 200;
+					await context.Response.OutputStream.WriteAsync(bytes);
+					context.Response.Close();
+				}
+			});
+			return (listener, $"127-0-0-1:{port}", paths);
+		}
+
+		[Fact]
+		public async Task RemoteCameraSendsPropertyRequestsToTheEnteredAddressAndHandsBackTheStatus()
+		{
+			var (listener, enteredID, paths) = StartRemoteCameraStandIn("{\"REMOTE_CAMERA_PROTOCOL_VERSION\":1}");
+			using (listener)
+			{
+				string address = CAUtil.ConvertRemoteIDtoURL(enteredID);
+				var processor = new CACameraCommandProcessor();
+				processor.Start();
+				var replies = new List<string>();
+				var done = new TaskCompletionSource<bool>();
+
+				processor.Post(new CARemoteCameraSetPropertyCommand(null, address, "switchcamera", "position=1", r => replies.Add(r)));
+				processor.Post(new CARemoteCameraSetPropertyCommand(null, address, "setISO", "iso=400", r => replies.Add(r)));
+				processor.Post(new CARemoteCameraCommand(null, address, "status", r => { replies.Add(r); done.SetResult(true); }));
+
+				await done.Task.WaitAsync(TimeSpan.FromSeconds(10));
+				processor.Stop();
+				Assert.Equal(new[] { "/switchcamera?position=1", "/setISO?iso=400", "/status" }, paths);
+				Assert.All(replies, r => Assert.Equal("{\"REMOTE_CAMERA_PROTOCOL_VERSION\":1}", r));
+			}
+		}
+
+		[Fact]
+		public async Task RemoteCameraCommandFailsWithoutCallingBackWhenNothingAnswers()
+		{
+			var (listener, enteredID, paths) = StartRemoteCameraStandIn("");
+			string address = CAUtil.ConvertRemoteIDtoURL(enteredID);
+			listener.Stop();
+			bool called = false;
+
+			bool result = await new CARemoteCameraCommand(null, address, "status", r => called = true).ExecuteAsync();
+
+			Assert.False(result);
+			Assert.False(called);
+		}
+
+		private static void SetProperty(object camera, string field, CALegacyCameraProperty property)
+		{
+			Type type = camera.GetType();
+			while (type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic) == null)
+			{
+				type = type.BaseType;
+			}
+			type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(camera, property);
+		}
+
+		[Fact]
+		public void LegacyCameraMapsDevicePropertiesToPanelScales()
+		{
+			var camera = new CALegacyCamera(new CACaptureNoneCaptureSource());
+			SetProperty(camera, "mExposureProperty", new CALegacyCameraProperty { Available = true, Min = -13, Max = -1, CurrentValue = -7 });
+			SetProperty(camera, "mZoomProperty", new CALegacyCameraProperty { Available = true, Min = 100, Max = 500, CurrentValue = 300 });
+			SetProperty(camera, "mFocusProperty", new CALegacyCameraProperty { Available = true, Min = 0, Max = 0, Flags = CALegacyCameraControlFlags.Manual });
+
+			Assert.Equal((0, 15, 7.5f), (camera.GetMinExposureCompensation(), camera.GetMaxExposureCompensation(), camera.GetCurrentExposureCompensation()));
+			Assert.Equal((10f, 5.5f), (camera.GetMaxZoomFactor(), camera.GetCurrentZoomFactor()));
+			// A focus range with no width offers no lens positions.
+			Assert.Equal((0f, 0f), (camera.GetMinLensPosition(), camera.GetMaxLensPosition()));
+		}
+
+		[Fact]
+		public void LegacyCameraOffersWhiteBalancePresetsInsideTheDeviceRange()
+		{
+			var camera = new CALegacyCamera(new CACaptureNoneCaptureSource());
+			var whiteBalance = new CALegacyCameraProperty
+			{
+				Available = true, Min = 2800, Max = 6500, CurrentValue = 4100, CanAuto = true,
+				Flags = CALegacyCameraControlFlags.Auto | CALegacyCameraControlFlags.Manual,
+				CurrentFlags = CALegacyCameraControlFlags.Manual
+			};
+			SetProperty(camera, "mWhiteBalanceProperty", whiteBalance);
+
+			Assert.Equal(new[] { 1, 0, 3000, 4000, 5000, 6000 }, camera.GetWhiteBalanceValues().Keys);
+			// Off a whole thousand the value reads as 1; in auto it reads as 0.
+			Assert.Equal(1, camera.GetWhiteBalanceValue());
+			whiteBalance.CurrentValue = 5000;
+			Assert.Equal(5000, camera.GetWhiteBalanceValue());
+			whiteBalance.CurrentFlags = CALegacyCameraControlFlags.Auto;
+			Assert.Equal(0, camera.GetWhiteBalanceValue());
+		}
+
+		[Fact]
+		public void UsbCameraTakesModesFromDirectShowFlags()
+		{
+			var camera = new CACaptureLocalUSBCamera(new CACaptureLocalCameraCaptureSource("usb-id", "USB Camera"));
+			SetProperty(camera, "mExposureProperty", new CALegacyCameraProperty
+			{
+				Available = true, Min = -13, Max = -1, CurrentValue = -1, CanAuto = true,
+				Flags = CALegacyCameraControlFlags.Auto | CALegacyCameraControlFlags.Manual,
+				CurrentFlags = CALegacyCameraControlFlags.Manual
+			});
+			SetProperty(camera, "mFocusProperty", new CALegacyCameraProperty
+			{
+				Available = true, Min = 0, Max = 255, CurrentValue = 51, CanAuto = true,
+				Flags = CALegacyCameraControlFlags.Auto, CurrentFlags = CALegacyCameraControlFlags.Auto
+			});
+
+			Assert.Equal(new[] { CAExposureMode.Locked, CAExposureMode.AutoExposure }, camera.GetSupportedExposureModes());
+			Assert.Equal(CAExposureMode.Locked, camera.GetCurrentExposureMode());
+			Assert.Equal(15f, camera.GetCurrentExposureCompensation());
+			// Focus without manual control keeps the lens slider off and reports continuous auto.
+			Assert.Equal(new[] { CAFocusMode.AutoFocus }, camera.GetSupportedFocusModes());
+			Assert.Equal(CAFocusMode.ContinuousAutoFocus, camera.GetCurrentFocusMode());
+			Assert.Equal(0f, camera.GetMaxLensPosition());
 		}
 	}
 }
