@@ -36,7 +36,7 @@ namespace StopMotionStudio.Capture
                 var theSource = CACaptureSources.Instance.GetCaptureSourceWithID((string)item.Identifier);
                 CANotificationManager.PostNotification(this,
                     "NotificationDidSelectCaptureSource",
-                    userData: new Dictionary<string, object>()
+                    userInfo: new Dictionary<string, object>()
                 {
                     { "CAPTURESOURCE", theSource.GetID() },
                 });
@@ -171,7 +171,7 @@ namespace StopMotionStudio.Capture
 
             CANotificationManager.PostNotification(this,
                 "NotificationDidSelectCaptureSource",
-                userData: new Dictionary<string, object>()
+                userInfo: new Dictionary<string, object>()
                 {
                     { "CAPTURESOURCE", theCameraController.GetCaptureSourceID() },
                     { "DEVICE", (int)didx }
