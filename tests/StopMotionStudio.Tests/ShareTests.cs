@@ -93,16 +93,16 @@ namespace StopMotionStudio.Tests
 		public async Task ProjectZipKeepsEveryFileButEmptyOnesAndStopsWhenCancelled()
 		{
 			string project = Directory.CreateTempSubdirectory("share-project").FullName;
-			File.WriteAllText(Path.Combine(project, "project.json"), "{\"frames\":[]}");
+			File.WriteAllText(Path.Combine(project, "stopmotion.meta"), "<plist/>");
 			File.WriteAllBytes(Path.Combine(project, "frame-A.jpg"), new byte[] { 1, 2, 3 });
-			File.WriteAllBytes(Path.Combine(project, "thumb-A.jpg"), new byte[0]);
+			File.WriteAllBytes(Path.Combine(project, "preview-A.jpg"), new byte[0]);
 			string zip = Path.Combine(Directory.CreateTempSubdirectory("share-out").FullName, "Film.stopmotionstudiomobile");
 
 			await CAFileManager.ZipFileAsync(project, zip, this);
 
 			using (ZipArchive archive = ZipFile.OpenRead(zip))
 			{
-				Assert.Equal(new[] { "frame-A.jpg", "project.json" }, archive.Entries.Select(e => e.FullName).OrderBy(n => n));
+				Assert.Equal(new[] { "frame-A.jpg", "stopmotion.meta" }, archive.Entries.Select(e => e.FullName).OrderBy(n => n));
 				Assert.Equal(3, archive.GetEntry("frame-A.jpg").Length);
 			}
 			var cancelled = new CancellationTokenSource();
