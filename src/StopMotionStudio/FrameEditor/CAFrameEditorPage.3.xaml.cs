@@ -18,6 +18,8 @@ using StopMotionStudio.Capture;
 using StopMotionStudio.Configuration;
 using StopMotionStudio.Util;
 using Stop_Motion_Studio.Capture;
+using Stop_Motion_Studio;
+using Stop_Motion_Studio.ProjectExplorer;
 using Stop_Motion_Studio.UI;
 using Stop_Motion_Studio.Util;
 using Stop_Motion_Studio.FrameEditor;

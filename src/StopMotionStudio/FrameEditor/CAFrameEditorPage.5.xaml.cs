@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Runtime.InteropServices;
+using System.Text;
 using System.Threading.Tasks;
 using System.Xml.Schema;
 using calvirix.stopmotionstudio.log;
@@ -22,6 +23,7 @@ using Stop_Motion_Studio.Util;
 using StopMotionStudio.Capture;
 using StopMotionStudio.FrameEditor;
 using StopMotionStudio.Util;
+using Windows.ApplicationModel.DataTransfer;
 using Windows.Foundation;
 using Windows.Graphics.Imaging;
 using Windows.Security.ExchangeActiveSyncProvisioning;
@@ -331,7 +333,7 @@ public sealed partial class CAFrameEditorPage : Page, CACaptureView.CACaptureVie
                 DLog.Debug($"Delete frame: {frame.frameID}");
                 // The delete is started without awaiting; the loop goes on before the files are
                 // gone.
-                _ = CAFileManager.DeleteAllFilesInPathContainingKeyAsync(fileCache, frame.frameID);
+                CAFileManager.DeleteAllFilesInPathContainingKeyAsync(fileCache, frame.frameID);
             }
         }
     }
