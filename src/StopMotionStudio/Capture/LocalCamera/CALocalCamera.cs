@@ -643,9 +643,9 @@ namespace StopMotionStudio.Capture.LocalCamera
                 var exposureControl = mMediaCapture.VideoDeviceController.ExposureControl;
                 if (exposureControl.Supported)
                 {
-                    // The exposure time is rounded to whole milliseconds before matching it to the
-                    // nearest listed key.
-                    double currentExposureTime = exposureControl.Value.TotalMilliseconds;
+                    // The exposure time is taken in microseconds, the unit of the listed keys,
+                    // and rounded before matching it to the nearest key.
+                    double currentExposureTime = exposureControl.Value.TotalMilliseconds * 1000;
                     var possibleValues = new List<int>();
                     foreach (int exp in GetExposureValues().Keys)
                     {
@@ -661,7 +661,8 @@ namespace StopMotionStudio.Capture.LocalCamera
         {
             // Switching to custom first keeps auto exposure from overriding a fixed duration.
             SetExposureMode(CAExposureMode.Custom);
-            var command = new CALocalCameraSetExposureDurationCommand(mMediaCapture, (uint)value);
+            // The key is in microseconds; the command takes whole milliseconds.
+            var command = new CALocalCameraSetExposureDurationCommand(mMediaCapture, (uint)(value / 1000));
             mProcessor.Post(command);
         }
 
@@ -673,12 +674,12 @@ namespace StopMotionStudio.Capture.LocalCamera
                 var exposureControl = mMediaCapture.VideoDeviceController.ExposureControl;
                 if (exposureControl.Supported)
                 {
-                    // Limits are in milliseconds times 10000. For example a 33.3 ms maximum gives
-                    // 333000, so list keys must use that same unit to pass the range and step
-                    // test.
-                    double minExposure = exposureControl.Min.TotalMilliseconds * 10000;
-                    double maxExposure = exposureControl.Max.TotalMilliseconds * 10000;
-                    double stepExposure = exposureControl.Step.TotalMilliseconds * 10000;
+                    // Limits are in microseconds, the unit of the list keys. For example a 33.3 ms
+                    // maximum gives 33300, so 1/30 (33000) passes the range test and 1/25 does
+                    // not.
+                    double minExposure = exposureControl.Min.TotalMilliseconds * 1000;
+                    double maxExposure = exposureControl.Max.TotalMilliseconds * 1000;
+                    double stepExposure = exposureControl.Step.TotalMilliseconds * 1000;
                     Dictionary<int, string> exposures = base.GetExposureValues();
                     Dictionary<int, string> filteredValues = new Dictionary<int, string>();
                     foreach (int t in exposures.Keys)
