@@ -1,6 +1,9 @@
 using System.Collections;
 using System.Numerics;
 using System.Reflection;
+using System.Runtime.CompilerServices;
+using calvirix.stopmotionstudio.util;
+using Microsoft.Graphics.Canvas;
 using StopMotionStudio.Painter;
 using Xunit;
 
@@ -28,6 +31,14 @@ namespace StopMotionStudio.Tests
 		private static void Near(Vector2 expected, Vector2 actual)
 		{
 			Assert.True(Vector2.Distance(expected, actual) < 1e-3f, $"{expected} != {actual}");
+		}
+
+		// An encoded point: the x and y fractions of the canvas.
+		private static void Point(double x, double y, object encoded)
+		{
+			object[] xy = (object[])encoded;
+			Assert.Equal(x, Convert.ToDouble(xy[0]), 6);
+			Assert.Equal(y, Convert.ToDouble(xy[1]), 6);
 		}
 
 		[Fact]
@@ -70,6 +81,109 @@ namespace StopMotionStudio.Tests
 			Near(new Vector2(2, 4), s[0].C2);
 
 			Assert.Empty(CurveControlPoints(new Vector2(1, 1)));
+		}
+		[Fact]
+		public void GuideTicksFollowTheChosenTimingFromStartToEnd()
+		{
+			Type layer = typeof(CATextStyle).Assembly.GetType("Stop_Motion_Studio.Painter.Animation_Guides.CAPainterGuideCurveLayer");
+			object curve = RuntimeHelpers.GetUninitializedObject(layer);
+			GC.SuppressFinalize(curve);
+			MethodInfo timing = layer.GetMethod("ApplyTimingFunction", BindingFlags.Instance | BindingFlags.NonPublic);
+			float At(string function, float t) => (float)timing.Invoke(curve, new object[] { t, Enum.Parse(layer.GetNestedType("CAMediaTimingFunction"), function) });
+
+			foreach (string function in new[] { "Linear", "EaseIn", "EaseOut", "EaseInEaseOut", "EaseOutEaseIn" })
+			{
+				Assert.Equal(0f, At(function, 0f), 4);
+				Assert.Equal(1f, At(function, 1f), 4);
+				for (float t = 0.1f; t <= 1f; t += 0.1f)
+				{
+					Assert.True(At(function, t) >= At(function, t - 0.1f), function);
+				}
+			}
+			Assert.Equal(0.25f, At("EaseIn", 0.5f), 4);
+			Assert.Equal(0.75f, At("EaseOut", 0.5f), 4);
+			Assert.Equal(0.125f, At("EaseInEaseOut", 0.25f), 4);
+			Assert.Equal(0.875f, At("EaseInEaseOut", 0.75f), 4);
+			Assert.Equal(0.296875f, At("EaseOutEaseIn", 0.25f), 4);
+		}
+
+		[Fact]
+		public void StrokeSavedOnOneCanvasLoadsScaledOnAnother()
+		{
+			var stroke = new CAStroke { Color = Windows.UI.Color.FromArgb(128, 10, 200, 30), Width = 10.8 };
+			stroke.AddPoint(new CAPoint(192, 108));
+			stroke.AddPoint(new CAPoint(960, 540));
+			stroke.AddPoint(new CAPoint(1920, 1080));
+
+			var saved = stroke.Encode(new CASize(1920, 1080));
+			Assert.Equal(0.01, Convert.ToDouble(saved["normalizedWidth"]), 5);
+			saved["points"] = ((List<object>)saved["points"]).ToArray();
+
+			var loaded = new CAStroke(saved, new CASize(960, 540)).Encode(new CASize(960, 540));
+			Assert.Equal(5.4, Convert.ToDouble(loaded["width"]), 4);
+			Point(0.1, 0.1, ((List<object>)loaded["points"])[0]);
+			Point(1.0, 1.0, ((List<object>)loaded["points"])[2]);
+			Assert.Equal(saved["color"], loaded["color"]);
+		}
+
+		[Fact]
+		public void StrokeFromAnOldFileScalesItsWidthFrom960PixelsWide()
+		{
+			var old = new Dictionary<string, object>
+			{
+				{ "points", new object[] { new object[] { 0.5, 0.5 } } },
+				{ "color", new Dictionary<string, object> { { "alpha", 1.0 }, { "red", 1.0 }, { "green", 0.0 }, { "blue", 0.0 } } },
+				{ "width", 10 },
+			};
+
+			var stroke = new CAStroke(old, new CASize(1920, 1080));
+
+			Assert.Equal(20.0, stroke.Width, 4);
+			Assert.Equal(Windows.UI.Color.FromArgb(255, 255, 0, 0), stroke.Color);
+		}
+
+		[Fact]
+		public void BakingAScaleIntoAStrokeMovesItsPointsAndWidensIt()
+		{
+			var stroke = new CAStroke { Width = 4 };
+			stroke.AddPoint(new CAPoint(12, 10));
+			stroke.ScaleBy(2, new Vector2(10, 10));
+			stroke.MoveBy(new CAPoint(1, -1));
+
+			Assert.Equal(8.0, stroke.Width, 4);
+			Point(0.15, 0.09, ((List<object>)stroke.Encode(new CASize(100, 100))["points"])[0]);
+
+			// A rotation turns the points but keeps the width.
+			stroke.ApplyTransform(Matrix3x2.CreateRotation(MathF.PI / 2));
+			Assert.Equal(8.0, stroke.Width, 4);
+		}
+
+		[Fact]
+		public void FloodFillPaintsTheTouchedRegionUpToItsOutline()
+		{
+			// A 5 x 5 transparent drawing with a closed square outline from (1,1) to (3,3).
+			var offscreen = new CanvasRenderTarget(CanvasDevice.GetSharedDevice(), 5, 5, 96);
+			byte[] pixels = new byte[5 * 5 * 4];
+			foreach (var (x, y) in new[] { (1, 1), (2, 1), (3, 1), (1, 2), (3, 2), (1, 3), (2, 3), (3, 3) })
+			{
+				pixels[(y * 5 + x) * 4 + 3] = 255;
+			}
+			offscreen.SetPixelBytes(pixels);
+			var canvas = (CAPainterCanvas)RuntimeHelpers.GetUninitializedObject(typeof(CAPainterCanvas));
+			GC.SuppressFinalize(canvas);
+			typeof(CAPainterCanvas).GetField("offscreen", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(canvas, offscreen);
+
+			var red = Windows.UI.Color.FromArgb(255, 255, 0, 0);
+			typeof(CAPainterCanvas).GetMethod("PerformFloodFill", BindingFlags.Instance | BindingFlags.NonPublic)
+				.Invoke(canvas, new object[] { new CAPoint(2, 2), red, 0.1f });
+
+			byte[] result = offscreen.GetPixelBytes();
+			byte[] Pixel(int x, int y) => result.Skip((y * 5 + x) * 4).Take(4).ToArray();
+			Assert.Equal(new byte[] { 0, 0, 255, 255 }, Pixel(2, 2));
+			// The outline around the region takes the colour too; nothing outside it is reached.
+			Assert.Equal(new byte[] { 0, 0, 255, 255 }, Pixel(2, 1));
+			Assert.Equal(new byte[] { 0, 0, 0, 255 }, Pixel(1, 1));
+			Assert.Equal(new byte[] { 0, 0, 0, 0 }, Pixel(0, 0));
 		}
 	}
 }
