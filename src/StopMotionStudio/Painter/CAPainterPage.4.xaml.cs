@@ -667,7 +667,7 @@ namespace StopMotionStudio.Painter
                     // Each layer's own matrix places it on the canvas; resetting to identity
                     // afterward keeps one layer's transform from leaking into the next.
                     session.Transform = transform;
-                    session.DrawImage(img);
+                    session.DrawImage(img, 0, 0, img.Bounds, (float)layer.Opacity);
                     session.Transform = Matrix3x2.Identity;
                 }
             }

@@ -1,4 +1,5 @@
 using calvirix.stopmotionstudio.util;
+using Microsoft.Graphics.Canvas;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Media;
@@ -86,6 +87,19 @@ class CAPainterSolidColorLayer : CAPainterLayer
     internal Color GetColor()
     {
         return (mGridForManipulation.Background as SolidColorBrush).Color;
+    }
+
+    /// <summary>
+    /// The colour over the layer's area, so the saved frame image holds it.
+    /// </summary>
+    public override Task<CanvasRenderTarget> Rasterize()
+    {
+        CanvasRenderTarget rt = new CanvasRenderTarget(CanvasDevice.GetSharedDevice(), (float)mGridForManipulation.Width, (float)mGridForManipulation.Height, 96);
+        using (CanvasDrawingSession ds = rt.CreateDrawingSession())
+        {
+            ds.Clear(GetColor());
+        }
+        return Task.FromResult(rt);
     }
 
     public override CAPainterLayerType GetPainterLayerType()
