@@ -117,13 +117,15 @@ namespace StopMotionStudio.Tests
 
 			var saved = stroke.Encode(new CASize(1920, 1080));
 			Assert.Equal(0.01, Convert.ToDouble(saved["normalizedWidth"]), 5);
-			saved["points"] = ((List<object>)saved["points"]).ToArray();
+			// Through the plist form the drawing is stored in.
+			string xml = CAFileManager.GetXMLFromDictionary(new Dictionary<string, object> { { "strokes", new List<object> { saved } } });
+			var read = (Dictionary<string, object>)((object[])CAFileManager.GetDictonaryFromXML(xml)["strokes"])[0];
 
-			var loaded = new CAStroke(saved, new CASize(960, 540)).Encode(new CASize(960, 540));
+			var loaded = new CAStroke(read, new CASize(960, 540)).Encode(new CASize(960, 540));
 			Assert.Equal(5.4, Convert.ToDouble(loaded["width"]), 4);
 			Point(0.1, 0.1, ((List<object>)loaded["points"])[0]);
 			Point(1.0, 1.0, ((List<object>)loaded["points"])[2]);
-			Assert.Equal(saved["color"], loaded["color"]);
+			Assert.Equal((Dictionary<string, object>)saved["color"], (Dictionary<string, object>)loaded["color"]);
 		}
 
 		[Fact]
