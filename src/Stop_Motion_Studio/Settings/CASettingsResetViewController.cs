@@ -1,6 +1,5 @@
 using System;
 using calvirix.stopmotionstudio.project;
-using StopMotionStudio.FrameEditor.ProjectSettings;
 using StopMotionStudio.FrameEditor;
 using StopMotionStudio.Configuration;
 using Stop_Motion_Studio.FrameEditor.ProjectSettings;
@@ -74,9 +73,9 @@ namespace Stop_Motion_Studio.Settings
                 
                 // Restart
                 var status = Microsoft.Windows.AppLifecycle.AppInstance.Restart("Restarted");
-                // If the restart fails, nothing more happens, and the app keeps running with
-                // cleared settings.
-                if(status != Windows.ApplicationModel.Core.AppRestartFailureReason.Success)
+                // Restart returns only when it fails. Unless a restart is already pending, nothing
+                // more happens, and the app keeps running with cleared settings.
+                if(status != Windows.ApplicationModel.Core.AppRestartFailureReason.RestartPending)
                 {
                 }
             }
