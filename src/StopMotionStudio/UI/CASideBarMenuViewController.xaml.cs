@@ -122,12 +122,12 @@ namespace StopMotionStudio.UI
             return "Title";
         }
 
-        private void ButtonCancel_Click(object sender, RoutedEventArgs e)
+        protected void ButtonCancel_Click(object sender, RoutedEventArgs e)
         {
             Closed?.Invoke(this, true);
         }
 
-        private void ButtonDone_Click(object sender, RoutedEventArgs e)
+        protected void ButtonDone_Click(object sender, RoutedEventArgs e)
         {
             Closed?.Invoke(this, true);
         }
