@@ -1,6 +1,5 @@
-/* Stand-in for api-ms-win-core-com-l1-1-0.dll (COM) on Linux: the MTA usage entries the WinRT
-   runtime calls before it looks up an activation factory, and again when that module object is
-   finalized. There is no COM here: the increment answers E_NOTIMPL and the decrement has nothing
-   to release. */
-int CoIncrementMTAUsage(void **cookie) { if (cookie) *cookie = 0; return (int)0x80004001; }
+/* Stand-in for api-ms-win-core-com-l1-1-0.dll on Linux: the MTA usage entries the C#/WinRT
+   runtime calls when a path reaches a WinRT class and when that module is finalized. They hand
+   out and take back an empty cookie; activation itself still fails here. */
+int CoIncrementMTAUsage(void **cookie) { if (cookie) *cookie = 0; return 0; }
 int CoDecrementMTAUsage(void *cookie) { (void)cookie; return 0; }
