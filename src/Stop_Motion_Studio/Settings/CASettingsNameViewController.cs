@@ -1,4 +1,5 @@
 using calvirix.stopmotionstudio.project;
+using StopMotionStudio.FrameEditor.ProjectSettings;
 using StopMotionStudio.FrameEditor;
 using StopMotionStudio.Configuration;
 using Stop_Motion_Studio.FrameEditor.ProjectSettings;

@@ -1,5 +1,6 @@
 using System;
 using calvirix.stopmotionstudio.project;
+using StopMotionStudio.FrameEditor.ProjectSettings;
 using StopMotionStudio.FrameEditor;
 using StopMotionStudio.Configuration;
 using Stop_Motion_Studio.FrameEditor.ProjectSettings;
