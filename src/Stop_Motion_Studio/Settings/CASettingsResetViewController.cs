@@ -74,9 +74,9 @@ namespace Stop_Motion_Studio.Settings
                 
                 // Restart
                 var status = Microsoft.Windows.AppLifecycle.AppInstance.Restart("Restarted");
-                // If the restart fails, nothing more happens, and the app keeps running with
-                // cleared settings.
-                if(status != Windows.ApplicationModel.Core.AppRestartFailureReason.Success)
+                // Restart returns only when it fails. Unless a restart is already pending, nothing
+                // more happens, and the app keeps running with cleared settings.
+                if(status != Windows.ApplicationModel.Core.AppRestartFailureReason.RestartPending)
                 {
                 }
             }
