@@ -1,7 +1,10 @@
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using calvirix.stopmotion.frameeditor;
 using calvirix.stopmotionstudio.project;
 using calvirix.stopmotionstudio.util;
 using Stop_Motion_Studio.FrameEditor.ProjectSettings;
+using StopMotionStudio.FrameEditor;
 using StopMotionStudio.Util;
 using Xunit;
 
@@ -116,6 +119,24 @@ namespace StopMotionStudio.Tests
 			Assert.Equal(new[] { f[0], f[0], f[0], f[1] }, list.GetExpandedFrameListWithoutCaptureFrame());
 			Assert.Equal(5, list.GetExpandedFrameList().Count);
 			Assert.False(list.GetFrameAtIndex(2).CanHold);
+		}
+
+		[Fact]
+		public void PlayheadLabelFormats()
+		{
+			// The page's own formatter, on a page object whose XAML is never loaded.
+			var page = RuntimeHelpers.GetUninitializedObject(typeof(CAFrameEditorPage));
+			typeof(CAFrameEditorPage).GetField("mProject", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(page, new CAProject(null));
+			var format = typeof(CAFrameEditorPage).GetMethod("GetFrameLabelStringWithFormat", BindingFlags.Instance | BindingFlags.NonPublic);
+			string Label(int type, int index, int timeInMs) => (string)format.Invoke(page, new object[] { type, index, timeInMs });
+
+			Assert.Equal("00005", Label(0, 4, -1));
+			Assert.Equal("8", Label(1, 7, -1));
+			// 5 fps: 2400 ms is second 2 and frame 2 of that second; index 7 is 1.4 s.
+			Assert.Equal("00:00:02:02", Label(2, 0, 2400));
+			Assert.Equal("00:00:01:02", Label(2, 7, -1));
+			// A new project's list holds only the capture frame.
+			Assert.Equal("01 / 01", Label(3, 0, -1));
 		}
 
 		[Fact]
