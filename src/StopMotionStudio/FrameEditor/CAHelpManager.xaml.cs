@@ -75,6 +75,20 @@ namespace StopMotionStudio.FrameEditor
         /// </summary>
         public async void Show()
         {
+            if (mIsShowing)
+            {
+                return;
+            }
+            mIsShowing = true;
+
+            var dialog = new ContentDialog
+            {
+                Content = this,
+                PrimaryButtonText = CALocalize.Localize("Done"),
+                XamlRoot = Stop_Motion_Studio.App.Window.Content.XamlRoot
+            };
+            dialog.PrimaryButtonClick += ContentDialog_PrimaryButtonClick;
+            await dialog.ShowAsync();
         }
 
         /// <summary>
