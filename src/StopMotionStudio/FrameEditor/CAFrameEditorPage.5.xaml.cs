@@ -265,9 +265,8 @@ public sealed partial class CAFrameEditorPage : Page, CACaptureView.CACaptureVie
                 if (frame.CanDelete)
                 {
                     var index = mProject.GetFrameList().GetIndexOfFrame(frame);
-                    // An index at or past the list count means the frame was not found, so it is
-                    // left out.
-                    if (index < mProject.GetFrameList().Count)
+                    // A frame that is not found in the list (index -1) is left out.
+                    if (index >= 0 && index < mProject.GetFrameList().Count)
                     {
                         cleanFrames.Add(frame);
                         indexes.Add(index);
