@@ -111,8 +111,7 @@ namespace StopMotionStudio.Painter
         }
 
         /// <summary>
-        /// Lays the text out with wrapping inside width by height and centres it vertically; Bold
-        /// only changes the style picker here, since this format sets italic and not weight.
+        /// Lays the text out with wrapping inside width by height and centres it vertically.
         /// </summary>
         private void DrawText(CanvasDrawingSession ds, float width, float height)
         {
@@ -122,6 +121,8 @@ namespace StopMotionStudio.Painter
                 FontSize = (float)mTextFontSize,
                 FontStyle = mTextStyle == CATextStyle.Italic || mTextStyle == CATextStyle.Bold_Italic
                     ? Windows.UI.Text.FontStyle.Italic : Windows.UI.Text.FontStyle.Normal,
+                FontWeight = mTextStyle == CATextStyle.Bold || mTextStyle == CATextStyle.Bold_Italic
+                    ? Microsoft.UI.Text.FontWeights.Bold : Microsoft.UI.Text.FontWeights.Normal,
                 WordWrapping = CanvasWordWrapping.Wrap,
                 HorizontalAlignment = mTextAlignment switch
                 {
