@@ -45,8 +45,7 @@ namespace Stop_Motion_Studio.Capture
     private void UpdateSliderSpeed(double value)
     {
       this.mCaptureMultipleNumberOfImages = (int) value;
-      // The localized format string uses "%d", which string.Format does not substitute. Only a
-      // translation containing "{0}" will show the number.
+      // The strings file turns the "%d" of the translation into "{0}" for string.Format.
       string s = string.Format(CALocalize.Localize("Capture %d images at once."), (object) this.mCaptureMultipleNumberOfImages);
       this.Label = s;
     }
