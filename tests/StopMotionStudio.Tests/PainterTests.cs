@@ -82,6 +82,7 @@ namespace StopMotionStudio.Tests
 
 			Assert.Empty(CurveControlPoints(new Vector2(1, 1)));
 		}
+
 		[Fact]
 		public void GuideTicksFollowTheChosenTimingFromStartToEnd()
 		{
@@ -163,13 +164,18 @@ namespace StopMotionStudio.Tests
 		[Fact]
 		public void FloodFillPaintsTheTouchedRegionUpToItsOutline()
 		{
-			// A 5 x 5 transparent drawing with a closed square outline from (1,1) to (3,3).
-			var offscreen = new CanvasRenderTarget(CanvasDevice.GetSharedDevice(), 5, 5, 96);
-			byte[] pixels = new byte[5 * 5 * 4];
-			foreach (var (x, y) in new[] { (1, 1), (2, 1), (3, 1), (1, 2), (3, 2), (1, 3), (2, 3), (3, 3) })
+			// A 6 x 6 transparent drawing with a closed outline from (1,1) to (4,4); inside it one
+			// nearly transparent pixel, close enough to the touched colour to be filled too.
+			var offscreen = new CanvasRenderTarget(CanvasDevice.GetSharedDevice(), 6, 6, 96);
+			byte[] pixels = new byte[6 * 6 * 4];
+			for (int i = 1; i <= 4; i++)
 			{
-				pixels[(y * 5 + x) * 4 + 3] = 255;
+				foreach (var (x, y) in new[] { (i, 1), (i, 4), (1, i), (4, i) })
+				{
+					pixels[(y * 6 + x) * 4 + 3] = 255;
+				}
 			}
+			pixels[(3 * 6 + 3) * 4 + 3] = 30;
 			offscreen.SetPixelBytes(pixels);
 			var canvas = (CAPainterCanvas)RuntimeHelpers.GetUninitializedObject(typeof(CAPainterCanvas));
 			GC.SuppressFinalize(canvas);
@@ -180,12 +186,17 @@ namespace StopMotionStudio.Tests
 				.Invoke(canvas, new object[] { new CAPoint(2, 2), red, 0.1f });
 
 			byte[] result = offscreen.GetPixelBytes();
-			byte[] Pixel(int x, int y) => result.Skip((y * 5 + x) * 4).Take(4).ToArray();
-			Assert.Equal(new byte[] { 0, 0, 255, 255 }, Pixel(2, 2));
-			// The outline around the region takes the colour too; nothing outside it is reached.
-			Assert.Equal(new byte[] { 0, 0, 255, 255 }, Pixel(2, 1));
+			byte[] Pixel(int x, int y) => result.Skip((y * 6 + x) * 4).Take(4).ToArray();
+			byte[] filled = { 0, 0, 255, 255 };
+			Assert.Equal(filled, Pixel(2, 2));
+			Assert.Equal(filled, Pixel(3, 2));
+			Assert.Equal(filled, Pixel(2, 3));
+			Assert.Equal(filled, Pixel(3, 3));
+			// The outline next to the region takes the colour too; nothing beyond it is reached.
+			Assert.Equal(filled, Pixel(2, 1));
 			Assert.Equal(new byte[] { 0, 0, 0, 255 }, Pixel(1, 1));
 			Assert.Equal(new byte[] { 0, 0, 0, 0 }, Pixel(0, 0));
+			Assert.Equal(new byte[] { 0, 0, 0, 0 }, Pixel(5, 5));
 		}
 	}
 }
