@@ -63,6 +63,7 @@ namespace Stop_Motion_Studio.Capture.Legacy_Camera.Commands
             {
                 Min = prop.Min,
                 Max = prop.Max,
+                Step = prop.Step,
                 CurrentValue = prop.GetValue(),
                 Available = prop.Available,
                 CanAuto = prop.CanAuto,
