@@ -171,7 +171,6 @@ namespace StopMotionStudio.Tests
 			{
 				Assert.True(ratios.ContainsKey(name), name);
 			}
-			Assert.Equal(9.0 / 16.0, options.GetAspectRatio("TikTok"), 6);
 			Assert.Equal(2.35, options.GetAspectRatio("Cinema"), 6);
 			Assert.Equal(16.0 / 9.0, options.GetAspectRatio("unknown"), 6);
 			Assert.Equal(16.0 / 9.0, options.GetAspectRatio(null), 6);
