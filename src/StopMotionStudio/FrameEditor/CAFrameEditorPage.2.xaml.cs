@@ -48,6 +48,10 @@ namespace StopMotionStudio.FrameEditor
             FrameByFrameView.UpdateAudio();
             HideWaitView();
 
+            // show help, once the wait view is gone and no longer blocks it
+            DLog.Debug("CheckHelpManager", "ViewDidLoad", "src\\FrameEditor\\CAFrameEditorPage.xaml.cs");
+            CheckHelpManager();
+
             DLog.Debug("Resume Capture");
             CaptureView.OnResume();
 

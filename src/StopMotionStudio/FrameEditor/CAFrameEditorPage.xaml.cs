@@ -284,10 +284,6 @@ namespace StopMotionStudio.FrameEditor
 
             ModalBlockView.Visibility = Visibility.Collapsed;
 
-            // show help
-            DLog.Debug("CheckHelpManager", "ViewDidLoad", "src\\FrameEditor\\CAFrameEditorPage.xaml.cs");
-            CheckHelpManager();
-
 
             // The callback is set before muxing starts so it cannot miss the moment the muxer
             // reports it is ready.

@@ -73,7 +73,7 @@ namespace StopMotionStudio.FrameEditor
         /// <summary>
         /// Shows the help dialog if available and not already shown.
         /// </summary>
-        public async void Show()
+        public void Show()
         {
             if (mIsShowing)
             {
@@ -88,7 +88,8 @@ namespace StopMotionStudio.FrameEditor
                 XamlRoot = Stop_Motion_Studio.App.Window.Content.XamlRoot
             };
             dialog.PrimaryButtonClick += ContentDialog_PrimaryButtonClick;
-            await dialog.ShowAsync();
+            // Not awaited, so a dialog that cannot open throws to the caller.
+            _ = dialog.ShowAsync();
         }
 
         /// <summary>
