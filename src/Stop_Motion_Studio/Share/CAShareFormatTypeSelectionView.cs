@@ -10,14 +10,14 @@ namespace Stop_Motion_Studio.Share
     /// Lists the available export formats. Each item's identifier is the CAExportFormat itself, so
     /// a selection hands back the format object directly.
     /// </summary>
-    class CAShareFormatTypeSelectionView : CASelectionViewControl
+    public class CAShareFormatTypeSelectionView : CASelectionViewControl
     {
         public CAShareFormatTypeSelectionView() : base()
         {
             this.InitializeComponent();
         }
 
-        public void Prepare(List<CAExportFormat> exportFormats)
+        internal void Prepare(List<CAExportFormat> exportFormats)
         {
             List<CASelectionItem> items = new List<CASelectionItem>();
             foreach (CAExportFormat exportFormat in exportFormats)

@@ -44,7 +44,7 @@ namespace Stop_Motion_Studio.Painter.Animation_Guides {
     /// Grid of guide types offered for insertion; each item's Identifier holds the layer type it
     /// would create.
     /// </summary>
-    class CAPainterAnimationGuideMenuViewCollectionView : CASelectionViewControl  {
+    public class CAPainterAnimationGuideMenuViewCollectionView : CASelectionViewControl  {
 
         public Action<CASelectionItem> DidSelectHandler;
 

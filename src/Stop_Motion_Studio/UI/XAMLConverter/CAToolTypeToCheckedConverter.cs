@@ -11,7 +11,7 @@ namespace Stop_Motion_Studio.UI.XAMLConverter
 	/// Checked only when the bound tool equals the enum member named by the string parameter, for
 	/// example "Brush". An unknown name gives false.
 	/// </summary>
-	internal class CAToolTypeToCheckedConverter : IValueConverter
+	public class CAToolTypeToCheckedConverter : IValueConverter
 	{
 		public object Convert (object value, Type targetType, object parameter, string language)
 		{
