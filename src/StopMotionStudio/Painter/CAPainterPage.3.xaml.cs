@@ -994,7 +994,7 @@ namespace StopMotionStudio.Painter
 
             var configurationViewControl = framSettingsView.ConfigurationForLayer();
             this.ShowConfigurationView(configurationViewControl);
-            configurationViewControl.Closed += (o, a) =>
+            configurationViewControl.Closed += async (o, a) =>
             {
                 this.FrameSelectButton.IsChecked = false;
                 this.HideConfigurationView();
@@ -1008,9 +1008,7 @@ namespace StopMotionStudio.Painter
                 {
                     try
                     {
-                        // Not awaited, so only errors thrown before its first await reach this
-                        // catch.
-                        this.GotoFrameAsync(this.mProject.GetFrameList().FrameAtPlayhead, false);
+                        await this.GotoFrameAsync(this.mProject.GetFrameList().FrameAtPlayhead, false);
                     }
                     catch (Exception ex)
                     {
