@@ -530,13 +530,13 @@ public sealed partial class CAFrameEditorPage : Page, CACaptureViewListener
         HandleShortcutMergeFrame();
     }
 
-    private void HandleShortcutMergeFrame()
+    private async void HandleShortcutMergeFrame()
     {
         if (!CanPerformAction("merge")) return;
         try
         {
             var selectionRange = this.FrameByFrameView.GetSelectionRange();
-            MergeFrames(selectionRange);
+            await MergeFrames(selectionRange);
             this.FrameByFrameView.ClearSelection();
         }
         catch (Exception e)
@@ -571,7 +571,7 @@ public sealed partial class CAFrameEditorPage : Page, CACaptureViewListener
     /// preceding frames. Each original image is first saved to an undo folder shared by the
     /// whole run, so a single undo restores every frame changed here.
     /// </summary>
-    private async void MergeFrames(NSRange selection)
+    private async Task MergeFrames(NSRange selection)
     {
         string undoID = CAUtil.createUUID();
         List<CAFrame> undoFrames = new List<CAFrame>();
