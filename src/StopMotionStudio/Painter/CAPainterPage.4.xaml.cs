@@ -136,7 +136,7 @@ namespace StopMotionStudio.Painter
 
             try
             {
-                ActionNextFrame();
+                await ActionNextFrame();
             }
             catch (Exception ex)
             {
@@ -144,7 +144,7 @@ namespace StopMotionStudio.Painter
             }
         }
 
-        private async void ActionNextFrame()
+        private async Task ActionNextFrame()
         {
             // Behaviour codes as used here: 0 no copy, 1 ask, 2 all layers, 3 visible layers, 4
             // active layer. Any mode other than Draw turns copying off.
@@ -172,17 +172,17 @@ namespace StopMotionStudio.Painter
                 {
                     // Ask how the layers should be copied
                     autoCopyBehavior = await AskUserToCopyLayersToNextFrame();
-                    AdvanceToNextFrame(autoCopyBehavior);
+                    await AdvanceToNextFrame(autoCopyBehavior);
                 }
                 else
                 {
                     // We don't have anything to copy... Move on
-                    AdvanceToNextFrame(0);
+                    await AdvanceToNextFrame(0);
                 }
             }
             else
             {
-                AdvanceToNextFrame(autoCopyBehavior);
+                await AdvanceToNextFrame(autoCopyBehavior);
             }
         }
 
@@ -227,7 +227,7 @@ namespace StopMotionStudio.Painter
             return result;
         }
 
-        private async void AdvanceToNextFrame(int autoCopyBehavior)
+        private async Task AdvanceToNextFrame(int autoCopyBehavior)
         {
             bool isAutoCopyLayersInPasteboard = false;
             switch (autoCopyBehavior)
