@@ -188,14 +188,14 @@ namespace StopMotionStudio.FrameEditor.ProjectSettings
 
         public void CancelConfiguration()
         {
-            // If the choice never changed, there is no preview to revert. A null payload asks
+            // If the choice never changed, there is no preview to revert. A payload without a foreground asks
             // listeners to fall back to the project foreground.
             if (this.originalSelected.CompareTo(this.lastSelected) == 0)
             {
                 return;
             }
 
-            CANotificationManager.PostNotification(this, "NotificationDidChangeForeground", null);
+            CANotificationManager.PostNotification(this, "NotificationDidChangeForeground", new());
         }
 
         public async void CommitConfiguration()
