@@ -878,9 +878,7 @@ public sealed partial class CAFrameEditorPage : Page, CACaptureView.CACaptureVie
     void HandleShortcutPlayLastFramesOnly()
     {
         if (!CanPerformAction("last_frames_only")) return;
-        // The read default is true, while Play() reads the same key with a default of false; when
-        // the key is unset, the first toggle stores false.
-        bool playLastAsGroup = CADataManager.BoolValueForKey ("PlayLastFramesOnly", true);
+        bool playLastAsGroup = CADataManager.BoolValueForKey ("PlayLastFramesOnly", false);
         CADataManager.SetObject(!playLastAsGroup, "PlayLastFramesOnly");
         // The highlight is chosen from the value read before the toggle, not from the new value
         // that was stored.
