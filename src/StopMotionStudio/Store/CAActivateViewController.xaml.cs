@@ -19,7 +19,7 @@ namespace StopMotionStudio.Store
 		/// <summary>
 		/// The secure-storage key of the accepted licence key.
 		/// </summary>
-		public static readonly string identifier = "stopmotion_activation_key";
+		public static readonly string identifier = "stopmotionstudio_product_key";
 
 		private const string BrandIdentifier = "stopmotion_brand_id";
 
