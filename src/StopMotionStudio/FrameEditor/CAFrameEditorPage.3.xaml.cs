@@ -574,12 +574,12 @@ public sealed partial class CAFrameEditorPage : Page, CACaptureView.CACaptureVie
         HandleShortcutProjectSettings();
     }
     
-    void HandleShortcutProjectSettings()
+    async void HandleShortcutProjectSettings()
     {
         if (!CanPerformAction("project_settings")) return;
         try
         {
-            this.ProjectSettings();
+            await this.ProjectSettings();
         }
         catch (Exception ex)
         {
@@ -587,7 +587,7 @@ public sealed partial class CAFrameEditorPage : Page, CACaptureView.CACaptureVie
         }
     }
 
-    async void ProjectSettings()
+    async Task ProjectSettings()
     {
         Windows.Graphics.Imaging.SoftwareBitmap bitmap = null;
         var frameForPreview = mProject.GetFrameList().FrameAtPlayhead;
