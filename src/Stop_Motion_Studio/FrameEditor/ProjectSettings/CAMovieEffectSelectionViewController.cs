@@ -26,7 +26,7 @@ namespace Stop_Motion_Studio.FrameEditor.ProjectSettings
 
         /// <summary>
         /// This is async void, so callers cannot await it; the item list and DidChangeBlock are set
-        /// only after the resize completes.
+        /// only after the resize completes, and the filter given to SetFilter is selected then.
         /// </summary>
         public async void PrepareControl(SoftwareBitmap bitmap)
         {
@@ -48,6 +48,7 @@ namespace Stop_Motion_Studio.FrameEditor.ProjectSettings
             }
 
             SetItems(items);
+            SetSelectedIdentifier(mFilter);
 
             // Block commiting selection
             DidChangeBlock = item =>
@@ -60,6 +61,7 @@ namespace Stop_Motion_Studio.FrameEditor.ProjectSettings
         }
 
         private System.Action<string> mAction;
+        private string mFilter;
 
         public void SetAction(System.Action<string> action)
         {
@@ -68,6 +70,7 @@ namespace Stop_Motion_Studio.FrameEditor.ProjectSettings
 
         public void SetFilter(string filter)
         {
+            mFilter = filter;
             SetSelectedIdentifier(filter);
         }
 

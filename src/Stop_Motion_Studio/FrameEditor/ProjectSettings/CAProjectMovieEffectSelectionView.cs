@@ -30,10 +30,10 @@ namespace Stop_Motion_Studio.FrameEditor.ProjectSettings
             _project = project;
             PrepareControl(image);
 
-            // The selection is set after PrepareControl starts, but that method may still be
-            // awaiting its resize, so items may not exist yet.
+            // PrepareControl may still be awaiting its resize, so SetFilter keeps the selection
+            // until the items exist.
             _lastIdentifier = _project.Filter;
-            SetSelectedIdentifier(_lastIdentifier);
+            SetFilter(_lastIdentifier);
 
             SetAction(filter =>
             {
