@@ -8,6 +8,9 @@ using calvirix.stopmotionstudio.log;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Newtonsoft.Json;
+using Stop_Motion_Studio;
+using Stop_Motion_Studio.Util;
+using StopMotionStudio.Util;
 using Windows.ApplicationModel.DataTransfer;
 using Windows.Devices.Input;
 using Windows.System;
@@ -62,17 +65,12 @@ namespace calvirix.stopmotionstudio.util
 
         public static string FormatDurationFromSeconds(double seconds)
         {
-            int totalSeconds = Math.Max(0, (int)Math.Round(seconds));
-            if (totalSeconds >= 300)
-            {
-                return string.Format("{0}m", totalSeconds / 60);
-            }
-            return string.Format("{0}s", totalSeconds);
+            return CAFormatterUtil.GetFormatedMinuteSecondDuration(seconds);
         }
 
         public static string FormatDurationFromMiliSeconds(int miliseconds)
         {
-            return FormatDurationFromSeconds(miliseconds * 0.001);
+            return CAFormatterUtil.GetFormatedMinuteSecondDurationFromMiliseconds(miliseconds);
         }
 
         /// <summary>
@@ -131,6 +129,10 @@ namespace calvirix.stopmotionstudio.util
 
         public static async Task<ContentDialogResult> ShowDialogAsync(ContentDialog dialog)
         {
+            if (dialog.XamlRoot == null)
+            {
+                dialog.XamlRoot = App.Window?.Content?.XamlRoot;
+            }
             return await dialog.ShowAsync();
         }
 
@@ -143,9 +145,18 @@ namespace calvirix.stopmotionstudio.util
             ShowDialog(ctx, msg, source, code, null);
         }
 
+        /// <summary>
+        /// Logs the error and shows its message on the main window; with a help URL the dialog
+        /// offers a Help button that opens it.
+        /// </summary>
         public static void ShowErrorMessage(Exception ex, string source = null, int code = 0, string helpUrl = null)
         {
-            DLog.Error("{0} ({1} {2})", ex?.Message, source, code);
+            DLog.Exception(ex);
+            // The window's content is read on the UI thread; errors are often caught off it.
+            App.MainDispatcherQueue?.TryEnqueue(() =>
+            {
+                ShowDialog(App.Window?.Content as FrameworkElement, ex?.Message, source, code, helpUrl);
+            });
         }
 
         private static void ShowDialog(FrameworkElement ctx, string msg, string source, int code, string helpUrl)
@@ -165,12 +176,12 @@ namespace calvirix.stopmotionstudio.util
                 ContentDialog dialog = new ContentDialog()
                 {
                     Content = content,
-                    CloseButtonText = "OK",
+                    CloseButtonText = CALocalize.Localize("OK"),
                     XamlRoot = ctx.XamlRoot
                 };
                 if (helpUrl != null)
                 {
-                    dialog.PrimaryButtonText = "Help";
+                    dialog.PrimaryButtonText = CALocalize.Localize("Help");
                 }
                 try
                 {
