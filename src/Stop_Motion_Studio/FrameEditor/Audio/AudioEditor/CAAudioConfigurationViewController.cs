@@ -116,7 +116,7 @@ namespace Stop_Motion_Studio.FrameEditor.Audio.AudioEditor
 
             // The rendered file holds effect and speed changes; without one the plain wave is
             // played.
-            var effectFile = await CAAudioController.GetWaveFileFromCache(mAudioClip.FileNameForRenderedAudio);
+            var effectFile = await CAAudioController.GetRenderedWaveFileFromCache(mAudioClip.FileNameForRenderedAudio);
 
             if (effectFile == null)
             {
