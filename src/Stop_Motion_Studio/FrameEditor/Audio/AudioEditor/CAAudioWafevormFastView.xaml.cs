@@ -107,13 +107,9 @@ namespace Stop_Motion_Studio.FrameEditor.Audio.AudioEditor
 				}
 			}
 		}
-		/// <summary>
-		/// Registered as string while the wrapper stores short arrays; the change handler only acts
-		/// on short arrays.
-		/// </summary>
 		public static readonly DependencyProperty SourcePathProperty =
 		DependencyProperty.Register("AudioWaveFormData",
-			typeof(string),
+			typeof(short[]),
 			typeof(CAAudioWaveformFastView),
 			new PropertyMetadata(null, OnSourcePathChanged));
 
