@@ -98,9 +98,13 @@ namespace StopMotionStudio.FrameEditor
         private void LoadHelp()
         {
             var helpTopics = this.helpTopics;
-            // The saved index counts topics already shown for this help name; an index at or past
-            // the topic count makes the indexer throw.
+            // The saved index counts topics already shown for this help name; at or past the topic
+            // count every topic was shown and nothing is loaded.
             var index = CADataManager.IntValueForKey("HELP_MANAGER_INDEX_" + helpName, 0);
+            if (index >= helpTopics.Count)
+            {
+                return;
+            }
             var topic = helpTopics[index];
             // Hides Next on the last topic so the stored index cannot step past the list from this
             // panel.
