@@ -168,6 +168,7 @@ namespace Stop_Motion_Studio.Util
         {
             mUndoStack.Clear();
             mRedoStack.Clear();
+            CANotificationManager.PostNotification(this, DidUndoChangeNotification, null);
         }
 
         /// <summary>
