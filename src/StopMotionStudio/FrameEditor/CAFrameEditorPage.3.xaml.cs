@@ -880,9 +880,7 @@ public sealed partial class CAFrameEditorPage : Page, CACaptureView.CACaptureVie
         if (!CanPerformAction("last_frames_only")) return;
         bool playLastAsGroup = CADataManager.BoolValueForKey ("PlayLastFramesOnly", false);
         CADataManager.SetObject(!playLastAsGroup, "PlayLastFramesOnly");
-        // The highlight is chosen from the value read before the toggle, not from the new value
-        // that was stored.
-        ShortPlayButton.Background = (playLastAsGroup==true) ? CATheme.Instance.SystemAccentColorBrush : new SolidColorBrush(Colors.Transparent);
+        ShortPlayButton.Background = (!playLastAsGroup) ? CATheme.Instance.SystemAccentColorBrush : new SolidColorBrush(Colors.Transparent);
     }
 
     void HandleShortcutLoopPlayback()
@@ -890,7 +888,7 @@ public sealed partial class CAFrameEditorPage : Page, CACaptureView.CACaptureVie
         if (!CanPerformAction("loop_playback")) return;
         bool playAsLoop = CADataManager.BoolValueForKey ("PlayAsLoop", true);
         CADataManager.SetObject(!playAsLoop, "PlayAsLoop");
-        LoopPlayButton.Background = (playAsLoop==true) ? CATheme.Instance.SystemAccentColorBrush : new SolidColorBrush(Colors.Transparent);
+        LoopPlayButton.Background = (!playAsLoop) ? CATheme.Instance.SystemAccentColorBrush : new SolidColorBrush(Colors.Transparent);
     }
 
     void HandleShortcutPlayToBlack()
