@@ -53,6 +53,16 @@ namespace Stop_Motion_Studio.Capture.Local_Camera
         private void SetProperty(CALegacyCameraPropertyType type, int value, bool isAuto)
         {
             var flags = isAuto ? CALegacyCameraControlFlags.Auto : CALegacyCameraControlFlags.Manual;
+            // The command sends nothing while the value stays the same, so a change of mode goes to
+            // the device here, with the value it holds.
+            var current = GetProperty(type);
+            if (current != null && current.CurrentFlags != flags)
+            {
+                var prop = type == CALegacyCameraPropertyType.WhiteBalance
+                    ? mCamera.Properties[DirectShow.VideoProcAmpProperty.WhiteBalance]
+                    : mCamera.Properties[new[] { DirectShow.CameraControlProperty.Exposure, DirectShow.CameraControlProperty.Focus, DirectShow.CameraControlProperty.Zoom }[(int)type]];
+                prop.SetValue((DirectShow.CameraControlFlags)flags, current.CurrentValue);
+            }
             new CALegacyCameraSetPropertyCommand(mCamera, type, flags, value).ExecuteAsync().GetAwaiter().GetResult();
         }
 
