@@ -41,10 +41,10 @@ namespace StopMotionStudio.Capture.LocalCamera
             {
                 base.InitCaptureDeviceAsync(view);
 
-                await StartPreviewAsync();
-
                 mProcessor = new CACameraCommandProcessor();
                 mProcessor.Start(); 
+
+                await StartPreviewAsync();
 
                 var getPreviewCommand = new CALocalCameraGetPreviewCommand(mMediaCapture, (SoftwareBitmap image) =>
                 {
@@ -504,8 +504,7 @@ namespace StopMotionStudio.Capture.LocalCamera
         }
         public override async void PauseCaptureDevice()
         {
-            // mProcessor is null before init finishes and after stop, so pausing or resuming then
-            // throws.
+            // mProcessor is null before init and after stop, so pausing or resuming then throws.
             mProcessor.Stop();  
         }
 
