@@ -738,7 +738,7 @@ namespace StopMotionStudio.Capture.LocalCamera
 
         public override void SetExposureCompensation(float value)
         {
-            var command = new CALocalCameraSetExposureCompensationCommand(mMediaCapture, (uint)value);
+            var command = new CALocalCameraSetExposureCompensationCommand(mMediaCapture, value);
             mProcessor.Post(command);
         }
 

@@ -11,9 +11,9 @@ namespace StopMotionStudio.Capture.LocalCamera.Commands
     class CALocalCameraSetExposureCompensationCommand : CACameraCommand
     {
         private MediaCapture mMediaCapture;
-        private uint mValue;
+        private float mValue;
 
-        public CALocalCameraSetExposureCompensationCommand( MediaCapture camera, uint value )
+        public CALocalCameraSetExposureCompensationCommand( MediaCapture camera, float value )
         {
             this.mMediaCapture = camera;
             this.mValue = value;
