@@ -105,12 +105,16 @@ namespace Stop_Motion_Studio.Share
                     // Application Extension (NETSCAPE2.0)
                     var netscape_app = System.Text.Encoding.ASCII.GetBytes("NETSCAPE2.0");
 
+                    // The loop block is written once, on the file's container properties.
+                    var containerMetadata = new BitmapPropertySet();
+                    containerMetadata.Add("/appext/Application", new BitmapTypedValue(netscape_app, Windows.Foundation.PropertyType.UInt8Array));
+                    containerMetadata.Add("/appext/Data", new BitmapTypedValue(netscape_data, Windows.Foundation.PropertyType.UInt8Array));
+                    await encoder.BitmapContainerProperties.SetPropertiesAsync(containerMetadata);
+
                     // One property set is reused for every frame, so all frames share the same
-                    // delay and loop data.
+                    // delay.
                     var frameMetadata = new BitmapPropertySet();
-                    frameMetadata.Add("/grctlext/Delay", new BitmapTypedValue(frameDelay, Windows.Foundation.PropertyType.UInt16));
-                    frameMetadata.Add("/appext/Application", new BitmapTypedValue(netscape_app, Windows.Foundation.PropertyType.UInt8Array));
-                    frameMetadata.Add("/appext/Data", new BitmapTypedValue(netscape_data, Windows.Foundation.PropertyType.UInt8Array));
+                    frameMetadata.Add("/grctlext/Delay", new BitmapTypedValue((ushort)frameDelay, Windows.Foundation.PropertyType.UInt16));
 
                     for (int i = 0; i < renderFramesPos.Count; ++i)
                     {
