@@ -35,8 +35,8 @@ namespace StopMotionStudio.FrameEditor
 
         /// <summary>
         /// Checks if the image needs cropping.
-        /// Returns false if no cropping is necessary or sets crop image and preview image
-        /// and returns true if cropping is needed
+        /// Returns false if no cropping is necessary or a stored crop choice applies, or sets crop
+        /// image and preview image and returns true if cropping is needed
         /// </summary>
         /// <returns>True if the user has to choose how the image is cropped.</returns>
         public async Task<bool> CheckImage()
@@ -90,6 +90,14 @@ namespace StopMotionStudio.FrameEditor
                 CADataManager.SetObject(false, @"IMAGEPICKER_CROP_IMAGES");
 
                 // Returning false means the dialog is never initialized and must not be shown.
+                return false;
+            }
+
+            // A stored "crop" or "do not crop" choice from the settings applies without asking.
+            int cropSetting = CADataManager.IntValueForKey("isCropImagesDuringImportAskEveryTime", KCACropVideo.KCACropVideoAlwaysAsk);
+            if (cropSetting != KCACropVideo.KCACropVideoAlwaysAsk)
+            {
+                CADataManager.SetObject(cropSetting == KCACropVideo.KCACropVideoDontCrop, @"IMAGEPICKER_CROP_IMAGES");
                 return false;
             }
 
