@@ -52,6 +52,9 @@ namespace Stop_Motion_Studio.UI
             // A plain List raises no change notifications, so items added or removed later do not
             // show until ItemsSource is set again.
             ListView.ItemsSource = items;
+
+            // The item marked Selected is shown as chosen without telling subscribers.
+            ListView.SelectedItem = items.Find(item => item.Selected);
         }
 
         public void SetCustomView(FrameworkElement view)
@@ -81,13 +84,14 @@ namespace Stop_Motion_Studio.UI
 
         private void ListView_SelectionChanged(Object sender, SelectionChangedEventArgs e)
         {
-            // Clearing the selection also raises this event, but subscribers are not told.
-            // Selecting through SetSelectedListViewItem does notify them.
+            // Clearing the selection also raises this event, but subscribers are not told, nor are
+            // they for the item marked Selected, which is the stored choice. Selecting any other
+            // item through SetSelectedListViewItem does notify them.
             if (ListView.SelectedItem == null)
                 return;
 
             var obj = ListView.SelectedItem as CASelectionItem;
-            if (obj != null && NotifySelectionChanged != null)
+            if (obj != null && !obj.Selected && NotifySelectionChanged != null)
             {
                 NotifySelectionChanged(this, obj);
             }
