@@ -48,8 +48,6 @@ namespace Stop_Motion_Studio.Settings
             // click only when helpLinkLabel is set.
             helpLink = "format_options";
 
-            headerText = "Tooltips";
-
             // Defaults to JPEG, which is 0.
             int imageFormatSettings = CADataManager.IntValueForKey(identifier, (int)0);
             selectedItem = GetItemWithIdentifier(imageFormatSettings);

@@ -39,8 +39,6 @@ namespace Stop_Motion_Studio.Settings
             helpLinkLabel = "Learn more about preview quality settings.";
             helpLink = "preview_quality";
 
-            headerText = "Tooltips";
-                    
             // Select current item
             var screenType = CADataManager.IntValueForKey(identifier, 0);
             // When nothing is stored the value is 0, which selects "Default".
