@@ -79,12 +79,13 @@ public partial class CAPainterPage
 
 	private void BindToolButton(ToggleButton button, string toolType)
 	{
-		// The binding is one-way, so clicking a button does not write a tool back to CanvasModel.
+		// The binding is two-way, so the value a click sets does not replace it; ConvertBack
+		// writes no tool back to CanvasModel.
 		button.SetBinding(ToggleButton.IsCheckedProperty, new Binding
 		{
 			Source = CanvasModel,
 			Path = new PropertyPath("Tool.Type"),
-			Mode = BindingMode.OneWay,
+			Mode = BindingMode.TwoWay,
 			Converter = LookupConverter("ToolTypeToCheckedConverter"),
 			ConverterParameter = toolType
 		});
