@@ -48,11 +48,14 @@ namespace StopMotionStudio.Painter
             mFrame = frame;
             await LoadFrameIntoPainterAsync(mFrame);
             RegisterObservers();
+            // Loading registered an undo step per layer; as on the first load, the history starts empty.
+            Stop_Motion_Studio.Util.CAUndoManager.Instance.RemoveAllActions();
 
             // The modal block is lifted before the pasteboard step, so any merge dialog shown
             // below is not covered by it.
             ModalBlockView.Visibility = Visibility.Collapsed;
             UpdateFrameNumber();
+            UpdateUndoRedo();
             UpdateGUI();
 
             if (isAutoCopyLayersInPasteboard)
