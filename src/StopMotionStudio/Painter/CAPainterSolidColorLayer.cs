@@ -40,6 +40,7 @@ class CAPainterSolidColorLayer : CAPainterLayer
         mGridForManipulation.VerticalAlignment = VerticalAlignment.Center;
         mGridForManipulation.Width = size.Width;
         mGridForManipulation.Height = size.Height;
+        mGridForManipulation.CenterPoint = new Vector3((float)(size.Width / 2), (float)(size.Height / 2), 0);
         mGridForManipulation.IsHitTestVisible = false;
 
         // The color must be set before EncodeDefault so the default encoding includes a background
