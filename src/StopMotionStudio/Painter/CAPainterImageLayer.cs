@@ -33,8 +33,8 @@ namespace StopMotionStudio.Painter
             this.Background = new SolidColorBrush(Colors.Transparent);
 
             mGrid = new Grid();
-            mGrid.HorizontalAlignment = HorizontalAlignment.Left;
-            mGrid.VerticalAlignment = VerticalAlignment.Top;
+            mGrid.HorizontalAlignment = HorizontalAlignment.Center;
+            mGrid.VerticalAlignment = VerticalAlignment.Center;
             mGrid.Width = size.Width;
             mGrid.Height = size.Height;
             mGrid.Background = new SolidColorBrush(Colors.Transparent);
