@@ -130,7 +130,7 @@ class CAColorPaletteSelectionView : CASelectionViewControl, ICAConfigurationCanc
         // The result is applied after the dialog closes either way; on Cancel, color still holds
         // the starting colour, so the swatch is rewritten with its own value.
         await colorPickerDialog.ShowAsync();
-        string hexString = CAColor.ToHexString(colorPickerDialog.color);
+        string hexString = CAColor.ToHexString(colorPickerDialog.color).ToLower();
         CASelectionItem item = GetSelectedItem();
         int index = mItems.IndexOf(item);
         item.Identifier = hexString;
