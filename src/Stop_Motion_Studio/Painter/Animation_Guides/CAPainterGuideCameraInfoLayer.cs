@@ -210,6 +210,22 @@ namespace Stop_Motion_Studio.Painter.Animation_Guides
             Color = Colors.White;
         }
 
+        public async override Task Load(Dictionary<string, object> dict)
+        {
+            await base.Load(dict);
+            if (dict.TryGetValue("color", out var colorDict) && colorDict is Dictionary<string, object> cDict)
+            {
+                Color = CAColor.GetColorFromDictonary(cDict);
+            }
+        }
+
+        public async override Task<Dictionary<string, object>> Encode(bool withData = false)
+        {
+            var dict = await base.Encode(false);
+            dict["color"] = CAColor.GetDictionaryForColor(_gridColor);
+            return dict;
+        }
+
         public override bool CanCopy()
         {
             return false;

@@ -208,6 +208,7 @@ namespace Stop_Motion_Studio.Painter.Animation_Guides
             if (dict.TryGetValue("isOutline", out var outline)) _isOutlineEnabled = Convert.ToBoolean(outline);
             if (dict.TryGetValue("isCrosshair", out var cross)) _isCrosshairEnabled = Convert.ToBoolean(cross);
             if (dict.TryGetValue("isLabel", out var label)) _isLabelEnabled = Convert.ToBoolean(label);
+            if (dict.TryGetValue("safeAreaSize", out var safeArea)) _safeOffset = Convert.ToDouble(safeArea);
 
             UpdateUI();
         }
@@ -220,6 +221,7 @@ namespace Stop_Motion_Studio.Painter.Animation_Guides
             dict["isOutline"] = _isOutlineEnabled;
             dict["isCrosshair"] = _isCrosshairEnabled;
             dict["isLabel"] = _isLabelEnabled;
+            dict["safeAreaSize"] = _safeOffset;
 
             return dict;
         }
