@@ -4,6 +4,8 @@ using calvirix.stopmotion.frameeditor;
 using calvirix.stopmotionstudio.project;
 using calvirix.stopmotionstudio.util;
 using Stop_Motion_Studio.FrameEditor.ProjectSettings;
+using Stop_Motion_Studio.FrameEditor.Theme;
+using StopMotionStudio.Configuration;
 using StopMotionStudio.FrameEditor;
 using StopMotionStudio.Util;
 using Xunit;
@@ -174,6 +176,31 @@ namespace StopMotionStudio.Tests
 			Assert.Equal(2.35, options.GetAspectRatio("Cinema"), 6);
 			Assert.Equal(16.0 / 9.0, options.GetAspectRatio("unknown"), 6);
 			Assert.Equal(16.0 / 9.0, options.GetAspectRatio(null), 6);
+		}
+
+		[Fact]
+		public void ThemeAndHelpListsNameOnlyShippedAssets()
+		{
+			Assert.True(CAFileManager.GetAllFilesInAssetFolderAndCacheResult().GetAwaiter().GetResult());
+			var items = CAThemeAssetProvider.GetForegrounds().Concat(CAThemeAssetProvider.GetBackgrounds())
+				.Concat(CAThemeAssetProvider.GetBackgroundClips()).Concat(CAThemeAssetProvider.GetTitles())
+				.Concat(CAThemeAssetProvider.GetCredits()).Concat(CAThemeAssetProvider.GetSpeechBubbles());
+			foreach (CASelectionItem item in items)
+			{
+				string name = (string)item.Identifier;
+				Assert.True(CAFileManager.GetAssetFile(name) != null, name);
+				Assert.True(CAFileManager.GetAssetFile(item.Image) != null, item.Image);
+				// A theme's settings come from the .dp3 next to its picture, read as the selection control does.
+				if (name.StartsWith("theme"))
+				{
+					Assert.True(CAFileManager.GetDictonaryFromFile(CAFileManager.GetAssetFile(name.Replace(".jpg", ".dp3"))) != null, name);
+				}
+			}
+			foreach (string topic in CAHelpManager.GetHelpTopics())
+			{
+				Assert.True(CAFileManager.GetAssetFile("help_" + topic + ".mp4") != null, topic);
+				Assert.True(CAFileManager.GetAssetFile("help_" + topic + ".jpg") != null, topic);
+			}
 		}
 	}
 }
