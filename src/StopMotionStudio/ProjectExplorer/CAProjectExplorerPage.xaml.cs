@@ -107,14 +107,14 @@ namespace StopMotionStudio.ProjectExplorer
                 HomeButton_Click(null, null);
             }
             UpdateGUI();
+            await CheckActivation();
             ModalBlockView.Visibility = Visibility.Collapsed;
             // Loads projects only after the view is chosen and the block is hidden. The sort the
             // view requested is stored in mLastSort, and the load then applies it with force.
             LoadProjects();
-            CheckActivation();
         }
 
-        private async void CheckActivation()
+        private async Task CheckActivation()
         {
             DLog.Debug("Check activation status.");
             if (CADataManager.BoolValueForKey("stopmotion_welcome_screen_seen", false))
@@ -149,7 +149,6 @@ namespace StopMotionStudio.ProjectExplorer
             // Paired with the unsubscribe in OnNavigatedFrom. Without that, the window would keep
             // a reference to this page and keep reloading it.
             App.Window.Activated += Current_Activated;
-            this.ModalBlockView.Visibility = Visibility.Collapsed;
             base.OnNavigatedTo(e);
         }
 
