@@ -990,6 +990,7 @@ namespace StopMotionStudio.ProjectExplorer
             this.SortProjectsView.Visibility = Visibility.Collapsed;
             this.ViewProjects.Visibility = Visibility.Visible;
             this.ViewLearn.Visibility = Visibility.Collapsed;
+            this.ShowAllButton.Visibility = Visibility.Visible;
             // Home always shows the most recently modified projects first and does not touch the
             // stored Library sort preferences.
             SortProjects("Date Modified", true, MAX_RECENT_PROJECTS);
