@@ -184,6 +184,9 @@ namespace StopMotionStudio.ProjectExplorer
             try
             {
                 await CAProjects.Instance.LoadFromDisk();
+                // A library that was empty before the load raises no change, so the count check
+                // runs here too.
+                Projects_CollectionChanged(this.mProjects, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
                 // Forces a resort, because LoadFromDisk may have changed the contents while the
                 // last key and order stayed the same.
                 this.SortProjects(mLastSort, mLastSortOrder, MAX_RECENT_PROJECTS, true);
