@@ -12,7 +12,7 @@ namespace LicenseServer
 		private readonly HttpListener listener = new HttpListener();
 
 		/// <summary>
-		/// The address to point the program's check-in setting at.
+		/// The address the tests point the program's check-in at.
 		/// </summary>
 		public string Url { get; }
 

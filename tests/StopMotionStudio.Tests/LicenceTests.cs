@@ -15,7 +15,7 @@ namespace StopMotionStudio.Tests
 
 		public LicenceTests()
 		{
-			CADataManager.SetObject(server.Url, "LicenseCheckInURL");
+			CALicenseCheckInService.CheckInUrl = server.Url;
 			CADataManager.RemoveObjectForKey("LastCheckIn");
 			CADataManager.RemoveObjectForKey("LastCheckInStatus");
 		}
@@ -23,7 +23,6 @@ namespace StopMotionStudio.Tests
 		public void Dispose()
 		{
 			server.Dispose();
-			CADataManager.RemoveObjectForKey("LicenseCheckInURL");
 		}
 
 		private static void LastCheckIn(double daysAgo, string status)

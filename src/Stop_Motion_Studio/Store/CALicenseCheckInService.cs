@@ -12,10 +12,10 @@ namespace Stop_Motion_Studio.Store
 {
     public class CALicenseCheckInService
     {
-        private const string CheckInUrl = "https://activation.example/checkin.php";
+        // No setting, file or environment value changes it; only the tests set another address,
+        // that of the refusing licence-server stand-in.
+        internal static string CheckInUrl = "https://activation.example/checkin.php";
 
-        // The setting that points the check-in at another server.
-        private const string CheckInUrlKey = "LicenseCheckInURL";
         private static readonly HttpClient _http = new HttpClient { Timeout = TimeSpan.FromSeconds(15) };
 
         // How often to call home (days)
@@ -67,7 +67,7 @@ namespace Stop_Motion_Studio.Store
         private static async Task<CheckInResponse> PostCheckInAsync(string payload)
         {
             var content  = new StringContent(payload, Encoding.UTF8, "application/json");
-            var httpResp = await _http.PostAsync(CADataManager.StringValueForKey(CheckInUrlKey, CheckInUrl), content);
+            var httpResp = await _http.PostAsync(CheckInUrl, content);
             httpResp.EnsureSuccessStatusCode();
 
             string json = await httpResp.Content.ReadAsStringAsync();
