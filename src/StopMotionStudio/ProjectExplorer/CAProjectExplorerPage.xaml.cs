@@ -107,14 +107,14 @@ namespace StopMotionStudio.ProjectExplorer
                 HomeButton_Click(null, null);
             }
             UpdateGUI();
+            await CheckActivation();
             ModalBlockView.Visibility = Visibility.Collapsed;
             // Loads projects only after the view is chosen and the block is hidden. The sort the
             // view requested is stored in mLastSort, and the load then applies it with force.
             LoadProjects();
-            CheckActivation();
         }
 
-        private async void CheckActivation()
+        private async Task CheckActivation()
         {
             DLog.Debug("Check activation status.");
             if (CADataManager.BoolValueForKey("stopmotion_welcome_screen_seen", false))
@@ -149,7 +149,6 @@ namespace StopMotionStudio.ProjectExplorer
             // Paired with the unsubscribe in OnNavigatedFrom. Without that, the window would keep
             // a reference to this page and keep reloading it.
             App.Window.Activated += Current_Activated;
-            this.ModalBlockView.Visibility = Visibility.Collapsed;
             base.OnNavigatedTo(e);
         }
 
@@ -185,6 +184,9 @@ namespace StopMotionStudio.ProjectExplorer
             try
             {
                 await CAProjects.Instance.LoadFromDisk();
+                // A library that was empty before the load raises no change, so the count check
+                // runs here too.
+                Projects_CollectionChanged(this.mProjects, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
                 // Forces a resort, because LoadFromDisk may have changed the contents while the
                 // last key and order stayed the same.
                 this.SortProjects(mLastSort, mLastSortOrder, MAX_RECENT_PROJECTS, true);
@@ -991,6 +993,7 @@ namespace StopMotionStudio.ProjectExplorer
             this.SortProjectsView.Visibility = Visibility.Collapsed;
             this.ViewProjects.Visibility = Visibility.Visible;
             this.ViewLearn.Visibility = Visibility.Collapsed;
+            this.ShowAllButton.Visibility = Visibility.Visible;
             // Home always shows the most recently modified projects first and does not touch the
             // stored Library sort preferences.
             SortProjects("Date Modified", true, MAX_RECENT_PROJECTS);
