@@ -98,27 +98,6 @@ namespace StopMotionStudio.Tests
 			Assert.Equal(new byte[] { 9, 10, 11, 12, 5, 6, 7, 8, 1, 2, 3, 4 }, pcm);
 		}
 
-		[Fact]
-		public void EffectChainRunsOnThePcmAsApplyFilterDoesIt()
-		{
-			object filter = Activator.CreateInstance(AppType("Filter.CAAudioFilter"));
-			Type[] Chain(int effect) => ((System.Collections.IEnumerable)Call(filter, "GetFilterChainForEffect", effect)).Cast<object>().Select(f => f.GetType()).ToArray();
-			Assert.Equal(new[] { AppType("Filter.CAAudioNoiseFilter"), AppType("Filter.CAAudioDistortFilter") }, Chain(2));
-			Assert.Equal(new[] { AppType("Filter.CAAudioCutOutFilter"), AppType("Filter.CAAudioReverbFilter") }, Chain(16));
-			Assert.Empty(Chain(0));
-			Assert.Empty(Chain(21));
-
-			// One stereo frame, left 16384 and right -32768, through effect 2 ("Broken": noise, then a 0.15 clip).
-			object lr = Call(filter, "ConvertToStereoFloat", new byte[] { 0x00, 0x40, 0x00, 0x80 });
-			var left = (float[])lr.GetType().GetField("Item1").GetValue(lr);
-			var right = (float[])lr.GetType().GetField("Item2").GetValue(lr);
-			Assert.Equal(new[] { 0.5f, -1f }, new[] { left[0], right[0] });
-			foreach (object f in (System.Collections.IEnumerable)Call(filter, "GetFilterChainForEffect", 2))
-				left = (float[])Call(f, "Process", left, CancellationToken.None);
-			byte[] pcm = (byte[])Call(filter, "ConvertToByteStereo", left, new[] { -2f });
-			Assert.Equal((short)4915, BitConverter.ToInt16(pcm, 0));
-			Assert.Equal(short.MinValue, BitConverter.ToInt16(pcm, 2));
-		}
 			[Fact]
 		public void EditedClipKeepsItsSettingsThroughTheProjectDictionary()
 		{

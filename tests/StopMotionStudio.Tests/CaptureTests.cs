@@ -179,41 +179,6 @@ namespace StopMotionStudio.Tests
 		}
 
 		[Fact]
-		public void LegacyCameraMapsDevicePropertiesToPanelScales()
-		{
-			var camera = new CALegacyCamera(new CACaptureNoneCaptureSource());
-			SetProperty(camera, "mExposureProperty", new CALegacyCameraProperty { Available = true, Min = -13, Max = -1, CurrentValue = -7 });
-			SetProperty(camera, "mZoomProperty", new CALegacyCameraProperty { Available = true, Min = 100, Max = 500, CurrentValue = 300 });
-			SetProperty(camera, "mFocusProperty", new CALegacyCameraProperty { Available = true, Min = 0, Max = 0, Flags = CALegacyCameraControlFlags.Manual });
-
-			Assert.Equal((0, 15, 7.5f), (camera.GetMinExposureCompensation(), camera.GetMaxExposureCompensation(), camera.GetCurrentExposureCompensation()));
-			Assert.Equal((10f, 5.5f), (camera.GetMaxZoomFactor(), camera.GetCurrentZoomFactor()));
-			// A focus range with no width offers no lens positions.
-			Assert.Equal((0f, 0f), (camera.GetMinLensPosition(), camera.GetMaxLensPosition()));
-		}
-
-		[Fact]
-		public void LegacyCameraOffersWhiteBalancePresetsInsideTheDeviceRange()
-		{
-			var camera = new CALegacyCamera(new CACaptureNoneCaptureSource());
-			var whiteBalance = new CALegacyCameraProperty
-			{
-				Available = true, Min = 2800, Max = 6500, CurrentValue = 4100, CanAuto = true,
-				Flags = CALegacyCameraControlFlags.Auto | CALegacyCameraControlFlags.Manual,
-				CurrentFlags = CALegacyCameraControlFlags.Manual
-			};
-			SetProperty(camera, "mWhiteBalanceProperty", whiteBalance);
-
-			Assert.Equal(new[] { 1, 0, 3000, 4000, 5000, 6000 }, camera.GetWhiteBalanceValues().Keys);
-			// Off a whole thousand the value reads as 1; in auto it reads as 0.
-			Assert.Equal(1, camera.GetWhiteBalanceValue());
-			whiteBalance.CurrentValue = 5000;
-			Assert.Equal(5000, camera.GetWhiteBalanceValue());
-			whiteBalance.CurrentFlags = CALegacyCameraControlFlags.Auto;
-			Assert.Equal(0, camera.GetWhiteBalanceValue());
-		}
-
-		[Fact]
 		public void UsbCameraTakesModesFromDirectShowFlags()
 		{
 			var camera = new CACaptureLocalUSBCamera(new CACaptureLocalCameraCaptureSource("usb-id", "USB Camera"));

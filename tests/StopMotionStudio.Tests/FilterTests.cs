@@ -35,8 +35,7 @@ namespace StopMotionStudio.Tests
 		{
 			foreach (string name in CAFilterFactory.GetAvailableFilterNames())
 			{
-				byte[] data = Pixels(160, 90);
-				Assert.Equal(160 * 90 * 4, Run(name, data, 160, 90).Length);
+				Assert.False(Pixels(160, 90).SequenceEqual(Run(name, Pixels(160, 90), 160, 90)), name);
 			}
 		}
 
@@ -52,7 +51,7 @@ namespace StopMotionStudio.Tests
 		[Fact]
 		public void AsciiArtHandlesImagesNarrowerThanACell()
 		{
-			Assert.Equal(4 * 4 * 4, Run("ASCIIArt", Pixels(4, 4), 4, 4).Length);
+			Assert.NotEqual(Pixels(4, 4), Run("ASCIIArt", Pixels(4, 4), 4, 4));
 		}
 
 		[Fact]

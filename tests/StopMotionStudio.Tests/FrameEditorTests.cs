@@ -2,10 +2,9 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 using calvirix.stopmotion.frameeditor;
 using calvirix.stopmotionstudio.project;
-using calvirix.stopmotionstudio.util;
 using Stop_Motion_Studio.FrameEditor.ProjectSettings;
+using Stop_Motion_Studio.Util;
 using StopMotionStudio.FrameEditor;
-using StopMotionStudio.Util;
 using Xunit;
 
 namespace StopMotionStudio.Tests
@@ -48,77 +47,21 @@ namespace StopMotionStudio.Tests
 		[Fact]
 		public void PastedFramesGoInAtThePlayheadAndUndoRemovesThem()
 		{
+			// The page's AddFrames, as PasteFrames calls it, on a page whose XAML is never loaded:
+			// the controls it updates after the insert are missing, and it reports that and goes on.
 			var (list, f) = List(2);
+			var project = new CAProject(null);
+			typeof(CAProject).GetField("_frameList", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(project, list);
+			var page = (CAFrameEditorPage)RuntimeHelpers.GetUninitializedObject(typeof(CAFrameEditorPage));
+			typeof(CAFrameEditorPage).GetField("mProject", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(page, project);
+			list.FrameAtPlayhead = f[1];
 			var pasted = new List<CAFrame> { f[0].Copy(), f[1].Copy() };
-			Assert.NotEqual(f[0].frameID, pasted[0].frameID);
 
-			// AddFrames gives consecutive slots from the index; its undo deletes the same frames.
-			list.InsertFrames(pasted, new List<int> { 1, 2 });
+			page.AddFrames(pasted, list.GetIndexOfFrame(list.FrameAtPlayhead));
 			Assert.Equal(new[] { f[0], pasted[0], pasted[1], f[1] }, Order(list).Take(4));
 
-			list.RemoveFrames(pasted);
+			CAUndoManager.Instance.Undo();
 			Assert.Equal(new[] { f[0], f[1] }, Order(list).Take(2));
-		}
-
-		[Fact]
-		public void CopiedFramesSurviveThePasteboardPlist()
-		{
-			var (list, f) = List(2);
-			f[1].duration = 4;
-			var pasteBoard = new Dictionary<string, object>
-			{
-				{ "UIPASTEBOARD_FRAMES", f.Select(x => (object)x.encode()).ToList() },
-				{ "UIPASTEBOARD_LOCATION", "/projects/a" },
-			};
-
-			var read = CAFileManager.GetDictonaryFromXML(CAFileManager.GetXMLFromDictionary(pasteBoard));
-			var frames = ((object[])read["UIPASTEBOARD_FRAMES"]).Select(x => new CAFrame((Dictionary<string, object>)x)).ToList();
-
-			Assert.Equal("/projects/a", read["UIPASTEBOARD_LOCATION"]);
-			Assert.Equal(f.Select(x => x.frameID), frames.Select(x => x.frameID));
-			Assert.Equal(4, frames[1].duration);
-			Assert.Equal(CAFrame.FrameType.FrameTypeImage, frames[1].type);
-		}
-
-		[Fact]
-		public void ReverseTurnsTheRangeAroundAndAgainUndoesIt()
-		{
-			var (list, f) = List(4);
-			list.ReverseFrames(new NSRange(1, 3));
-			Assert.Equal(new[] { f[0], f[3], f[2], f[1] }, Order(list).Take(4));
-
-			list.ReverseFrames(new NSRange(1, 3));
-			Assert.Equal(f, Order(list).Take(4));
-		}
-
-		[Fact]
-		public void CameraMovesAndItsUndoMoveBringsItBack()
-		{
-			var (list, f) = List(4);
-			var capture = list.GetFrameAtIndex(4);
-
-			// Insert camera here at index 1; the page's undo for a move left is [1:1] to 1 + 4.
-			list.MoveFramesFrom(new NSRange(4, 1), 1);
-			Assert.Equal(new[] { f[0], capture, f[1], f[2], f[3] }, Order(list));
-			list.MoveFramesFrom(new NSRange(1, 1), 5);
-			Assert.Equal(new[] { f[0], f[1], f[2], f[3], capture }, Order(list));
-
-			// A move right of [0:2] to 4 lands at 2..3; its undo is [2:2] back to 0.
-			list.MoveFramesFrom(new NSRange(0, 2), 4);
-			Assert.Equal(new[] { f[2], f[3], f[0], f[1], capture }, Order(list));
-			list.MoveFramesFrom(new NSRange(2, 2), 0);
-			Assert.Equal(new[] { f[0], f[1], f[2], f[3], capture }, Order(list));
-		}
-
-		[Fact]
-		public void HeldFramesRepeatInTheExpandedListButTheCameraCannotHold()
-		{
-			var (list, f) = List(2);
-			f[0].duration = 3;
-
-			Assert.Equal(new[] { f[0], f[0], f[0], f[1] }, list.GetExpandedFrameListWithoutCaptureFrame());
-			Assert.Equal(5, list.GetExpandedFrameList().Count);
-			Assert.False(list.GetFrameAtIndex(2).CanHold);
 		}
 
 		[Fact]

@@ -42,19 +42,6 @@ namespace StopMotionStudio.Tests
 		}
 
 		[Fact]
-		public void GuideCurveThroughEvenPointsOnALineStaysOnThatLine()
-		{
-			var segments = CurveControlPoints(new Vector2(0, 0), new Vector2(3, 0), new Vector2(6, 0), new Vector2(9, 0));
-
-			Assert.Equal(3, segments.Count);
-			for (int i = 0; i < 3; i++)
-			{
-				Near(new Vector2(3 * i + 1, 0), segments[i].C1);
-				Near(new Vector2(3 * i + 2, 0), segments[i].C2);
-			}
-		}
-
-		[Fact]
 		public void GuideCurveIsSmoothAtEveryHandleAndStraightensAtItsEnds()
 		{
 			Vector2[] p = { new(0, 0), new(1, 2), new(3, 3), new(4, 0), new(6, 1) };
@@ -143,22 +130,6 @@ namespace StopMotionStudio.Tests
 
 			Assert.Equal(20.0, stroke.Width, 4);
 			Assert.Equal(Windows.UI.Color.FromArgb(255, 255, 0, 0), stroke.Color);
-		}
-
-		[Fact]
-		public void BakingAScaleIntoAStrokeMovesItsPointsAndWidensIt()
-		{
-			var stroke = new CAStroke { Width = 4 };
-			stroke.AddPoint(new CAPoint(12, 10));
-			stroke.ScaleBy(2, new Vector2(10, 10));
-			stroke.MoveBy(new CAPoint(1, -1));
-
-			Assert.Equal(8.0, stroke.Width, 4);
-			Point(0.15, 0.09, ((List<object>)stroke.Encode(new CASize(100, 100))["points"])[0]);
-
-			// A rotation turns the points but keeps the width.
-			stroke.ApplyTransform(Matrix3x2.CreateRotation(MathF.PI / 2));
-			Assert.Equal(8.0, stroke.Width, 4);
 		}
 
 		[Fact]

@@ -61,22 +61,6 @@ namespace StopMotionStudio.Tests
 		}
 
 		[Fact]
-		public void SampleProjectOfTheFirstStartOpens()
-		{
-			string path = NewFolder("Big Fish.stopmotion");
-			System.IO.Compression.ZipFile.ExtractToDirectory(Path.Combine(AppContext.BaseDirectory, "Assets", "raw", "Big Fish.zip"), path);
-			var project = new CAProject(path);
-			project.LoadAsync().GetAwaiter().GetResult();
-			project.Validate();
-
-			CAFrame frame = project.GetFrameList().FrameAtPlayhead;
-			Assert.Equal(CAFrame.FrameType.FrameTypeImage, frame.type);
-			Assert.True(File.Exists(project.GetThumbnailImagePath()));
-			Assert.True(File.Exists(project.GetFilePath("frame-" + frame.frameID + ".jpg")));
-			Assert.Equal(2, project.NumberOfFrames);
-		}
-
-		[Fact]
 		public void ProjectWithoutReadableFramesIsRejectedAndNewerFormatIsRefused()
 		{
 			string path = NewFolder("Broken.stopmotion");

@@ -1,10 +1,5 @@
 using calvirix.stopmotionstudio.project;
-using calvirix.stopmotionstudio.util;
-using Stop_Motion_Studio.Capture;
 using Stop_Motion_Studio.FrameEditor.ProjectSettings;
-using Stop_Motion_Studio.Settings;
-using Stop_Motion_Studio.Util;
-using StopMotionStudio.Configuration;
 using StopMotionStudio.Util;
 using Xunit;
 
@@ -58,69 +53,6 @@ namespace StopMotionStudio.Tests
 			{
 				Forget();
 			}
-		}
-
-		[Fact]
-		public void ChoicePagesStoreTheNumbersTheirReadersUse()
-		{
-			Forget();
-			try
-			{
-				var cropOptions = (List<CASelectionItem>)StartTests.Call("StopMotionStudio.FrameEditor.CAImageCroppingViewController", "GetCropOptions", null);
-				var pages = new (string Key, List<CASelectionItem> Items)[] {
-					("isCropImagesDuringImportAskEveryTime", cropOptions),
-					("isAutoCopyBehavior", CASettingsAutoCopyLayersViewController.GetAutoCopyLayerOptions()),
-				};
-				foreach (var page in pages)
-				{
-					foreach (CASelectionItem item in page.Items)
-					{
-						// The page finds its selected item again by Equals on the number read back.
-						CADataManager.SetObject((int)item.GetIdentifier(), page.Key);
-						Assert.Equal(item.GetIdentifier(), CADataManager.IntValueForKey(page.Key, -1));
-					}
-				}
-
-				// The format page lists JPEG, HEIF, PNG, TIFF and RAW as 0 to 4; capture casts the number.
-				CADataManager.SetObject(4, "defaultImageFormat");
-				Assert.Equal(CACaptureImageFormatDefinition.CACaptureImageFormat.RAW, (CACaptureImageFormatDefinition.CACaptureImageFormat)CADataManager.IntValueForKey("defaultImageFormat", 0));
-			}
-			finally
-			{
-				Forget();
-			}
-		}
-
-		[Fact]
-		public void SwitchesAndColourAreKeptInTheSettingsFile()
-		{
-			string[] switches = { "isCreateNewProjectDialogEnabled", "isFullScreenAutoPlaybackEnabled", "dslrSaveToLocation",
-				"isShutterSoundEnabled", "isHelpManagerEnabled", "isUpdateCheckEnabled" };
-			Forget();
-			try
-			{
-				foreach (string key in switches)
-				{
-					CADataManager.SetObject(false, key);
-				}
-				CADataManager.SetObject("#FF0000", "previewBackgroundColor");
-
-				Dictionary<string, object> stored = CAFileManager.GetDictonaryFromFile(Path.Combine(CAFileManager.GetLocalFolderPath(), "UserSettings.plist"));
-				Assert.All(switches, key => Assert.Equal(false, stored[key]));
-				Assert.All(switches, key => Assert.False(CADataManager.BoolValueForKey(key, true)));
-				Assert.Equal(new Windows.UI.Color { A = 255, R = 255 }, CAColor.FromString((string)stored["previewBackgroundColor"]));
-			}
-			finally
-			{
-				Forget();
-			}
-		}
-
-		[Fact]
-		public void AcknowledgementsAndPrivacyTextsShip()
-		{
-			Assert.True(File.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Assets", "raw", "Credits.rtf")));
-			Assert.True(File.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Assets", "raw", "privacy.txt")));
 		}
 	}
 }

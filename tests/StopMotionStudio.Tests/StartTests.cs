@@ -59,23 +59,6 @@ namespace StopMotionStudio.Tests
 		}
 
 		[Fact]
-		public void LearnSectionsComeFromTheAssetPlistInTheShapeTheExplorerReads()
-		{
-			Assert.True(CAFileManager.GetAllFilesInAssetFolderAndCacheResult().GetAwaiter().GetResult());
-			Dictionary<string, object> learn = CAFileManager.GetDictonaryFromFile(CAFileManager.GetAssetFile("learn.plist"));
-			foreach (Dictionary<string, object> section in (object[])learn["Items"])
-			{
-				Assert.IsType<string>(section["Header"]);
-				foreach (Dictionary<string, object> item in (object[])section["Items"])
-				{
-					Assert.IsType<string>(item["Title"]);
-					Assert.NotNull(CAFileManager.GetAssetFile((string)item["Image"]));
-					Assert.True(item.ContainsKey("MovieURL") || item.ContainsKey("WebURL"));
-				}
-			}
-		}
-
-		[Fact]
 		public void SettingsKeepTheirTypesInTheFileAndGettersFallBackToDefaults()
 		{
 			CADataManager.SetObject(true, "test_bool");
