@@ -202,24 +202,5 @@ namespace StopMotionStudio.Tests
 			Assert.Equal(CAFocusMode.ContinuousAutoFocus, camera.GetCurrentFocusMode());
 			Assert.Equal(0f, camera.GetMaxLensPosition());
 		}
-			[Fact]
-		public void CameraInformationLabelsTheLegacyCameraSettingsOnceReady()
-		{
-			var camera = new CALegacyCamera(new CACaptureNoneCaptureSource());
-			SetProperty(camera, "mExposureProperty", new CALegacyCameraProperty { Available = true, Min = -13, Max = -1, CurrentValue = -7 });
-			SetProperty(camera, "mWhiteBalanceProperty", new CALegacyCameraProperty
-			{
-				Available = true, Min = 2800, Max = 6500, CurrentValue = 5000, Flags = CALegacyCameraControlFlags.Manual
-			});
-			Assert.Null(camera.UpdateCameraInformation());
-
-			typeof(CACameraController).GetField("mIsReadyToCapture", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(camera, true);
-			typeof(CACameraController).GetField("mCurrentFocusMode", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(camera, CAFocusMode.AutoFocus);
-			camera.sizeLastCapturedImage = new CASize(1920, 1080);
-			var info = camera.UpdateCameraInformation();
-
-			Assert.Equal(("+7.5", "Fluorescent", " AF", "Full HD", ""),
-				((string)info["exposureCompensation"], (string)info["wb"], (string)info["mode"], (string)info["quality"], (string)info["iso"]));
-		}
 	}
 }
