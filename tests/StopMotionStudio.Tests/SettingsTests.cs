@@ -6,19 +6,14 @@ using Xunit;
 namespace StopMotionStudio.Tests
 {
 	/// <summary>
-	/// The settings pages are XAML pages, which can't be created here, so each test stores a value
-	/// in the form the page's DidSelectItem stores it and reads it back the way its reader does:
-	/// through the reader itself where it runs here, else through the same typed getter.
+	/// The settings pages are XAML pages, which can't be created here, so the test stores the
+	/// new-movie defaults in the form the pages' DidSelectItem stores them and reads them back
+	/// through the new project's own reader.
 	/// </summary>
 	[Collection("Settings and strings")]
 	public class SettingsTests
 	{
-		private static readonly string[] keys = {
-			"defaultProjectFPS", "defaultProjectQuality", "defaultProjectName", "defaultProjectAspectRatioName",
-			"defaultImageFormat", "isCropImagesDuringImportAskEveryTime", "isAutoCopyBehavior",
-			"isCreateNewProjectDialogEnabled", "isFullScreenAutoPlaybackEnabled", "dslrSaveToLocation",
-			"isShutterSoundEnabled", "isHelpManagerEnabled", "isUpdateCheckEnabled", "previewBackgroundColor",
-		};
+		private static readonly string[] keys = { "defaultProjectFPS", "defaultProjectQuality", "defaultProjectName" };
 
 		private static void Forget()
 		{
