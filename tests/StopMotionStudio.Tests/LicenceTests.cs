@@ -7,19 +7,15 @@ using Xunit;
 namespace StopMotionStudio.Tests
 {
 	/// <summary>
-	/// The licence check against the refusing licence-server stand-in on 127.0.0.1, with the
-	/// settings file in a folder of these tests' own that is gone afterwards.
+	/// The licence check against the refusing licence-server stand-in on 127.0.0.1, in the tests'
+	/// own settings folder (StartTests' module initializer), with the check-in keys removed afterwards.
 	/// </summary>
 	public class LicenceTests : IDisposable
 	{
 		private readonly RefusingLicenseServer server = new RefusingLicenseServer();
-		private readonly string sharedHome = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
-		private readonly string home = Path.Combine(Path.GetTempPath(), "sms-licence-" + Guid.NewGuid());
 
 		public LicenceTests()
 		{
-			Directory.CreateDirectory(home);
-			Environment.SetEnvironmentVariable("XDG_DATA_HOME", home);
 			CALicenseCheckInService.CheckInUrl = server.Url;
 			CADataManager.RemoveObjectForKey("LastCheckIn");
 			CADataManager.RemoveObjectForKey("LastCheckInStatus");
@@ -30,8 +26,6 @@ namespace StopMotionStudio.Tests
 			server.Dispose();
 			CADataManager.RemoveObjectForKey("LastCheckIn");
 			CADataManager.RemoveObjectForKey("LastCheckInStatus");
-			Environment.SetEnvironmentVariable("XDG_DATA_HOME", sharedHome);
-			Directory.Delete(home, true);
 		}
 
 		private static void LastCheckIn(double daysAgo, string status)
