@@ -39,6 +39,7 @@ internal class CACameraCommandProcessor
     private Task mProcessorTask;
     private Task mPreviewTask;
     private readonly object mThreadLock = new object();
+    private readonly SemaphoreSlim mCameraLock = new SemaphoreSlim(1, 1);
 
     public void Post(CACameraCommand command)
     {
@@ -107,7 +108,17 @@ internal class CACameraCommandProcessor
                     // overlaps a command.
                     mCameraBusy = true;
 
-                    var success = await command.ExecuteAsync();
+                    // Waits for a preview run already in progress to finish.
+                    await mCameraLock.WaitAsync(token);
+                    bool success;
+                    try
+                    {
+                        success = await command.ExecuteAsync();
+                    }
+                    finally
+                    {
+                        mCameraLock.Release();
+                    }
 
                     if (!success)
                     {
@@ -154,7 +165,16 @@ internal class CACameraCommandProcessor
                         // Preview shares the next transaction ID, which identifies the command to
                         // be taken next.
                         IdleCommand.transactionID = mTransactionID;
-                        await IdleCommand.ExecuteAsync();
+                        await mCameraLock.WaitAsync(token);
+                        try
+                        {
+                            if (!mCameraBusy)
+                                await IdleCommand.ExecuteAsync();
+                        }
+                        finally
+                        {
+                            mCameraLock.Release();
+                        }
                         sw.Stop();
 
                         var remainingMs = IdleTimeoutMs - (int)sw.ElapsedMilliseconds;
