@@ -124,17 +124,20 @@ namespace StopMotionStudio.Capture
                 return mCaptureSources.First();
             }
 
-            // Reads the shared list without taking mThreadLock, even though AddSource and
+            // Reads the shared list under mThreadLock, since AddSource and
             // RemoveSource change it under the lock.
-            foreach (var source in GetAvailableCaptureSources())
+            lock (mThreadLock)
             {
-                if (source.GetID().Equals(captureSourceId))
+                foreach (var source in GetAvailableCaptureSources())
                 {
-                    return source;
+                    if (source.GetID().Equals(captureSourceId))
+                    {
+                        return source;
+                    }
                 }
-            }
 
-            return mCaptureSources.First(); // return none device as fallback
+                return mCaptureSources.First(); // return none device as fallback
+            }
         }
 
         public List<CACaptureSource> GetAvailableCaptureSources()
