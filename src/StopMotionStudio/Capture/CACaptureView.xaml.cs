@@ -98,6 +98,7 @@ namespace StopMotionStudio.Capture
         public void PrepareForProject(calvirix.stopmotionstudio.project.CAProject project)
         {
             mProject = project;
+            _imageProducer = null;
         }
 
         public CACameraController GetCurrentCaptureSource()
@@ -515,12 +516,24 @@ namespace StopMotionStudio.Capture
                 }
             }
 
-            // Throws if storing fails. In this async void handler that exception reaches the
-            // dispatcher and the listener is never told.
-            var frame = await StoreImage(image);
+            var requestedRAW = mCameraController.requestedRAWImageToCapture;
+
+            // Throws if storing fails. The error is shown, the listener told and capture state reset.
+            CAFrame frame;
+            try
+            {
+                frame = await StoreImage(image);
+            }
+            catch (Exception e)
+            {
+                CAUtil.ShowErrorMessage(e, @"CACaptureControl", 337);
+                mCACaptureViewListener?.DidTakeImage(null);
+                _isCapturingPhoto = false;
+                return;
+            }
 
             // Maybe, we get a RAW:
-            if (mCameraController.requestedRAWImageToCapture)
+            if (requestedRAW)
             {
                 if (!string.IsNullOrEmpty(rawfile))
                 {
@@ -542,7 +555,7 @@ namespace StopMotionStudio.Capture
         {
             var frame = new CAFrame(calvirix.stopmotionstudio.project.CAFrame.FrameType.FrameTypeImage);
             // Created lazily for the project set at that moment. A later PrepareForProject call
-            // does not replace it.
+            // clears it so it is created again.
             _imageProducer ??= new CAImageProducer(mProject);
             var success = await _imageProducer.StoreImageForFrame(image, frame);
             if (success) { return frame; }
