@@ -97,12 +97,12 @@ namespace StopMotionStudio.Capture
             viewController.SupportedMimetypes = ["image", "video"];
             viewController.SetNavigationView(dialog);
 
-            // Picking an imported item jumps to the Video tab and applies the item identifier
+            // Picking an imported item jumps to the Media tab and applies the item identifier
             // directly as the background name.
             viewController.DidSelectHandler = (item) =>
             {
                 dialog.Close();
-                ConfigurationPanel.SelectButtonWithIdentifier(1);
+                ConfigurationPanel.SelectButtonWithIdentifier(2);
                 string imageName = item.Identifier as string;
                 SetSelectedIdentifier(imageName);
                 UpdateBackground(imageName);
