@@ -106,7 +106,14 @@ namespace StopMotionStudio.Capture.EDS_Camera
         /// </summary>
         public override async void StopCaptureDeviceAsync()
         {
-            StopEVF();
+            try
+            {
+                StopEVF();
+            }
+            catch (Exception ex)
+            {
+                DLog.Debug("CAXPCCamera: Stop error: " + ex.Message);
+            }
             try
             {
                 if (sdk != null)
