@@ -368,7 +368,7 @@ namespace StopMotionStudio.Capture.LocalCamera
                     // Reverse lookup from filter gain to temperature by exact float match. With no
                     // match, FirstOrDefault gives key 0, and the nearest-key search then returns
                     // 3000.
-                    var targetTemp = wbvalues.FirstOrDefault(x => x.Value == factor).Key;
+                    var targetTemp = wbvalues.Where(x => x.Key > 1).FirstOrDefault(x => x.Value == factor).Key;
 
                     int closestKey = 3000;
 
@@ -711,8 +711,8 @@ namespace StopMotionStudio.Capture.LocalCamera
         {
             if (mFocusProperty != null && mFocusProperty.Available)
             {
-                // Hardware auto focus reports as ContinuousAutoFocus, matching the mode
-                // SetFocusMode needs for Auto.
+                // Hardware auto focus reports as ContinuousAutoFocus, which SetFocusMode accepts
+                // along with AutoFocus.
                 return mFocusProperty.IsAuto ? CAFocusMode.ContinuousAutoFocus : CAFocusMode.Locked;
             }
             return mCurrentFocusMode;
@@ -729,12 +729,11 @@ namespace StopMotionStudio.Capture.LocalCamera
             switch (mode)
             {
                 case CAFocusMode.ContinuousAutoFocus:
+                // AutoFocus and ContinuousAutoFocus both turn on hardware auto.
+                case CAFocusMode.AutoFocus:
                     if (mFocusProperty.CanAuto) SetCameraPropValue(CALegacyCameraPropertyType.Focus, CALegacyCameraControlFlags.Auto, mFocusProperty.Default);
                     break;
                 case CAFocusMode.Locked:
-                // AutoFocus locks at the current position here, the same as Locked. Only
-                // ContinuousAutoFocus turns on hardware auto.
-                case CAFocusMode.AutoFocus:
                     if (mFocusProperty.CanManual) SetCameraPropValue(CALegacyCameraPropertyType.Focus, CALegacyCameraControlFlags.Manual, mFocusProperty.CurrentValue);
                     break;
             }
