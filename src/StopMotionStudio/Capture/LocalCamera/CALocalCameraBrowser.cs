@@ -51,9 +51,11 @@ namespace StopMotionStudio.Capture.LocalCamera
 
         public override void StopBrowser()
         {
-            // Only a watcher that is still started gets stopped.
-            if ( watcher != null && watcher.Status == DeviceWatcherStatus.Started )
+            // Only a watcher that is started or has completed enumeration gets stopped.
+            if ( watcher != null && ( watcher.Status == DeviceWatcherStatus.Started || watcher.Status == DeviceWatcherStatus.EnumerationCompleted ) )
             {
+                watcher.Added -= Watcher_Added;
+                watcher.Removed -= Watcher_Removed;
                 watcher.Stop();
                 watcher = null;
             }
