@@ -32,6 +32,7 @@ namespace StopMotionStudio.Capture.LocalCamera.Commands
             LowLagPhotoCapture lowLagCapture = await mMediaCapture.PrepareLowLagPhotoCaptureAsync(imageProperties);
             CapturedPhoto capturedPhoto = await lowLagCapture.CaptureAsync();
             SoftwareBitmap? softwareBitmap = capturedPhoto.Frame.SoftwareBitmap;
+            await lowLagCapture.FinishAsync();
 
             // Ensure the bitmap has the Bgra8 pixel format and no straight alpha.
             if (softwareBitmap != null)
@@ -46,7 +47,7 @@ namespace StopMotionStudio.Capture.LocalCamera.Commands
             }
 
             // Called even when the frame carried no bitmap, so the callback can receive null.
-            mCaptureAction!.Invoke(softwareBitmap!);
+            mCaptureAction?.Invoke(softwareBitmap!);
             return true;
         }
         public override string CommandKey => "Capture";
