@@ -22,7 +22,7 @@ internal class CARemoteCameraGetPreviewCommand : CARemoteCameraCommand
 	{
 		try
 		{
-			HttpClient httpClient = new HttpClient();
+			using HttpClient httpClient = new HttpClient();
 			// A short timeout keeps a slow preview from delaying the next poll; a timeout surfaces
 			// as OperationCanceledException.
 			TimeSpan timeout = TimeSpan.FromMilliseconds(500);
