@@ -77,6 +77,7 @@ namespace StopMotionStudio.Capture.XPC
             if (Process.GetProcessesByName(CAXPCCamera.brokerName).Length > 0)
             {
                 // Process with the name is already running
+                this.AppServiceConnected();
                 return;
             }
 
@@ -121,6 +122,16 @@ namespace StopMotionStudio.Capture.XPC
             // from CADataManager.
             CAXPCCameraCommand command = new CAXPCCameraCommand("InitCaptureDevice", shouldSaveToLocation ? 0 : 1, new Action<CAXPCCameraResult>((CAXPCCameraResult response) =>
             {
+                if (response == null)
+                {
+                    // Could not connect to broker.
+                    App.MainDispatcherQueue?.TryEnqueue(() =>
+                    {
+                        mCameraControllerListener.DidFailInitWithError(new Exception("Could not connect to broker."));
+                    });
+                    return;
+                }
+
                 if (response.data.ContainsKey("Error"))
                 {
                     DLog.Debug((string)response.data["Error"]);
@@ -160,7 +171,7 @@ namespace StopMotionStudio.Capture.XPC
             {
                 CAXPCCameraCommand command = new CAXPCCameraCommand("GetAllPropertyDescriptions", 0, new Action<CAXPCCameraResult>(async (CAXPCCameraResult response) =>
                 {
-                    UpdateSettings(response);
+                    if (response != null) UpdateSettings(response);
                 }));
                 mProcessor.Post(command);
             });
@@ -193,6 +204,16 @@ namespace StopMotionStudio.Capture.XPC
             // then start polling, in that order.
             CAXPCCameraCommand command = new CAXPCCameraCommand("GetAllPropertyDescriptions", 0, new Action<CAXPCCameraResult>(async (CAXPCCameraResult response) =>
             {
+                if (response == null)
+                {
+                    // Could not connect to broker.
+                    App.MainDispatcherQueue?.TryEnqueue(() =>
+                    {
+                        mCameraControllerListener.DidFailInitWithError(new Exception("Could not connect to broker."));
+                    });
+                    return;
+                }
+
                 if (response.data.ContainsKey("Error"))
                 {
                     DLog.Debug((string)response.data["Error"]);
