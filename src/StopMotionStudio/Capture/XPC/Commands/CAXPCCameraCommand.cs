@@ -82,22 +82,23 @@ namespace StopMotionStudio.Capture.XPC.Commands
                         string jsonResponse = await reader.ReadLineAsync();
                         CAXPCCameraResult result = new CAXPCCameraResult(JsonConvert.DeserializeObject<Dictionary<string, Object>>(jsonResponse));
 
-                        // The handler is skipped when the connection or read fails, so callers get
-                        // no reply at all, not a null result.
+                        // When the connection or read fails, the handler gets a null result.
                         this.mCompletionHandler?.Invoke(result);
                     }
                 }
                 catch (TimeoutException ex)
                 {
                     DLog.Debug("Error: Broker is not running.");
-                    // Always returns true, so callers cannot tell success from failure by the
+                    this.mCompletionHandler?.Invoke(null);
+                    // Returns false so callers can tell failure from success by the
                     // return value.
-                    return true;
+                    return false;
                 }
                 catch (Exception ex)
                 {
                     DLog.Debug("Error: " + ex.Message);
-                    return true;
+                    this.mCompletionHandler?.Invoke(null);
+                    return false;
                 }
             }
 
