@@ -48,7 +48,7 @@ namespace StopMotionStudio.Configuration
             if (mStepValue != 0)
             {
                 // Covert the step values to integer
-                var intValues = (int)((mMaximumValue - mMinimumValue) / mStepValue) + 1;
+                var intValues = (int)(((decimal)mMaximumValue - (decimal)mMinimumValue) / (decimal)mStepValue) + 1;
 
                 for (int i = 0; i < intValues; i++)
                 {
