@@ -60,11 +60,11 @@ namespace StopMotionStudio.Filter
                         for (int bx = 0; bx < blockSize && (x + bx) < width; bx++)
                         {
                             int targetIndex = (rowOffset + (x + bx)) * 4;
-                            // Palette rows are red, green, blue, but they are written to bytes 0,
-                            // 1, 2, which the buffer uses as blue, green, red.
-                            data[targetIndex] = _palette[quantizedIndex, 0];
+                            // Palette rows are red, green, blue, so they are written in reverse to
+                            // bytes 0, 1, 2, which the buffer uses as blue, green, red.
+                            data[targetIndex] = _palette[quantizedIndex, 2];
                             data[targetIndex + 1] = _palette[quantizedIndex, 1];
-                            data[targetIndex + 2] = _palette[quantizedIndex, 2];
+                            data[targetIndex + 2] = _palette[quantizedIndex, 0];
                         }
                     }
                 }
