@@ -20,11 +20,11 @@ namespace StopMotionStudio.Filter
                 int lum = (red + blue + green) / 3;
 
                 // Desaturate by 30%, then scale the channels
-                float rF = (0.7f * (red - lum) + lum) * 1.2f;
+                float rF = 0.7f * (red - lum) + lum;
                 float gF = 0.7f * (green - lum) + lum;
-                float bF = 0.7f * (blue - lum) + lum;
+                float bF = (0.7f * (blue - lum) + lum) * 1.2f;
                 gF *= 0.9f;
-                bF *= 0.9f;
+                rF *= 0.9f;
 
                 // Contrast normalization mapping
                 int out2 = (int)((rF * 0.8f - 127.5f) * 1.25f + 127.5f);
