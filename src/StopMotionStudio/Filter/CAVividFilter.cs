@@ -101,9 +101,9 @@ namespace StopMotionStudio.Filter
                 float newB = 1.5f * (b - lum) + lum;
 
                 // Warm Preset Color Scaling
-                newR *= 0.765f;
+                newR *= 1.0200001f;
                 newG *= 0.93500006f;
-                newB *= 1.0200001f;
+                newB *= 0.765f;
 
                 // Contrast boost around mid-gray
                 int blueChannel = (int)((newR - 128f) * 1.25f + 128f);
