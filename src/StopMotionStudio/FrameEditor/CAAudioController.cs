@@ -86,6 +86,14 @@ namespace StopMotionStudio.FrameEditor
                 ct.ThrowIfCancellationRequested();
 
 
+                // The current player lets go of audio.wav before it is replaced and mixed again.
+                if (mMediaPlayer != null)
+                {
+                    var oldSource = mMediaPlayer.Source as MediaSource;
+                    mMediaPlayer.Source = null;
+                    oldSource?.Dispose();
+                }
+
                 // The mixed output is always audio.wav in the audio cache, replaced on every
                 // update, so only one rendered preview exists at a time.
                 var outputFile = await (await GetAudioCacheFolder()).CreateFileAsync("audio.wav", CreationCollisionOption.ReplaceExisting);
