@@ -187,10 +187,10 @@ namespace StopMotionStudio.FrameEditor
         /// </summary>
         private void SeekToSliderValue()
         {
-            // Converts milliseconds to a frame index, truncating: 2083 ms at 12 FPS is 24.996,
-            // giving index 24.
-            var value = (int)(MediaSlider.Value * mProject.FPS / 1000d);
+            // Converts milliseconds to the last frame index whose truncated start time is not
+            // after it: 83 ms at 12 FPS gives index 1.
             var timeValue = ((int)MediaSlider.Value);
+            var value = (int)(((timeValue + 1L) * mProject.FPS - 1) / 1000);
             // An empty frame list leaves the playhead and labels unchanged.
             if (mExpandedFrameList.Count == 0)
             {
