@@ -27,13 +27,13 @@ namespace StopMotionStudio.Painter
         }
 
         /// <summary>
-        /// If a dictionary has both "image" and "background-color", the colour is applied second
+        /// If a dictionary has both "image" and "background-color", only the colour is applied
         /// and wins.
         /// </summary>
         public async override Task Load(Dictionary<string, object> dict)
         {
             await base.Load(dict);
-            if (dict.ContainsKey("image"))
+            if (dict.ContainsKey("image") && !dict.ContainsKey("background-color"))
             {
                 mBackgroundImageName = dict["image"] as string;
                 SetImageBackgroundName(mBackgroundImageName);
@@ -71,6 +71,7 @@ namespace StopMotionStudio.Painter
         /* sets the background image to color. */
         public async void SetImageBackgroundColor(Color color)
         {
+            mBackgroundImageName = CAColor.ToHexString(color);
             SetImage(await CAImageUtil.CreateSoftwareBitmapWithColor(new CASize(1, 1), color));
         }
 
@@ -78,6 +79,7 @@ namespace StopMotionStudio.Painter
         public async void SetImageBackgroundName(string backImageName)
         {
             if (string.IsNullOrEmpty(backImageName)) { return; }
+            mBackgroundImageName = backImageName;
             if (backImageName.StartsWith("#"))
             {
                 SetImageBackgroundColor(CAColor.FromString(backImageName));
