@@ -94,6 +94,8 @@ namespace StopMotionStudio.Painter
                 mOriginalImage?.Dispose();
                 mOriginalImage = CanvasBitmap.CreateFromBytes(device, buffer, converted.PixelWidth, converted.PixelHeight, Windows.Graphics.DirectX.DirectXPixelFormat.B8G8R8A8UIntNormalized);
                 mMaskLayer?.Dispose();
+                mMaskStrokes.Clear();
+                mRedoBuffer.Clear();
                 // A new image resets the mask to all white, so the whole photo shows.
                 mMaskLayer = new CanvasRenderTarget(device, (float)mOriginalImage.Size.Width, (float)mOriginalImage.Size.Height, mOriginalImage.Dpi);
                 using (CanvasDrawingSession ds = mMaskLayer.CreateDrawingSession())
@@ -200,7 +202,7 @@ namespace StopMotionStudio.Painter
 
             mCurrentStroke = new CAMaskStroke
             {
-                Width = mBrush.width,
+                Width = mBrush.width * (float)(mOriginalImage.Size.Width / GetCenterFillDestRect(canvas.ActualWidth, canvas.ActualHeight).Width),
                 IsErase = (mBrush.Type == CATool.CAToolType.CAToolTypeReveal),
                 Opacity = mBrush.alpha
             };
