@@ -473,11 +473,11 @@ namespace StopMotionStudio.Painter
             mValue = 1.0;
             mIsContinous = true;
             List<CASelectionItem> items = new List<CASelectionItem>();
-            // Eleven labelled marks from 0% to 100%, but each mark's value is i * 0.05, so the
-            // 100% label sits at 0.5.
+            // Eleven labelled marks from 0% to 100%; each mark's value is i * 0.1, so the
+            // 100% label sits at 1.0.
             for (int i=0; i < 11; i++)
             {
-                CASelectionItem item = new CASelectionItem((float)(i*0.05));
+                CASelectionItem item = new CASelectionItem((float)(i*0.1));
                 item.SetName(string.Format("{0}%", i*10));
                 items.Add(item);
             }
