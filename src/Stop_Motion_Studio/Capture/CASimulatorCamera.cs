@@ -191,7 +191,9 @@ namespace Stop_Motion_Studio.Capture
             });
 
             // continuous EVF process
-            mProcessor.IdleCommand = command;
+            var processor = mProcessor;
+            if (processor != null)
+                processor.IdleCommand = command;
         }
 
         private void StopEVF()
