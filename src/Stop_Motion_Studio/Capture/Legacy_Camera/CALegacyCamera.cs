@@ -58,6 +58,7 @@ namespace Stop_Motion_Studio.Capture.Legacy_Camera
 
             watcher = DeviceInformation.CreateWatcher(DeviceClass.VideoCapture);
             watcher.Removed += Watcher_Removed;
+            watcher.Start();
 
             mProcessor = new CACameraCommandProcessor();
 
@@ -246,7 +247,9 @@ namespace Stop_Motion_Studio.Capture.Legacy_Camera
 
             // The idle command is the processor's fallback work, so preview runs only while no
             // other command is queued.
-            mProcessor.IdleCommand = getPreviewCommand;
+            var processor = mProcessor;
+            if (processor != null)
+                processor.IdleCommand = getPreviewCommand;
         }
 
         private void StopEVF()
@@ -505,7 +508,7 @@ namespace Stop_Motion_Studio.Capture.Legacy_Camera
         }
 
         /// <summary>
-        /// Returns 0 in auto mode and 1 when the value is not a whole multiple of 1000. Otherwise
+        /// Returns 1 in auto mode and 0 when the value is not a whole multiple of 1000. Otherwise
         /// it returns the nearest key from GetWhiteBalanceValues, starting the search from 3000.
         /// </summary>
         public override int GetWhiteBalanceValue()
@@ -513,8 +516,8 @@ namespace Stop_Motion_Studio.Capture.Legacy_Camera
             if (mWhiteBalanceProperty != null && mWhiteBalanceProperty.Available)
             {
                 int current = mWhiteBalanceProperty.CurrentValue;
-                if (mWhiteBalanceProperty.IsAuto) return 0;
-                if (current % 1000 != 0) return 1;
+                if (mWhiteBalanceProperty.IsAuto) return 1;
+                if (current % 1000 != 0) return 0;
                 int closestK = 3000;
 
                 foreach (int supportedK in GetWhiteBalanceValues().Keys)
@@ -545,13 +548,13 @@ namespace Stop_Motion_Studio.Capture.Legacy_Camera
             int defaultValue = mWhiteBalanceProperty.Default;
             int step = mWhiteBalanceProperty.Step;
 
-            // When CanAuto is true, 0 selects auto. 1 sets manual mode at the device default. Any
+            // When CanAuto is true, 1 selects auto. 0 sets manual mode at the device default. Any
             // other value is sent as a manual value and clamped by the set command.
-            if (value == 0 && mWhiteBalanceProperty.CanAuto)
+            if (value == 1 && mWhiteBalanceProperty.CanAuto)
             {
                  SetCameraPropValue(CALegacyCameraPropertyType.WhiteBalance, CALegacyCameraControlFlags.Auto, defaultValue);
             }
-            else if (value == 1)
+            else if (value == 0)
             {
                 SetCameraPropValue(CALegacyCameraPropertyType.WhiteBalance, CALegacyCameraControlFlags.Manual, defaultValue);
             }
