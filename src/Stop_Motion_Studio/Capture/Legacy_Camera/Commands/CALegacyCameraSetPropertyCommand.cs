@@ -104,10 +104,10 @@ namespace Stop_Motion_Studio.Capture.Legacy_Camera.Commands
                 value = Math.Min(value, max);
                 value = Math.Max(value, min);
 
-                // Skips the driver call when the snapped value equals the current one, even if the
-                // requested mode differs.
+                // When the snapped value equals the current one, the requested mode is still applied.
                 if (current == value)
                 {
+                    prop.SetValue(flags, value);
                     return true;
                 }
 
