@@ -120,11 +120,10 @@ class CAAudioChooserView : CAAudioChooserViewBase
                     lFileTitle = CALocalize.LocalizedString(lFileTitle);
                 }
 
-                // Name comes from the base file name, not lFileTitle, so the clip shows the
-                // localized file name and the date title is not used.
+                // Name comes from lFileTitle, so recordings show the localized date title.
                 CAAudioClip item = new CAAudioClip
                 {
-                    Name = CALocalize.LocalizedString(lBaseFileName),
+                    Name = lFileTitle,
                     FileName = lAudioFile,
                     Path = lPath,
                     Type = audioClipType
