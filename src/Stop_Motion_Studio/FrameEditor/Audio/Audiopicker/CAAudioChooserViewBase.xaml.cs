@@ -122,9 +122,18 @@ public partial class CAAudioChooserViewBase : UserControl
             }
             mLastItem = lAudioClip;
 
-            // Throws if the file path cannot be opened; this async void handler then has no caller
-            // to catch it.
-            StorageFile lAudioFile = await StorageFile.GetFileFromPathAsync(lAudioClip.Path);
+            // If the file path cannot be opened, the failure is logged and the clip is not played.
+            StorageFile lAudioFile;
+            try
+            {
+                lAudioFile = await StorageFile.GetFileFromPathAsync(lAudioClip.Path);
+            }
+            catch (System.Exception ex)
+            {
+                DLog.Debug($"Cannot open {System.IO.Path.GetFileName(lAudioClip.Path)}: 0x{ex.HResult:X8}");
+                lLabelIcon.Text = "\uE037";
+                return;
+            }
             _mediaPlayer.Source = MediaSource.CreateFromStorageFile(lAudioFile);
             _mediaPlayer.Play();
             lLabelIcon.Text = "\uE034";
