@@ -112,6 +112,9 @@ internal class CAAudioImportTask
             ShowWaitView();
         }
 
+        CAWaitView? myWaitView = auto ? waitView : null;
+        Windows.Foundation.IAsyncActionWithProgress<double>? myOp = null;
+
         try
         {
             var transcoder = new MediaTranscoder();
@@ -129,10 +132,11 @@ internal class CAAudioImportTask
             }
 
             _transcodeOp = prepareOp.TranscodeAsync();
+            myOp = _transcodeOp;
 
             // Cancelling the token cancels the running WinRT operation; the registration is
             // disposed before the operation is closed.
-            var reg = ct.Register(() => _transcodeOp?.Cancel());
+            var reg = ct.Register(() => myOp?.Cancel());
 
             try
             {
@@ -177,12 +181,19 @@ internal class CAAudioImportTask
             // The wait view is hidden only when this call created it.
             if (auto)
             {
-                HideWaitView();
+                myWaitView?.Hide();
+                if (ReferenceEquals(waitView, myWaitView))
+                {
+                    waitView = null;
+                }
             }
-            if (_transcodeOp != null)
+            if (myOp != null)
             {
-                _transcodeOp.Close();
-                _transcodeOp = null;
+                myOp.Close();
+                if (ReferenceEquals(_transcodeOp, myOp))
+                {
+                    _transcodeOp = null;
+                }
             }
         }
     }
