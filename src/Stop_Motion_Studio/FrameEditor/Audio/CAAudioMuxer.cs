@@ -204,8 +204,13 @@ namespace Stop_Motion_Studio.FrameEditor.Audio
             bool success = await importTask.WriteWAVAudioTrack(audioFile, cachedWaveFile0, ct);
 
             DLog.Debug($"Audio clip converted to wave file: {audioClip.FileName} with result {success}");
-            // The new cache file is returned even when conversion reports failure, so callers may
-            // receive an incomplete file.
+            // When conversion reports failure, the new cache file is removed and no file is
+            // returned.
+            if (!success)
+            {
+                await cachedWaveFile0.DeleteAsync();
+                return null;
+            }
             return cachedWaveFile0;
         }
 
@@ -310,6 +315,8 @@ namespace Stop_Motion_Studio.FrameEditor.Audio
                 // written can be up to one block longer than declared.
                 CAAudioWAVFile.WriteWaveHeader(output, dataLength, GlobalSampleRate, GlobalChannels, GlobalBits);
 
+                try
+                {
                 while (currentFrame < totalFrames)
                 {
 
@@ -424,6 +431,15 @@ namespace Stop_Motion_Studio.FrameEditor.Audio
 
                     output.Write(finalWriteBuffer, 0, finalWriteBuffer.Length);
                     currentFrame += framesPerBuffer;
+                }
+                }
+                finally
+                {
+                    foreach (var stream in activeStreams)
+                    {
+                        stream.inputStream.Dispose();
+                    }
+                    activeStreams.Clear();
                 }
             }
 
