@@ -110,7 +110,12 @@ namespace Stop_Motion_Studio.FrameEditor {
 			    // At most four images, or fewer on machines with fewer processors, are decoded and
 			    // stored at once. The matching Release sits in the task's finally so every exit
 			    // path frees a slot.
-			    await semaphore.WaitAsync(ct);
+			    try {
+			        await semaphore.WaitAsync(ct);
+			    }
+			    catch (OperationCanceledException) {
+			        break;
+			    }
 			
 			    var index = i; 
 			    var file = sortedFiles[i];
@@ -150,7 +155,7 @@ namespace Stop_Motion_Studio.FrameEditor {
 						    new Dictionary<string, object> { { "progress", progress } }
 						);
 			        }
-			    }, ct));
+			    }, CancellationToken.None));
 			}
 
 			await Task.WhenAll(tasks);
