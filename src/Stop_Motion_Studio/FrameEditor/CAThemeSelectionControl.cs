@@ -104,7 +104,8 @@ namespace Stop_Motion_Studio.FrameEditor
 
         public async System.Threading.Tasks.Task<CAThemeItem> GetSelectedItemAsync()
         {
-            if (this.mSelectedItem == null)
+            var selectedItem = this.mSelectedItem;
+            if (selectedItem == null)
             {
                 return null;
             }
@@ -117,7 +118,7 @@ namespace Stop_Motion_Studio.FrameEditor
             // The identifier prefix chooses the loader: "theme" gives a .dp3 dictionary,
             // "background"/"foreground" give a scaled bitmap, and "#" gives a solid color bitmap.
             // Other prefixes return an item with only the name set.
-            var identifier = (string)this.mSelectedItem.Identifier;
+            var identifier = (string)selectedItem.Identifier;
             if (identifier.StartsWith("theme"))
             {
                 // A theme's settings file shares the thumbnail's base name. For example
@@ -128,7 +129,7 @@ namespace Stop_Motion_Studio.FrameEditor
 
             if (identifier.StartsWith("background") || identifier.StartsWith("foreground"))
             {
-                var path = CAFileManager.GetAssetFile((string)this.mSelectedItem.Identifier);
+                var path = CAFileManager.GetAssetFile((string)selectedItem.Identifier);
                 bitmap = await CAFileManager.GetSoftwareBitmapFromFileAsync(path, size);
             }
 
@@ -136,7 +137,7 @@ namespace Stop_Motion_Studio.FrameEditor
             {
                 // Color items use the Color property and not the identifier, although GetColors
                 // sets both to the same string.
-                var color = CAColor.FromString(this.mSelectedItem.Color);
+                var color = CAColor.FromString(selectedItem.Color);
                 bitmap = await CAImageUtil.CreateSoftwareBitmapWithColor(size, color);
             }
 
@@ -144,7 +145,7 @@ namespace Stop_Motion_Studio.FrameEditor
             {
                 dp3 = dp3,
                 bitmap = bitmap,
-                name = this.mSelectedItem.Label
+                name = selectedItem.Label
             };
         }
     }
