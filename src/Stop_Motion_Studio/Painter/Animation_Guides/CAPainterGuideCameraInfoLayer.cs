@@ -10,6 +10,7 @@ using StopMotionStudio.Painter;
 using StopMotionStudio.Util;
 using Stop_Motion_Studio.Util;
 using System.Collections.Generic;
+using System.Globalization;
 using Windows.UI;
 using Colors = Microsoft.UI.Colors;
 
@@ -165,7 +166,7 @@ namespace Stop_Motion_Studio.Painter.Animation_Guides
         /// </summary>
         private static string FormatExposureCompensation(string? raw)
         {
-            if (double.TryParse(raw, out double value))
+            if (double.TryParse(raw, NumberStyles.Float, CultureInfo.InvariantCulture, out double value))
             {
                 // Always show an explicit sign: "+0.7", "-1.0", "+0.0"
                 return $"{(value >= 0 ? "+" : "")}{value:F1}";
