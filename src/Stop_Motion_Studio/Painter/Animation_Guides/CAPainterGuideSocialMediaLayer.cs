@@ -160,9 +160,9 @@ namespace Stop_Motion_Studio.Painter.Animation_Guides
 
             if (_isLabelEnabled)
             {
-                // Label size follows the layer width rather than the canvas, so exported
+                // Label size follows the width being drawn, so exported
                 // thumbnails keep the on-screen proportion.
-                float labelSize = (float)(size.Width * 0.02);
+                float labelSize = (float)(width * 0.02);
                 using (var format = new CanvasTextFormat { FontSize = labelSize, WordWrapping = CanvasWordWrapping.NoWrap }){
                     ds.DrawText(GetPlatformLabel(_platform), (float)margin.X + 8, (float)margin.Y + 8, _gridColor, format);
                 }
