@@ -29,11 +29,12 @@ namespace Stop_Motion_Studio.Settings
             itemManual.BitmapImage = await iconProvider.GetIconForSidebarMenu(CAIconProvider.CAIcon.Book, CAColor.SytemBlue);
             items.Add(itemManual);
 
-            // The knowledge base item is built with an icon but never added to items, so its case
-            // 1 action cannot be reached from the list.
+            // The knowledge base item is built with an icon and added to items, so its case
+            // 1 action can be reached from the list.
             CASelectionItem itemFAQ = new CASelectionItem((int)1);
             itemFAQ.SetName("Knowledge base");
             itemFAQ.BitmapImage = await iconProvider.GetIconForSidebarMenu(CAIconProvider.CAIcon.HelpOutline, CAColor.SytemTeal);
+            items.Add(itemFAQ);
 
             CASelectionItem itemEmail = new CASelectionItem((int)2);
             itemEmail.SetName("Feedback");
