@@ -66,8 +66,16 @@ namespace Stop_Motion_Studio.Settings
                 if (create)
                 {
                     // CreateFolderAsync uses the default FailIfExists behaviour, so running this
-                    // again in the same parent folder throws. This async void method has no catch.
-                    folder = await folder.CreateFolderAsync("Stop Motion Studio Library");
+                    // again in the same parent folder throws. The exception is logged here.
+                    try
+                    {
+                        folder = await folder.CreateFolderAsync("Stop Motion Studio Library");
+                    }
+                    catch (Exception e)
+                    {
+                        DLog.Debug("Could not create library folder: " + e.Message, "ShowOpenProjectLibraryDialog", "src\\Settings\\CASettingsLibraryViewController.cs", 76);
+                        return;
+                    }
                 }
 
                 CAProjects.Instance.SetLibraryPath(folder);
