@@ -80,7 +80,7 @@ namespace StopMotionStudio.Tests
 			var expected = new Dictionary<CAMovieFormat, string>
 			{
 				{ CAMovieFormat.MP4, "mp4" }, { CAMovieFormat.AVI, "avi" }, { CAMovieFormat.WMV, "wmv" },
-				{ CAMovieFormat.AV1, "av1" }, { CAMovieFormat.HVEC, "hvec" }, { CAMovieFormat.VP9, "vp9" },
+				{ CAMovieFormat.AV1, "mp4" }, { CAMovieFormat.HVEC, "mp4" }, { CAMovieFormat.VP9, "mp4" },
 				{ (CAMovieFormat)99, "mp4" },
 			};
 			foreach (var pair in expected)

@@ -418,13 +418,13 @@ namespace Stop_Motion_Studio.Share
                 case CAMovieFormat.MP4:
                     return "mp4";
                 case CAMovieFormat.AV1:
-                    return "av1";
+                    return "mp4";
                 case CAMovieFormat.WMV:
                     return "wmv";
                 case CAMovieFormat.HVEC:
-                    return "hvec";
+                    return "mp4";
                 case CAMovieFormat.VP9:
-                    return "vp9";
+                    return "mp4";
                 case CAMovieFormat.AVI:
                     return "avi";
                 // Unknown formats fall back to "mp4", matching the MP4 profile used for them
