@@ -97,7 +97,7 @@ internal sealed class CARenderImageProducer
             size);
 
         // Short-circuit ONLY if absolutely NO composition or filters are needed
-        if (_forgroundImage == null && frameBitmap.PixelWidth == (int)size.Width && frameBitmap.PixelHeight == (int)size.Height && !isFade && _project.Filter == null)
+        if (_forgroundImage == null && _watermarkImage == null && frameBitmap.PixelWidth == (int)size.Width && frameBitmap.PixelHeight == (int)size.Height && !isFade && _project.Filter == null)
         {
             return await _project.GetFile($"frame-{frame.frameID}.jpg");
         }
