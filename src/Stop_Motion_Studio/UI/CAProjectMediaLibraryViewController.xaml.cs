@@ -364,7 +364,15 @@ namespace Stop_Motion_Studio.UI
                     var fileName = Path.GetFileName(storageFile.Path);
                     // Clipboard files keep their own file name inside the project. Unlike Add, no
                     // suggested name or label is set.
-                    var projFile = await mProject.CopyFileFromExternal(storageFile.Path, fileName);
+                    StorageFile projFile;
+                    try
+                    {
+                        projFile = await mProject.CopyFileFromExternal(storageFile.Path, fileName);
+                    }
+                    catch (Exception)
+                    {
+                        continue;
+                    }
 
                     CAMediaItem newItem = new CAMediaItem
                      {
