@@ -57,7 +57,7 @@ namespace Stop_Motion_Studio.UI
 
         private async void RenderIconAsync(CAIconProvider.CAIcon icon)
         {
-            if (icon == CAIconProvider.CAIcon.QuestionMark)
+            if (icon == CAIconProvider.CAIcon.None)
             {
                 this.IconImage.Source = null;
                 return;
