@@ -83,8 +83,9 @@ public sealed partial class CAAnimationGuideView : UserControl
 
         // Load the guides
 
+        CAProject project = mProject;
         Dictionary<string, object> dictionary = null;
-        string filepath = mProject.GetFilePath(CAPainterPage.GUIDES_DP3_FILE_NAME);
+        string filepath = project.GetFilePath(CAPainterPage.GUIDES_DP3_FILE_NAME);
         if (File.Exists(filepath))
         {
             dictionary = CAFileManager.GetDictonaryFromFile(filepath);
@@ -118,6 +119,7 @@ public sealed partial class CAAnimationGuideView : UserControl
             // Each layer is loaded before its type-specific start, so camera info and media have
             // their settings when they run.
             await layer.Load(layerDict);
+            if (mProject != project) return;
 
             if (layerType == CAPainterLayer.CAPainterLayerType.GuideCameraInfo)
             {
@@ -127,7 +129,8 @@ public sealed partial class CAAnimationGuideView : UserControl
             if (layerType == CAPainterLayer.CAPainterLayerType.GuideMediaVideo)
             {
                 CAPainterGuideMediaVideoLayer guide = (CAPainterGuideMediaVideoLayer)layer;
-                await guide.LoadMedia(mProject);
+                await guide.LoadMedia(project);
+                if (mProject != project) return;
             }
 
             // Disable all layers. They are not interactive.
