@@ -69,7 +69,11 @@ public sealed partial class CAPreviewMaskView : UserControl
         }
         if (userData.ContainsKey("COLOR"))
         {
-            // This only redraws the geometry and does not change MaskColor.
+            // Apply the new color, then redraw the geometry.
+            if (userData["COLOR"] is Windows.UI.Color color)
+            {
+                MaskColor = color;
+            }
             UpdateMask();
         }
     }
