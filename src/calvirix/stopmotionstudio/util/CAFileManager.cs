@@ -132,9 +132,8 @@ namespace calvirix.stopmotionstudio.util
             var directory = System.IO.Path.GetDirectoryName(filePath);
             var parentFolder = await StorageFolder.GetFolderFromPathAsync(directory);
 
-            // CreateFileAsync is given the full filePath and not fileName; the default collision
-            // option makes it fail if the file already exists.
-            return await parentFolder.CreateFileAsync(filePath);
+            // The default collision option makes CreateFileAsync fail if the file already exists.
+            return await parentFolder.CreateFileAsync(fileName);
         }
 
         /// <summary>
@@ -536,7 +535,8 @@ namespace calvirix.stopmotionstudio.util
                 if (hasExtension)
                 {
                     foundFile = fileList.FirstOrDefault(f =>
-                        f.Equals(fileName, StringComparison.OrdinalIgnoreCase));
+                        f.Equals(fileName, StringComparison.OrdinalIgnoreCase) ||
+                        System.IO.Path.GetFileName(f).Equals(fileName, StringComparison.OrdinalIgnoreCase));
                 }
                 else
                 {
@@ -548,8 +548,7 @@ namespace calvirix.stopmotionstudio.util
 
                 if (foundFile != null)
                 {
-                    // The path is rebuilt as folder plus file name, so files that were found in
-                    // nested subdirectories resolve to the wrong path.
+                    // The path is rebuilt as folder plus the file's path relative to that folder.
                     return System.IO.Path.Combine(assetPath, folderName, foundFile);
                 }
             }
@@ -622,7 +621,7 @@ namespace calvirix.stopmotionstudio.util
 
                     var files = Directory
                         .EnumerateFiles(subDir.FullName, "*.*", SearchOption.AllDirectories)
-                        .Select(f => System.IO.Path.GetFileName(f))
+                        .Select(f => System.IO.Path.GetRelativePath(subDir.FullName, f))
                         .ToList();
 
                     assetFiles[subDir.Name] = files;
@@ -944,8 +943,8 @@ namespace calvirix.stopmotionstudio.util
             var encoder = await BitmapEncoder.CreateAsync(BitmapEncoder.PngEncoderId, stream);
             encoder.SetSoftwareBitmap(softwareBitmap);
             await encoder.FlushAsync();
-            // The encoder leaves the stream position at its end, yet the read starts from there
-            // without seeking back to 0.
+            // The encoder leaves the stream position at its end, so it is reset to 0 before reading.
+            stream.Seek(0);
             var pngData = new byte[stream.Size];
             await stream.ReadAsync(pngData.AsBuffer(), (uint)stream.Size, InputStreamOptions.None);
             return pngData;
