@@ -121,7 +121,8 @@ namespace StopMotionStudio.Capture.EDS_Camera
         public override async void StopCaptureDeviceAsync()
         {
             // StopEVF tolerates a null sdk, so stopping still works after a failed init.
-            StopEVF();
+            try { StopEVF(); }
+            catch (Exception e) { DLog.Debug("CAXPCCamera: Stop error: " + e.Message); }
             try
             {
                 if (sdk != null){
