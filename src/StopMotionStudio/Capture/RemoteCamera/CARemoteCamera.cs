@@ -277,7 +277,9 @@ namespace StopMotionStudio.Capture.RemoteCamera {
 			});
 			// The processor repeats the idle command while its queue is empty, which keeps the
 			// live view streaming.
-			mProcessor.IdleCommand = cmd;
+			var processor = mProcessor;
+			if (processor != null)
+				processor.IdleCommand = cmd;
 		}
 
 		private void StopEVF() {
