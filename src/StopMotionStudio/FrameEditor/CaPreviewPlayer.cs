@@ -76,8 +76,9 @@ namespace StopMotionStudio.FrameEditor
                 }
                 else
                 {
-                    // Calculate the current offset in terms of our list of frames
-                    int deltaCurrentTime = (int)(((double)currentTimeInMillisec) / timePerFrameInMillisec);
+                    // Calculate the current offset in terms of our list of frames: the last frame
+                    // whose truncated start time is not after it, so 83 ms at 12 FPS gives index 1.
+                    int deltaCurrentTime = (int)(((currentTimeInMillisec + 1L) * _project.FPS - 1) / 1000);
 
                     // Advance the play head
                     if (deltaCurrentTime < _expandedFrameList.Count)
