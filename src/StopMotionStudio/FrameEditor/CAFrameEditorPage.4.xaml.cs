@@ -104,7 +104,14 @@ public sealed partial class CAFrameEditorPage : Page, CACaptureViewListener
         picker.DidSelectAudioHandler = async (audio) => {
 
             var frame = mProject.GetFrameList().FrameAtPlayhead;
-            AddAudioToFrame(frame, await StorageFile.GetFileFromPathAsync(audio.Path), audio.Name, audio.Type);
+            try
+            {
+                AddAudioToFrame(frame, await StorageFile.GetFileFromPathAsync(audio.Path), audio.Name, audio.Type);
+            }
+            catch (Exception ax)
+            {
+                CAUtil.ShowErrorMessage(ax);
+            }
         };
         dialog.Show(picker, ConfigurationAnchor);
     }
