@@ -26,8 +26,6 @@ namespace StopMotionStudio.Painter
         {
             List<ICAConfigurationControl> configurations = new List<ICAConfigurationControl>();
             CAColorPaletteSelectionView colorView = new CAColorPaletteSelectionView();
-            // A palette colour goes straight to the bitmap and leaves the stored name unchanged,
-            // so Encode saves the last picked image name or the default colour instead.
             colorView.SetAction((Windows.UI.Color color) =>
             {
                 mBackgroundLayer.SetImageBackgroundColor(color);
