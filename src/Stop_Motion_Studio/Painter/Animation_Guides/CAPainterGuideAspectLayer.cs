@@ -74,9 +74,9 @@ namespace Stop_Motion_Studio.Painter.Animation_Guides {
          */
         private void DrawAspectLogic(CanvasDrawingSession ds, double viewWidth, double viewHeight, float strokeWidth = 2.0f) {
 
-            // Font size follows the layer's size, not the view passed in; for a width of 1920 the
-            // label is 38.4 units tall.
-            float labelFontSize = (float)(size.Width * 0.02);
+            // Font size follows the view passed in; for a width of 1920 the label is 38.4 units
+            // tall.
+            float labelFontSize = (float)(viewWidth * 0.02);
             
             // Clear background for transparency
             ds.Clear(Colors.Transparent);
