@@ -98,11 +98,10 @@ namespace Stop_Motion_Studio.Painter.Animation_Guides
             // 3. Draw Labels
             if (_isLabelEnabled)
             {
-                // Font size follows the layer's own width, not the width being drawn. A thumbnail
-                // therefore gets text scaled to the full layer.
+                // Font size follows the width being drawn, so a thumbnail gets text scaled to it.
                 var format = new CanvasTextFormat
                 {
-                    FontSize = (float)(size.Width * 0.02),
+                    FontSize = (float)(width * 0.02),
                     WordWrapping = CanvasWordWrapping.NoWrap
                 };
                 ds.DrawText("TV-Safe", (float)innerRect.X + 10, (float)innerRect.Y + 10, _gridColor, format);
