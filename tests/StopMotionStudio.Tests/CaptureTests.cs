@@ -83,6 +83,31 @@ namespace StopMotionStudio.Tests
 		}
 
 		[Fact]
+		public async Task ProcessorWaitsForRunningIdleCommandBeforeCommand()
+		{
+			var processor = new CACameraCommandProcessor();
+			int previewRunning = 0;
+			var previewStarted = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+			processor.IdleCommand = new RecordingCommand("Preview", async () =>
+			{
+				Volatile.Write(ref previewRunning, 1);
+				previewStarted.TrySetResult(true);
+				await Task.Delay(200);
+				Volatile.Write(ref previewRunning, 0);
+				return true;
+			});
+			processor.Start();
+			await previewStarted.Task.WaitAsync(TimeSpan.FromSeconds(5));
+
+			int overlap = -1;
+			var done = new TaskCompletionSource<bool>();
+			processor.Post(new RecordingCommand("Capture", () => { overlap = Volatile.Read(ref previewRunning); done.SetResult(true); return Task.FromResult(true); }));
+			await done.Task.WaitAsync(TimeSpan.FromSeconds(5));
+			processor.Stop();
+			Assert.Equal(0, overlap);
+		}
+
+		[Fact]
 		public async Task ProcessorCoolsDownAfterFailedCommand()
 		{
 			var processor = new CACameraCommandProcessor();
