@@ -8,6 +8,7 @@ using Stop_Motion_Studio.Capture.Legacy_Camera;
 using StopMotionStudio.Capture;
 using StopMotionStudio.Capture.LocalCamera;
 using StopMotionStudio.Capture.RemoteCamera.Commands;
+using StopMotionStudio.Capture.XPC.Commands;
 using Xunit;
 
 namespace StopMotionStudio.Tests
@@ -226,6 +227,39 @@ namespace StopMotionStudio.Tests
 			Assert.Equal(new[] { CAFocusMode.AutoFocus }, camera.GetSupportedFocusModes());
 			Assert.Equal(CAFocusMode.ContinuousAutoFocus, camera.GetCurrentFocusMode());
 			Assert.Equal(0f, camera.GetMaxLensPosition());
+		}
+
+		[Fact]
+		public void UsbCameraReportsTheDaylightPresetItWasSetTo()
+		{
+			var camera = new CACaptureLocalUSBCamera(new CACaptureLocalCameraCaptureSource("usb-id", "USB Camera"));
+			camera.SetWhiteBalanceValue(6000);
+			Assert.Equal(6000, camera.GetWhiteBalanceValue());
+		}
+
+		[Fact]
+		public void LegacyCameraReportsAutoWhiteBalanceAsTheAutoEntry()
+		{
+			var camera = new CALegacyCamera(new CACaptureLocalCameraCaptureSource("usb-id", "USB Camera"));
+			SetProperty(camera, "mWhiteBalanceProperty", new CALegacyCameraProperty
+			{
+				Available = true, Min = 2800, Max = 6500, CurrentValue = 4600, CanAuto = true,
+				Flags = CALegacyCameraControlFlags.Auto | CALegacyCameraControlFlags.Manual,
+				CurrentFlags = CALegacyCameraControlFlags.Auto
+			});
+			// Key 1 is Auto and 0 Locked, as the white balance panel's icons have them.
+			Assert.Equal(1, camera.GetWhiteBalanceValue());
+			Assert.Equal("Auto", camera.GetWhiteBalanceValues()[1]);
+		}
+
+		[Fact]
+		public async Task XpcCommandHandsANullReplyWhenNoBridgeAnswers()
+		{
+			bool called = false;
+			var command = new CAXPCCameraCommand("Capture", 0, r => called = r == null);
+
+			Assert.False(await command.ExecuteAsync());
+			Assert.True(called);
 		}
 	}
 }

@@ -65,6 +65,17 @@ namespace StopMotionStudio.Tests
 			Assert.Equal(new byte[] { 100, 200, 10, 255 }, Run("Blast", Pixels(1, 1, 10, 200, 100, 255), 1, 1));
 		}
 
+		[Theory]
+		[InlineData("8BitRetro", new byte[] { 15, 172, 139, 255 })]
+		[InlineData("Vivid Warm", new byte[] { 90, 117, 131, 255 })]
+		[InlineData("Dramatic Cool", new byte[] { 121, 83, 83, 255 })]
+		public void PalettesAndTintsLandInTheirOwnChannels(string name, byte[] bgra)
+		{
+			// Mid-gray 128: the retro filter's medium green (R 139, G 172, B 15), a warm red lean,
+			// a cool blue lean.
+			Assert.Equal(bgra, Run(name, Pixels(1, 1, 128, 128, 128, 255), 1, 1));
+		}
+
 		[Fact]
 		public void PixelateFillsEachBlockWithItsFirstPixel()
 		{
