@@ -1,4 +1,5 @@
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using calvirix.stopmotionstudio.project;
 using calvirix.stopmotionstudio.util;
 using Stop_Motion_Studio.FrameEditor.Audio;
@@ -137,6 +138,15 @@ namespace StopMotionStudio.Tests
 			var clips = ((IEnumerable<CAAudioClip>)Call(muxer, "PrepareAudio")).ToList();
 			Assert.Equal(new[] { a, b }, clips);
 			Assert.Equal(new[] { 100, 1000 }, clips.Select(c => c.TimeIndexInAudioTrack));
+		}
+
+		[Fact]
+		public void RecordingIsListedUnderItsRecordingDate()
+		{
+			var chooser = RuntimeHelpers.GetUninitializedObject(AppType("Audiopicker.CAAudioChooserView"));
+			chooser.GetType().GetField("mProject", Any).SetValue(chooser, new CAProject(Path.GetTempPath()));
+			var clips = ((Task<List<CAAudioClip>>)Call(chooser, "GetAudioItemsInFolder", new List<string> { "record-2020-01-02-03-04-05.m4a" }, CAAudioClip.AudioClipType.Recording)).GetAwaiter().GetResult();
+			Assert.EndsWith(" " + new DateTime(2020, 1, 2, 3, 4, 5).ToString("g", System.Globalization.CultureInfo.CurrentCulture), Assert.Single(clips).Name);
 		}
 
 		[Fact]

@@ -85,6 +85,39 @@ namespace StopMotionStudio.Tests
 			Assert.Equal("01 / 01", Label(3, 0, -1));
 		}
 
+		private sealed class Clock : Stop_Motion_Studio.FrameEditor.CAPreviewPlayerDelegate
+		{
+			public int Ms;
+			public int GetCurrentTimeIndex() => Ms;
+			public void SetCurrentTimeIndex(int ms) => Ms = ms;
+			public void Play() { }
+			public void Stop() { }
+		}
+
+		[Fact]
+		public void PlaybackTickKeepsThePlayheadOnTheFrameItsTruncatedStartTimeNames()
+		{
+			// Play from frame 1 at 12 fps sets the clock to its start, 83 ms (83.3 truncated).
+			var project = new CAProject(null);
+			typeof(CAProject).GetField("_metadata", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(project, new Dictionary<string, object> { { "RecordFPS", 12 } });
+			var player = (CAPreviewPlayer)RuntimeHelpers.GetUninitializedObject(typeof(CAPreviewPlayer));
+			foreach (var (name, value) in new (string, object)[] { ("_project", project), ("_expandedFrameList", List(3).list.GetExpandedFrameList()),
+				("timePerFrameInMillisec", 1000.0 / 12), ("_stopTimeIndex", 250), ("mAudioController", new Clock { Ms = 83 }) })
+				typeof(CAPreviewPlayer).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(player, value);
+			player.isPlaying = true;
+			int index = -1;
+			StopMotionStudio.Util.CANotificationManager.RegisterObserver(this, "NotificationDidMovePlayhead", (s, info) => index = (int)info["EXPANDED_INDEX"]);
+			try
+			{
+				typeof(CAPreviewPlayer).GetMethod("LoopTimer_Tick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(player, new object[] { null, null });
+			}
+			finally
+			{
+				StopMotionStudio.Util.CANotificationManager.UnregisterObserver(this);
+			}
+			Assert.Equal(1, index);
+		}
+
 		[Fact]
 		public void FadeWindowIsTwoSecondsOrAThirdOfTheMovie()
 		{
