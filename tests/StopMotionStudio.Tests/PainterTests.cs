@@ -169,5 +169,22 @@ namespace StopMotionStudio.Tests
 			Assert.Equal(new byte[] { 0, 0, 0, 0 }, Pixel(0, 0));
 			Assert.Equal(new byte[] { 0, 0, 0, 0 }, Pixel(5, 5));
 		}
+
+		[Fact]
+		public void CameraInfoReadsADottedExposureValueInACommaLocale()
+		{
+			Type layer = typeof(CATextStyle).Assembly.GetType("Stop_Motion_Studio.Painter.Animation_Guides.CAPainterGuideCameraInfoLayer");
+			MethodInfo format = layer.GetMethod("FormatExposureCompensation", BindingFlags.Static | BindingFlags.NonPublic);
+			var culture = System.Globalization.CultureInfo.CurrentCulture;
+			System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+			try
+			{
+				Assert.Equal("+0,7", format.Invoke(null, new object[] { "+0.7" }));
+			}
+			finally
+			{
+				System.Globalization.CultureInfo.CurrentCulture = culture;
+			}
+		}
 	}
 }
