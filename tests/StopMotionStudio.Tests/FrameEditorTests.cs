@@ -179,5 +179,23 @@ namespace StopMotionStudio.Tests
 				Assert.True(CAFileManager.GetAssetFile("help_" + topic + ".jpg") != null, topic);
 			}
 		}
+
+		[Fact]
+		public void AssetInANestedFolderResolvesToItsFile()
+		{
+			string dir = Path.Combine(AppContext.BaseDirectory, "Assets", "Assets", "music", "zz-nested");
+			Directory.CreateDirectory(dir);
+			File.WriteAllBytes(Path.Combine(dir, "zz-song.m4a"), new byte[] { 1 });
+			try
+			{
+				Assert.True(CAFileManager.GetAllFilesInAssetFolderAndCacheResult().GetAwaiter().GetResult());
+				Assert.True(File.Exists(CAFileManager.GetAssetFile("zz-song.m4a")));
+			}
+			finally
+			{
+				Directory.Delete(dir, true);
+				CAFileManager.GetAllFilesInAssetFolderAndCacheResult().GetAwaiter().GetResult();
+			}
+		}
 	}
 }
