@@ -47,7 +47,7 @@ namespace StopMotionStudio.Capture
             foreach (var key in values.Keys)
             {
                 var value = values[key];
-                var selectionItem = new CASelectionItem((object)key, null, value);
+                var selectionItem = new CASelectionItem(key, null, value);
                 selectionItems1.Add(selectionItem);
             }
             SetSelectionItems(selectionItems1);

@@ -55,7 +55,7 @@ namespace StopMotionStudio.Capture
             SetSelectionItems(selectionItems1);
             // The value is boxed so that it compares against the int identifiers; a time that is
             // not in the table selects nothing.
-            SetSelectedIdentifier((object)currentValue);
+            SetSelectedIdentifier(currentValue);
 
             DidSelectItemBlock = (item) =>
             {

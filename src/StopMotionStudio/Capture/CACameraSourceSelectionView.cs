@@ -174,7 +174,7 @@ namespace StopMotionStudio.Capture
                 userInfo: new Dictionary<string, object>()
                 {
                     { "CAPTURESOURCE", theCameraController.GetCaptureSourceID() },
-                    { "DEVICE", (int)didx }
+                    { "DEVICE", didx }
                 });
 
         }

@@ -66,7 +66,7 @@ namespace StopMotionStudio.Capture
             var items = new List<CASelectionItem>();
             for (int i = 0; i <= numSteps; i++)
             {
-                var item = new CASelectionItem((object)i);
+                var item = new CASelectionItem(i);
                 int v = (int)(min + (i * stepValue));
                 if (v <= 0)
                 {

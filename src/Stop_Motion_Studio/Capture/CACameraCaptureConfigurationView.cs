@@ -27,26 +27,26 @@ namespace Stop_Motion_Studio.Capture
       // text.
       for (int index = 1; index < 100; ++index)
       {
-        CASelectionItem caSelectionItem = new CASelectionItem((object) index, (string) null, string.Format("{0}", (object) index));
+        CASelectionItem caSelectionItem = new CASelectionItem(index, null, string.Format("{0}", index));
         items.Add(caSelectionItem);
       }
       this.SetSelectionItems(items);
       // The initial value must be within 1..99 to match an item.
-      this.SetSelectedIdentifier((object) this.mCaptureMultipleNumberOfImages);
-      this.UpdateSliderSpeed((double) this.mCaptureMultipleNumberOfImages);
-      this.DidSelectItemBlock = (Action<CASelectionItem>) (item =>
+      this.SetSelectedIdentifier(this.mCaptureMultipleNumberOfImages);
+      this.UpdateSliderSpeed(this.mCaptureMultipleNumberOfImages);
+      this.DidSelectItemBlock = item =>
       {
         // The identifier is always a boxed int here, so the unboxing cast holds.
         int identifier = (int) item.Identifier;
-        this.UpdateSliderSpeed((double) identifier);
-      });
+        this.UpdateSliderSpeed(identifier);
+      };
     }
 
     private void UpdateSliderSpeed(double value)
     {
       this.mCaptureMultipleNumberOfImages = (int) value;
       // The strings file turns the "%d" of the translation into "{0}" for string.Format.
-      string s = string.Format(CALocalize.Localize("Capture %d images at once."), (object) this.mCaptureMultipleNumberOfImages);
+      string s = string.Format(CALocalize.Localize("Capture %d images at once."), this.mCaptureMultipleNumberOfImages);
       this.Label = s;
     }
 

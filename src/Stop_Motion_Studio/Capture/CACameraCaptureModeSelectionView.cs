@@ -47,24 +47,24 @@ namespace Stop_Motion_Studio.Capture
         {
             List<CASelectionItem> modes = new List<CASelectionItem>();
             CAIconProvider icons = new CAIconProvider();
-            CASelectionItem imageMode = new CASelectionItem((object)CACaptureMode.Photo, CALocalize.LocalizedString("Photo"), CAIconProvider.CAIcon.Image);
+            CASelectionItem imageMode = new CASelectionItem(CACaptureMode.Photo, CALocalize.LocalizedString("Photo"), CAIconProvider.CAIcon.Image);
             modes.Add(imageMode);
-            CASelectionItem timerMode = new CASelectionItem((object)CACaptureMode.Timer, CALocalize.LocalizedString("Timer"), CAIconProvider.CAIcon.Timer);
+            CASelectionItem timerMode = new CASelectionItem(CACaptureMode.Timer, CALocalize.LocalizedString("Timer"), CAIconProvider.CAIcon.Timer);
             modes.Add(timerMode);
-            CASelectionItem timelapseMode = new CASelectionItem((object)CACaptureMode.Timelapse, CALocalize.LocalizedString("Timelapse"), CAIconProvider.CAIcon.Clock);
+            CASelectionItem timelapseMode = new CASelectionItem(CACaptureMode.Timelapse, CALocalize.LocalizedString("Timelapse"), CAIconProvider.CAIcon.Clock);
             modes.Add(timelapseMode);
-            CASelectionItem multiMode = new CASelectionItem((object)CACaptureMode.Multi, CALocalize.LocalizedString("Multi"), CAIconProvider.CAIcon.Images);
+            CASelectionItem multiMode = new CASelectionItem(CACaptureMode.Multi, CALocalize.LocalizedString("Multi"), CAIconProvider.CAIcon.Images);
             modes.Add(multiMode);
             this.SetItems(modes);
             // The label is set only from DidChangeBlock, so it stays empty until the user picks a
             // mode.
-            this.SetSelectedIdentifier((object)this.mCaptureMode);
-            this.DidChangeBlock = (Action<CASelectionItem>)(name =>
+            this.SetSelectedIdentifier(this.mCaptureMode);
+            this.DidChangeBlock = name =>
             {
                 this.mCaptureMode = (CACaptureMode)name.Identifier;
                 // The dictionary is rebuilt on every change. Any mode without an entry throws
                 // KeyNotFoundException at the indexer.
-                IReadOnlyDictionary<CACaptureMode, string> labels = (IReadOnlyDictionary<CACaptureMode, string>)new Dictionary<CACaptureMode, string>()
+                IReadOnlyDictionary<CACaptureMode, string> labels = new Dictionary<CACaptureMode, string>()
                 {
                     {
                         CACaptureMode.Photo,
@@ -88,7 +88,7 @@ namespace Stop_Motion_Studio.Capture
                     }
                 };
                 this.Label = CALocalize.Localize(labels[this.mCaptureMode]);
-            });
+            };
         }
 
 

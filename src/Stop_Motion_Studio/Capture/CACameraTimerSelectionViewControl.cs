@@ -47,32 +47,32 @@ namespace Stop_Motion_Studio.Capture
             {
                 // Identifiers are milliseconds, but the formatter is given seconds, for example
                 // 3000 is shown as 3 s.
-                CASelectionItem caSelectionItem = new CASelectionItem((object)(index * 1000));
-                caSelectionItem.SetName(CAFormatterUtil.GetFormatedMinuteSecondDuration((double)index));
+                CASelectionItem caSelectionItem = new CASelectionItem(index * 1000);
+                caSelectionItem.SetName(CAFormatterUtil.GetFormatedMinuteSecondDuration(index));
                 items1.Add(caSelectionItem);
             }
             for (int index = 5; index < 95; index += 5)
             {
-                CASelectionItem caSelectionItem = new CASelectionItem((object)(index * 1000));
-                caSelectionItem.SetName(CAFormatterUtil.GetFormatedMinuteSecondDuration((double)index));
+                CASelectionItem caSelectionItem = new CASelectionItem(index * 1000);
+                caSelectionItem.SetName(CAFormatterUtil.GetFormatedMinuteSecondDuration(index));
                 items1.Add(caSelectionItem);
             }
             for (int index = 5; index < 35; index += 5)
             {
                 // The 5-minute step starts at 300000 ms and ends at 30 minutes, 1800000 ms.
-                CASelectionItem caSelectionItem = new CASelectionItem((object)(index * 60 * 1000));
-                caSelectionItem.SetName(CAFormatterUtil.GetFormatedMinuteSecondDuration((double)(index * 60)));
+                CASelectionItem caSelectionItem = new CASelectionItem(index * 60 * 1000);
+                caSelectionItem.SetName(CAFormatterUtil.GetFormatedMinuteSecondDuration(index * 60));
                 items1.Add(caSelectionItem);
             }
             this.SetSelectionItems(items1);
             // The selection matches only when timerValue equals one of the millisecond identifiers
             // exactly.
-            this.SetSelectedIdentifier((object)this.mTimerValue);
-            this.DidSelectItemBlock = (Action<CASelectionItem>)(item =>
+            this.SetSelectedIdentifier(this.mTimerValue);
+            this.DidSelectItemBlock = item =>
             {
                 int identifier = (int)item.Identifier;
-                this.UpdateTimer((double)identifier);
-            });
+                this.UpdateTimer(identifier);
+            };
         }
 
         private void UpdateTimer(double value)

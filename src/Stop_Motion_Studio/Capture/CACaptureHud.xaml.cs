@@ -37,7 +37,7 @@ namespace Stop_Motion_Studio.Capture
         {
             CAIconProvider iconProvider = new CAIconProvider();
             BitmapImage iconImage = await iconProvider.GetIconForSidebarMenu(icon, Colors.Transparent);
-            this.ImageIcon.Source = (ImageSource)iconImage;
+            this.ImageIcon.Source = iconImage;
         }
 
         public void SetInfo(CAIconProvider.CAIcon icon, string title, string info = null)

@@ -80,7 +80,7 @@ namespace StopMotionStudio.Capture.EDS_Camera
             // PropID_SaveTo chooses where shots are stored. When the setting is true they go to
             // the host only; when false they go to both the host and the camera's card. The
             // setting defaults to true if it is missing.
-            sdk.SetSetting((uint)EDSDKLib.EDSDK.PropID_SaveTo, (uint)(saveToLocation ? EDSDKLib.EDSDK.EdsSaveTo.Host : EDSDKLib.EDSDK.EdsSaveTo.Both));
+            sdk.SetSetting(EDSDKLib.EDSDK.PropID_SaveTo, (uint)(saveToLocation ? EDSDKLib.EDSDK.EdsSaveTo.Host : EDSDKLib.EDSDK.EdsSaveTo.Both));
             DLog.Debug("CAXPCCamera: Camera session opened.");
 
             // Read the option lists and the current values before live view starts and before

@@ -169,7 +169,7 @@ namespace StopMotionStudio.Capture.LocalCamera
             {
                 // Snaps the value to the nearest multiple of Step counted from Min, not from zero.
                 // With Min 2, Step 5 and a request of 9, (9-2)/5 = 1.4 rounds to 1, giving 7.
-                targetValue = min + (int)Math.Round((double)(targetValue - min) / (double)step) * step;
+                targetValue = min + (int)Math.Round((targetValue - min) / (double)step) * step;
             }
 
             // CORRECTION 2: Clamp to strict Min/Max bounds

@@ -178,7 +178,7 @@ namespace StopMotionStudio.Capture.LocalCamera
                 // Records the chosen preview size; when no format is found it keeps whatever value
                 // it had before.
                 sizeLastCapturedImage = new CASize(
-                    (double)selectedProperty.Width, (double)selectedProperty.Height);
+                    selectedProperty.Width, selectedProperty.Height);
                 DLog.Debug(
                     $"Selected preview: {selectedProperty.EncodingProperties.Subtype} " +
                     $"{selectedProperty.Width}x{selectedProperty.Height} @ {selectedProperty.FrameRate}fps");

@@ -212,7 +212,7 @@ namespace StopMotionStudio.Capture.RemoteCamera {
 			if (result.ContainsKey("minExposureTargetBias") && result.ContainsKey("maxExposureTargetBias") && result.ContainsKey("exposureTargetBias")) {
 				mMinExposureTargetBias = result["minExposureTargetBias"].GetNumber();
 				mMaxExposureTargetBias = result["maxExposureTargetBias"].GetNumber();
-				mCurrentExposureTargetBias = (double)result["exposureTargetBias"].GetNumber();
+				mCurrentExposureTargetBias = result["exposureTargetBias"].GetNumber();
 			} else {
 				mMinExposureTargetBias = 0;
 				mMaxExposureTargetBias = 0;
@@ -343,7 +343,7 @@ namespace StopMotionStudio.Capture.RemoteCamera {
 		}
 
 		public override void SetCurrentDevice(int device) {
-			mCurrentCaptureDevice = (int)device;
+			mCurrentCaptureDevice = device;
 		}
 
 		public override int GetCurrentDevice() {

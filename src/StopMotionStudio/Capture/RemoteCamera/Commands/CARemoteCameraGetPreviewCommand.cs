@@ -11,7 +11,7 @@ internal class CARemoteCameraGetPreviewCommand : CARemoteCameraCommand
 {
 	private Action<SoftwareBitmap> mPreviewAction;
 	public CARemoteCameraGetPreviewCommand(CARemoteCamera camera, string remoteCameraURL, Action<SoftwareBitmap> action)
-		: base(camera, remoteCameraURL, (Action<string>)null)
+		: base(camera, remoteCameraURL, null)
 	{
 		mPreviewAction = action;
 	}

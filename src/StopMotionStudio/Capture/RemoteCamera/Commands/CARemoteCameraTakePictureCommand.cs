@@ -14,7 +14,7 @@ internal class CARemoteCameraTakePictureCommand : CARemoteCameraCommand
 	private Action<SoftwareBitmap> mCaptureAction;
 	private CASize mSize;
 	public CARemoteCameraTakePictureCommand(CARemoteCamera camera, string remoteCameraURL, CASize size, Action<SoftwareBitmap> action)
-		: base(camera, remoteCameraURL, (Action<string>)null)
+		: base(camera, remoteCameraURL, null)
 	{
 		mCaptureAction = action;
 		mSize = size;
