@@ -60,7 +60,7 @@ namespace StopMotionStudio.Painter
             double size = brush.width * Zoom;
             ColorButton.Width = size;
             ColorButton.Height = size;
-            ColorButton.Opacity = (double)brush.alpha;
+            ColorButton.Opacity = brush.alpha;
         }
     }
 

@@ -84,9 +84,9 @@ namespace StopMotionStudio.Painter
         /// </summary>
         public void BakeTransformAndReset()
         {
-            float dx = (float)base.Translation.X;
-            float dy = (float)base.Translation.Y;
-            float s = (float)base.Scale.X;
+            float dx = base.Translation.X;
+            float dy = base.Translation.Y;
+            float s = base.Scale.X;
 
             // Identity transform: there is nothing to bake and no undo step is registered.
             if (dx == 0 && dy == 0 && s == 1)

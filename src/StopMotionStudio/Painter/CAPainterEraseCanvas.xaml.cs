@@ -207,7 +207,7 @@ namespace StopMotionStudio.Painter
                 Opacity = mBrush.alpha
             };
 
-            mCurrentStroke.Points.Add(new CAPoint((double)mLastPoint.X, (double)mLastPoint.Y));
+            mCurrentStroke.Points.Add(new CAPoint(mLastPoint.X, mLastPoint.Y));
             // A new stroke starts a new branch of history, so redo is dropped.
             mRedoBuffer.Clear();
             // Drawing a zero length line with round caps leaves a dot for a single tap.
@@ -228,7 +228,7 @@ namespace StopMotionStudio.Painter
             // Moves under one image pixel are skipped to avoid adding near duplicate points.
             if (Vector2.Distance(mLastPoint, current) < 1f) return;
 
-            mCurrentStroke.Points.Add(new CAPoint((double)current.X, (double)current.Y));
+            mCurrentStroke.Points.Add(new CAPoint(current.X, current.Y));
             DrawToMask(mLastPoint, current);
             mLastPoint = current;
 
@@ -255,8 +255,8 @@ namespace StopMotionStudio.Painter
         {
             this.ProtectedCursor = Microsoft.UI.Input.InputSystemCursor.Create(Microsoft.UI.Input.InputSystemCursorShape.Cross);
             brushPreviewCursor.Visibility = Microsoft.UI.Xaml.Visibility.Visible;
-            brushPreviewCursor.Width = (double)mBrush.width;
-            brushPreviewCursor.Height = (double)mBrush.width;
+            brushPreviewCursor.Width = mBrush.width;
+            brushPreviewCursor.Height = mBrush.width;
         }
         private void Canvas_PointerExited(object sender, PointerRoutedEventArgs e)
         {

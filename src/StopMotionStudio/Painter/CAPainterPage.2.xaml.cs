@@ -622,61 +622,61 @@ namespace StopMotionStudio.Painter
             switch (layerType)
             {
                 case CAPainterLayer.CAPainterLayerType.Text:
-                    layer = (CAPainterLayer)new CAPainterTextLayer(size);
+                    layer = new CAPainterTextLayer(size);
                     break;
                 case CAPainterLayer.CAPainterLayerType.Shape:
-                    layer = (CAPainterLayer)new CAPainterShapeLayer(size);
+                    layer = new CAPainterShapeLayer(size);
                     break;
                 case CAPainterLayer.CAPainterLayerType.MediaImage:
-                    layer = (CAPainterLayer)new CAPainterMediaImageLayer(size);
+                    layer = new CAPainterMediaImageLayer(size);
                     break;
                 case CAPainterLayer.CAPainterLayerType.Image:
-                    layer = (CAPainterLayer)new CAPainterImageLayer(size);
+                    layer = new CAPainterImageLayer(size);
                     break;
                 case CAPainterLayer.CAPainterLayerType.Background:
-                    layer = (CAPainterLayer)new CAPainterBackgroundLayer(size);
+                    layer = new CAPainterBackgroundLayer(size);
                     break;
                 case CAPainterLayer.CAPainterLayerType.Drawing:
-                    layer = (CAPainterLayer)new CAPainterDrawLayer(size);
+                    layer = new CAPainterDrawLayer(size);
                     ((CAPainterDrawLayer)layer).SetBrush(this.ActiveTool);
                     break;
                 case CAPainterLayer.CAPainterLayerType.Erase:
-                    layer = (CAPainterLayer)new CAPainterEraseLayer(size);
+                    layer = new CAPainterEraseLayer(size);
                     ((CAPainterEraseLayer)layer).SetBrush(this.ActiveTool);
                     break;
                 case CAPainterLayer.CAPainterLayerType.Face3D:
-                    layer = (CAPainterLayer)new CAPainter3DFaceLayer(size);
+                    layer = new CAPainter3DFaceLayer(size);
                     break;
                 case CAPainterLayer.CAPainterLayerType.SolidColor:
-                    layer = (CAPainterLayer)new CAPainterSolidColorLayer(size);
+                    layer = new CAPainterSolidColorLayer(size);
                     break;
                 case CAPainterLayer.CAPainterLayerType.GuideGrid:
-                    layer = (CAPainterLayer)new CAPainterGuideGridLayer(size);
+                    layer = new CAPainterGuideGridLayer(size);
                     break;
                 case CAPainterLayer.CAPainterLayerType.GuideTVSafe:
-                    layer = (CAPainterLayer)new CAPainterGuideTVSafeLayer(size);
+                    layer = new CAPainterGuideTVSafeLayer(size);
                     break;
                 case CAPainterLayer.CAPainterLayerType.GuideSocialMedia:
-                    layer = (CAPainterLayer)new CAPainterGuideSocialMediaLayer(size);
+                    layer = new CAPainterGuideSocialMediaLayer(size);
                     break;
                 case CAPainterLayer.CAPainterLayerType.GuideAspect:
-                    layer = (CAPainterLayer)new CAPainterGuideAspectLayer(size);
+                    layer = new CAPainterGuideAspectLayer(size);
                     ((CAPainterGuideAspectLayer)layer).MaskIdentifier = this.mProject.MaskRatioName;
                     break;
                 case CAPainterLayer.CAPainterLayerType.GuideCurve:
-                    layer = (CAPainterLayer)new CAPainterGuideCurveLayer(size);
+                    layer = new CAPainterGuideCurveLayer(size);
                     break;
                 case CAPainterLayer.CAPainterLayerType.GuideMediaImage:
-                    layer = (CAPainterLayer)new CAPainterGuideMediaImageLayer(size);
+                    layer = new CAPainterGuideMediaImageLayer(size);
                     break;
                 case CAPainterLayer.CAPainterLayerType.GuideMediaVideo:
-                    layer = (CAPainterLayer)new CAPainterGuideMediaVideoLayer(size);
+                    layer = new CAPainterGuideMediaVideoLayer(size);
                     break;
                 case CAPainterLayer.CAPainterLayerType.GuideCameraInfo:
-                    layer = (CAPainterLayer)new CAPainterGuideCameraInfoLayer(size);
+                    layer = new CAPainterGuideCameraInfoLayer(size);
                     break;
                 case CAPainterLayer.CAPainterLayerType.GuideAspectMask:
-                    layer = (CAPainterLayer)new CAPainterGuideAspectMaskLayer(size);
+                    layer = new CAPainterGuideAspectMaskLayer(size);
                     break;
                 default:
                     DLog.Debug("Layer not supported.");
@@ -767,7 +767,7 @@ namespace StopMotionStudio.Painter
         {
             List<CAPainterLayer> layers = new List<CAPainterLayer>();
             for (int i = 0; i < ViewDraw.Children.Count; i++) {
-                layers.Add((CAPainterLayer)this.ViewDraw.Children[(int)i]);
+                layers.Add((CAPainterLayer)this.ViewDraw.Children[i]);
             }
             return layers;
         }

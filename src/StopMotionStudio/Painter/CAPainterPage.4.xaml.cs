@@ -544,7 +544,7 @@ namespace StopMotionStudio.Painter
             {
                 await dialog.CloseAsync();
                 string filePath = (string)item.Identifier;
-                string name = (string)item.Label;
+                string name = item.Label;
                 Stop_Motion_Studio.Painter.Animation_Guides.CAPainterGuideMediaVideoLayer videoLayer = (Stop_Motion_Studio.Painter.Animation_Guides.CAPainterGuideMediaVideoLayer)CreateLayerWithType(CAPainterLayer.CAPainterLayerType.GuideMediaVideo);
                 AddLayer(videoLayer);
                 videoLayer.LayerName = name;

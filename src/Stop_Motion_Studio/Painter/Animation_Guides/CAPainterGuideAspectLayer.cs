@@ -154,7 +154,7 @@ namespace Stop_Motion_Studio.Painter.Animation_Guides {
             var device = CanvasDevice.GetSharedDevice();
             // 96 DPI makes device-independent units equal pixels, so the bitmap is exactly width
             // by height.
-            using (var renderTarget = new CanvasRenderTarget(device, (float)width, (float)height, 96)) {
+            using (var renderTarget = new CanvasRenderTarget(device, width, height, 96)) {
 
                 using (var ds = renderTarget.CreateDrawingSession()) {
                     DrawAspectLogic(ds, width, height, 2.0f);

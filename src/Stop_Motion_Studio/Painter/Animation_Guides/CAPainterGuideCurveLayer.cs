@@ -426,7 +426,7 @@ namespace Stop_Motion_Studio.Painter.Animation_Guides
 				}
 
 				// 2. Downscale it to the actual thumbnail request resolution
-				using (var target = new CanvasRenderTarget(device, (float)width, (float)height, 96))
+				using (var target = new CanvasRenderTarget(device, width, height, 96))
 				{
 					using (var ds = target.CreateDrawingSession())
 					{
@@ -439,8 +439,8 @@ namespace Stop_Motion_Studio.Painter.Animation_Guides
 					var softwareBitmap = SoftwareBitmap.CreateCopyFromBuffer(
 						target.GetPixelBytes().AsBuffer(),
 						BitmapPixelFormat.Bgra8,
-						(int)width,
-						(int)height,
+						width,
+						height,
 						BitmapAlphaMode.Premultiplied);
 
 					var bmp = new SoftwareBitmapSource();
