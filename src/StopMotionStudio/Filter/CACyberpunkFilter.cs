@@ -36,9 +36,9 @@ namespace StopMotionStudio.Filter
                 int out1 = (int)((((tG * 1.1f / 255f) - 0.5f) * 1.6f) * 255f + 127f);
                 int out0 = (int)((((tB * 1.1f / 255f) - 0.5f) * 1.6f) * 255f + 127f);
 
-                data[i + 0] = (byte)Math.Clamp((int)out0, 0, 255);
-                data[i + 1] = (byte)Math.Clamp((int)out1, 0, 255);
-                data[i + 2] = (byte)Math.Clamp((int)out2, 0, 255);
+                data[i + 0] = (byte)Math.Clamp(out0, 0, 255);
+                data[i + 1] = (byte)Math.Clamp(out1, 0, 255);
+                data[i + 2] = (byte)Math.Clamp(out2, 0, 255);
             }
         }
     }

@@ -31,9 +31,9 @@ namespace StopMotionStudio.Filter
                 int out1 = (int)((gF * 0.8f - 127.5f) * 1.25f + 127.5f);
                 int out0 = (int)((bF * 0.8f - 127.5f) * 1.25f + 127.5f);
 
-                data[i + 0] = (byte)Math.Clamp((int)out0, 0, 255);
-                data[i + 1] = (byte)Math.Clamp((int)out1, 0, 255);
-                data[i + 2] = (byte)Math.Clamp((int)out2, 0, 255);
+                data[i + 0] = (byte)Math.Clamp(out0, 0, 255);
+                data[i + 1] = (byte)Math.Clamp(out1, 0, 255);
+                data[i + 2] = (byte)Math.Clamp(out2, 0, 255);
             }
         }
     }

@@ -425,7 +425,7 @@ namespace StopMotionStudio.FrameEditor
                 // are repeated, not from the strip index. For example, at 12 fps an expanded index
                 // of 30 gives 30 / 12 * 1000 = 2500 ms. A frame missing from the expanded list
                 // counts as index 0.
-                timeInMs = (int)(1.0 / (float)fps * 1000.0 * (float)expandedIndex);
+                timeInMs = (int)(1.0 / fps * 1000.0 * expandedIndex);
             }
             // Format 0 is used until the user picks another.
             int i = CADataManager.IntValueForKey("FRAME_LABEL_FORMAT", 0);
@@ -457,7 +457,7 @@ namespace StopMotionStudio.FrameEditor
                             int fps = mProject.FPS;
                             // A time that is already known is used as it is, so the label follows
                             // the expanded timeline during playback.
-                            double framenum = ((float)timeInMs / 1000.0);
+                            double framenum = (timeInMs / 1000.0);
                             return FormatDuration(framenum, fps);
                         }
                         else

@@ -78,7 +78,7 @@ namespace StopMotionStudio.FrameEditor
 
             // Now we have an image we can use
 
-            double imageAspectRatio = ((double)bitmapImage.PixelWidth / (double)bitmapImage.PixelHeight);
+            double imageAspectRatio = (bitmapImage.PixelWidth / (double)bitmapImage.PixelHeight);
             double movieAspectRatio = mMovieSize.Width / mMovieSize.Height;
 
             // if the image is the same as our dimensions, say so, and return to indicate no cropping is needed

@@ -266,7 +266,7 @@ namespace StopMotionStudio.FrameEditor
                     {
                         // The clip start is rounded down to a whole 100 ms. For example, index 25
                         // at 12 fps gives 2083 ms, which is stored as 2000.
-                        int offset = (int) Math.Round(1000.0 / (float)fps * (float) index);
+                        int offset = (int) Math.Round(1000.0 / fps * index);
 
                         offset = offset < 0 ? 0 : offset;
                         offset = (offset/100) * 100;
@@ -285,7 +285,7 @@ namespace StopMotionStudio.FrameEditor
             double videoLength       = expandedFrameList.Count * frameDuration;
             // Pixels per millisecond, based on the full thumbnail strip width rather than the
             // control's actual width.
-            var factor               = (double)(THUMBWIDTH * _imageList.Count) / (double)videoLength;
+            var factor               = THUMBWIDTH * _imageList.Count / (double)videoLength;
 
             this.CanvasAudioTimeline.Children.Clear();
 

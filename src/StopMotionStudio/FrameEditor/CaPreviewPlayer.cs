@@ -130,7 +130,7 @@ namespace StopMotionStudio.FrameEditor
                 int thisIndex = _expandedFrameList.IndexOf(_frameList.GetFrameAtIndex(from));
                 // Despite the name this holds milliseconds, e.g. expanded index 12 at 24 fps gives
                 // 500 ms.
-                int seconds = (int)((double)thisIndex / (double)FPS * 1_000);
+                int seconds = (int)(thisIndex / (double)FPS * 1_000);
 
                 _startTimeIndex = seconds;
                 _firstStartTimeIndex = _startTimeIndex;
@@ -139,7 +139,7 @@ namespace StopMotionStudio.FrameEditor
             {
                 // Without a start frame, only the first pass begins at the playhead; the loop
                 // start stays at 0.
-                int seconds = (int)((double)_expandedFrameList.IndexOf(_project.GetFrameList().FrameAtPlayhead) / (double)FPS * 1_000);
+                int seconds = (int)(_expandedFrameList.IndexOf(_project.GetFrameList().FrameAtPlayhead) / (double)FPS * 1_000);
 
                 _firstStartTimeIndex = seconds;
             }

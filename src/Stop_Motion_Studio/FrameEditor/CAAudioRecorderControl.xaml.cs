@@ -380,7 +380,7 @@ namespace Stop_Motion_Studio.FrameEditor
                 DidMovePlayheadBlock(mStartRecordingAtTimeIndex);
 
                 waveform.Clear();
-                waveform.Add((short)0);
+                waveform.Add(0);
                 WaveFormView.SetWaveformData(waveform.ToArray());
                 PrepareRecording();
             }

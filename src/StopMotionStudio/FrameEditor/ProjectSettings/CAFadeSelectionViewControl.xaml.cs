@@ -37,7 +37,7 @@ namespace StopMotionStudio.FrameEditor.ProjectSettings
 
             for (int i = 0; i < 10; i++)
             {
-                var item = new CASelectionItem((object)i);
+                var item = new CASelectionItem(i);
                 string name = CALocalize.LocalizedString(names[i]);
                 item.SetName(name);
                 items.Add(item);

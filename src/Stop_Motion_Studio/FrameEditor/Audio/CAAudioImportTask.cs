@@ -69,7 +69,7 @@ internal class CAAudioImportTask
         MediaEncodingProfile profile = MediaEncodingProfile.CreateWav(
             AudioEncodingQuality.Medium
         );
-        profile.Audio.ChannelCount = (uint)CAAudioConfiguration.Channels;
+        profile.Audio.ChannelCount = CAAudioConfiguration.Channels;
         profile.Audio.SampleRate = CAAudioConfiguration.SampleRate;
         profile.Audio.BitsPerSample = CAAudioConfiguration.BitsPerSample;
 
@@ -86,7 +86,7 @@ internal class CAAudioImportTask
             AudioEncodingQuality.Auto
         );
         profile.Audio.Bitrate = 128000;
-        profile.Audio.ChannelCount = (uint)CAAudioConfiguration.Channels;
+        profile.Audio.ChannelCount = CAAudioConfiguration.Channels;
         profile.Audio.SampleRate = CAAudioConfiguration.SampleRate;
 
         return await WriteAudioTrack(source, destination, profile, ct);

@@ -57,7 +57,7 @@ namespace Stop_Motion_Studio.FrameEditor.Audio
 
             // A fractional FPS is truncated here, so 12.5 fps is treated as 12; an FPS below 1
             // becomes zero and makes the division below meaningless.
-            int fps = (int)mProject.FPS;
+            int fps = mProject.FPS;
             List<CAFrame> frameList = this.mProject.GetFrameList().GetExpandedFrameList();
             for (int i = 0; i < frameList.Count; i++)
             {
@@ -324,14 +324,14 @@ namespace Stop_Motion_Studio.FrameEditor.Audio
                     if (Stopwatch.GetTimestamp() > nextProgress)
                     {
                         nextProgress = Stopwatch.GetTimestamp() + Stopwatch.Frequency;
-                        double progress = (double)currentFrame / (double)totalFrames;
+                        double progress = currentFrame / (double)totalFrames;
                         CANotificationManager.PostNotification(this, "NotificationDidUpdateProgress", new Dictionary<string, object> { { "progress", progress } });
                     }
 
                     Array.Clear(mixBuffer, 0, mixBuffer.Length);
                     finishedStreams.Clear();
 
-                    double currentTimeMs = (double)currentFrame * 1000.0 / GlobalSampleRate;
+                    double currentTimeMs = currentFrame * 1000.0 / GlobalSampleRate;
 
                     // Clips are sorted by start time, so only the head of the list needs checking;
                     // a clip opens at the first block that begins on or after its start, which can
@@ -347,7 +347,7 @@ namespace Stop_Motion_Studio.FrameEditor.Audio
                             newStream.StartFrame = (long)(clip.TimeIndexInAudioTrack * (double)GlobalSampleRate / 1000.0);
                             // With End equal to -1 the clip plays to the end of its file; this
                             // length drives the fade-out timing.
-                            newStream.TotalDurationMs = clip.End == -1 ? (int)(newStream.wavFileDuration - clip.Begin) : (int)(clip.End - clip.Begin);
+                            newStream.TotalDurationMs = clip.End == -1 ? newStream.wavFileDuration - clip.Begin : clip.End - clip.Begin;
                             activeStreams.Add(newStream);
                         }
                     }
@@ -511,7 +511,7 @@ namespace Stop_Motion_Studio.FrameEditor.Audio
             double clipStartTimeMs = (double)clip.TimeIndexInAudioTrack * sampleRate / 1000.0;
             double elapsedMs = (globalFrame - clipStartTimeMs) * 1000.0 / sampleRate;
 
-            var totalClipDurationMs = clip.End == -1 ? (int)(stream.wavFileDuration - clip.Begin) : (int)(clip.End - clip.Begin);
+            var totalClipDurationMs = clip.End == -1 ? stream.wavFileDuration - clip.Begin : clip.End - clip.Begin;
             float currentGain = (float)clip.Volume;
 
             // Applica Fade-In

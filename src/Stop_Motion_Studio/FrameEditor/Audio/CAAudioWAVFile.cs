@@ -148,7 +148,7 @@ namespace Stop_Motion_Studio.FrameEditor.Audio
                     throw new Exception("Required WAV chunks (fmt/data) missing.");
 
                 // Calculate duration
-                double durationSeconds = (double)DataSize / (SampleRate * NumChannels * (BitsPerSample / 8.0));
+                double durationSeconds = DataSize / (SampleRate * NumChannels * (BitsPerSample / 8.0));
                 Duration = (int)Math.Floor(durationSeconds * 1000);
 
                 // Debug output

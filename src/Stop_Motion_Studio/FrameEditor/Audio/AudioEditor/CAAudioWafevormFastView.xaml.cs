@@ -62,7 +62,7 @@ namespace Stop_Motion_Studio.FrameEditor.Audio.AudioEditor
 
 			// Fractional, so sample buckets spread evenly; with 1000 samples over 400 pixels each
 			// pixel covers 2.5 samples.
-			float samplesPerPixel = (float)data.Length / actualWidth;
+			float samplesPerPixel = data.Length / actualWidth;
 			int dataLength = data.Length;
 
 			using (var builder = new CanvasPathBuilder(sender)) {

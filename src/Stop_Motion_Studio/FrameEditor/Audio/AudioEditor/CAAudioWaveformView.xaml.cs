@@ -62,7 +62,7 @@ namespace Stop_Motion_Studio.FrameEditor.Audio.AudioEditor
 			// Sampling every third pixel keeps the point count low; the Bezier smoothing fills the
 			// gaps.
 			int step = 3;
-			float scale = ((float)mData.Length) / width;
+			float scale = mData.Length / width;
 			using (var builder = new CanvasPathBuilder(ds)) {
 				var pts = new List<Vector2>();
 				pts.Add(new Vector2(0, height));
@@ -73,7 +73,7 @@ namespace Stop_Motion_Studio.FrameEditor.Audio.AudioEditor
 					// its absolute value does not fit in a short.
 					short sum = 0;
 					for (int i = start; i < end && i < mData.Length; i++) {
-						short val = (mData[i] == -32768) ? (short)32767 : (short)Math.Abs(mData[i]);
+						short val = (mData[i] == -32768) ? (short)32767 : Math.Abs(mData[i]);
 						if (val > sum) sum = val;
 					}
 					var arg = (sum / MAX_AMPLITUDE);

@@ -238,11 +238,11 @@ namespace Stop_Motion_Studio.FrameEditor.Audio.AudioEditor
                 MarkerTrimRight.MarkerListener((double)MarkerTrimRight.Dx);
 
                 // prepare fading
-                double fadeLeftx = (double)((float)mFadeIn / (float)duration * width);
+                double fadeLeftx = (double)(mFadeIn / (float)duration * width);
                 MarkerFadeLeft.Dx = MarkerTrimLeft.Dx + fadeLeftx;
                 MarkerFadeLeft.MarkerListener((double)MarkerFadeLeft.Dx);
 
-                double fadeRightx = (double)((float)mFadeOut / (float)duration * width);
+                double fadeRightx = (double)(mFadeOut / (float)duration * width);
                 MarkerFadeRight.Dx = MarkerTrimRight.Dx - fadeRightx;
                 MarkerFadeRight.MarkerListener((double)MarkerFadeRight.Dx);
 
@@ -267,7 +267,7 @@ namespace Stop_Motion_Studio.FrameEditor.Audio.AudioEditor
         {
             var width = (float)this.WaveformView.ActualWidth;
             // Does not report to TrimListener. If mDuration is 0 the result is NaN or infinity.
-            var x = ((float)timeIndex / (float)mDuration) * width;
+            var x = (timeIndex / (float)mDuration) * width;
             Playhead.Dx = x;
 
         }
@@ -288,9 +288,9 @@ namespace Stop_Motion_Studio.FrameEditor.Audio.AudioEditor
             var pf2 = f2 / width;
             // The fade-in is the fade marker's time minus the trim start, so it is a length, not a
             // timestamp.
-            var fadeIn = ((double)mDuration * pf1) - t1;
-            var fadeOut = t2 - ((double)mDuration * pf2);
-            var playheadPosMilliSeconds = ((double)mDuration) * playheadPos / width;
+            var fadeIn = (mDuration * pf1) - t1;
+            var fadeOut = t2 - (mDuration * pf2);
+            var playheadPosMilliSeconds = mDuration * playheadPos / width;
             DLog.Debug(String.Format("{0} : {1} - {2} : {3} - {4}", FormatMilliseconds(mDuration), FormatMilliseconds(t1), FormatMilliseconds(t2), fadeIn, fadeOut));
 
             int trimmedStart = 0;

@@ -18,7 +18,7 @@ namespace Stop_Motion_Studio.FrameEditor.Audio.Filter
         protected override float Next(float lInSample)
         {
             // Example: threshold 0.15 maps 0.6 to 0.15 and -0.05 to -0.05.
-            return (float)System.Math.Sign(lInSample) * Math.Min(Math.Abs(lInSample), THRESHOLD);
+            return System.Math.Sign(lInSample) * Math.Min(Math.Abs(lInSample), THRESHOLD);
         }
 
     }
