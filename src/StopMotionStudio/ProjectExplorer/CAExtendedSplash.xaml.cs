@@ -29,7 +29,7 @@ namespace StopMotionStudio.ProjectExplorer
             this.InitializeComponent();
             App.Window.SizeChanged += this.ExtendedSplash_OnResize;
             this.splash = splashscreen;
-            if (this.splash != (SplashScreen) null)
+            if (this.splash != null)
             {
                 this.splash.Dismissed += new TypedEventHandler<SplashScreen, object>(this.DismissedEventHandler);
                 this.splashImageRect = this.splash.ImageLocation;
@@ -65,7 +65,7 @@ namespace StopMotionStudio.ProjectExplorer
 
         private void ExtendedSplash_OnResize(object sender, WindowSizeChangedEventArgs e)
         {
-            if (!(this.splash != (SplashScreen) null))
+            if (!(this.splash != null))
                 return;
             this.splashImageRect = this.splash.ImageLocation;
             this.PositionImage();
@@ -87,7 +87,7 @@ namespace StopMotionStudio.ProjectExplorer
         {
             // The progress observer is registered before preparation so that import progress
             // reaches the bar. It is removed again on Unloaded.
-            CANotificationManager.RegisterObserver((object)this, "NotificationDidUpdateProgress", new Action<object, Dictionary<string, object>>(this.NotificationDidUpdateProgress));
+            CANotificationManager.RegisterObserver(this, "NotificationDidUpdateProgress", new Action<object, Dictionary<string, object>>(this.NotificationDidUpdateProgress));
             CAAppDelegate caAppDelegate = new CAAppDelegate();
             // The bar is shown only on first start, when the sample import can take time.
             if (caAppDelegate.IsFirstStart())
@@ -97,6 +97,6 @@ namespace StopMotionStudio.ProjectExplorer
             this.ShowFirstPage();
         }
 
-        private void Grid_Unloaded(object sender, RoutedEventArgs e) => CANotificationManager.UnregisterObserver((object) this, "NotificationDidUpdateProgress");
+        private void Grid_Unloaded(object sender, RoutedEventArgs e) => CANotificationManager.UnregisterObserver(this, "NotificationDidUpdateProgress");
     }
 }

@@ -24,19 +24,19 @@ namespace Stop_Motion_Studio.Settings
         {
             CAIconProvider iconProvider = new CAIconProvider();
 
-            CASelectionItem itemManual = new CASelectionItem((int)0);
+            CASelectionItem itemManual = new CASelectionItem(0);
             itemManual.SetName("Open Manual");
             itemManual.BitmapImage = await iconProvider.GetIconForSidebarMenu(CAIconProvider.CAIcon.Book, CAColor.SytemBlue);
             items.Add(itemManual);
 
             // The knowledge base item is built with an icon and added to items, so its case
             // 1 action can be reached from the list.
-            CASelectionItem itemFAQ = new CASelectionItem((int)1);
+            CASelectionItem itemFAQ = new CASelectionItem(1);
             itemFAQ.SetName("Knowledge base");
             itemFAQ.BitmapImage = await iconProvider.GetIconForSidebarMenu(CAIconProvider.CAIcon.HelpOutline, CAColor.SytemTeal);
             items.Add(itemFAQ);
 
-            CASelectionItem itemEmail = new CASelectionItem((int)2);
+            CASelectionItem itemEmail = new CASelectionItem(2);
             itemEmail.SetName("Feedback");
             itemEmail.BitmapImage = await iconProvider.GetIconForSidebarMenu(CAIconProvider.CAIcon.Mail, CAColor.SytemGreen);
             items.Add(itemEmail);

@@ -27,7 +27,7 @@ namespace Stop_Motion_Studio.Settings
             footerText = "Select how images and videos are cropped when imported into the project.";
 
             // Defaults to the option with identifier 0 when nothing has been saved.
-            int imageCropSettings = CADataManager.IntValueForKey(identifier, (int)0);
+            int imageCropSettings = CADataManager.IntValueForKey(identifier, 0);
             selectedItem = GetItemWithIdentifier(imageCropSettings);
 
             base.Prepare();

@@ -22,23 +22,23 @@ namespace Stop_Motion_Studio.Settings
         /// </summary>
         public override void Prepare()
         {
-            CASelectionItem itemJPEG = new CASelectionItem((int)0);
+            CASelectionItem itemJPEG = new CASelectionItem(0);
             itemJPEG.SetName("JPEG");
             items.Add(itemJPEG);
 
-            CASelectionItem itemHEIF = new CASelectionItem((int)1);
+            CASelectionItem itemHEIF = new CASelectionItem(1);
             itemHEIF.SetName("HEIF");
             items.Add(itemHEIF);
 
-            CASelectionItem itemPNG = new CASelectionItem((int)2);
+            CASelectionItem itemPNG = new CASelectionItem(2);
             itemPNG.SetName("PNG");
             items.Add(itemPNG);
 
-            CASelectionItem itemTIFF = new CASelectionItem((int)3);
+            CASelectionItem itemTIFF = new CASelectionItem(3);
             itemTIFF.SetName("TIFF");
             items.Add(itemTIFF);
 
-            CASelectionItem itemRAW = new CASelectionItem((int)4);
+            CASelectionItem itemRAW = new CASelectionItem(4);
             itemRAW.SetName("RAW");
             items.Add(itemRAW);
 
@@ -49,7 +49,7 @@ namespace Stop_Motion_Studio.Settings
             helpLink = "format_options";
 
             // Defaults to JPEG, which is 0.
-            int imageFormatSettings = CADataManager.IntValueForKey(identifier, (int)0);
+            int imageFormatSettings = CADataManager.IntValueForKey(identifier, 0);
             selectedItem = GetItemWithIdentifier(imageFormatSettings);
 
             base.Prepare();

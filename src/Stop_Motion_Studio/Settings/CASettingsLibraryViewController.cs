@@ -25,12 +25,12 @@ namespace Stop_Motion_Studio.Settings
             CAIconProvider iconProvider = new CAIconProvider();
 
             // Identifier 0 creates a new library folder. Identifier 1 opens an existing folder.
-            CASelectionItem itemManual = new CASelectionItem((int)0);
+            CASelectionItem itemManual = new CASelectionItem(0);
             itemManual.SetName("New Library…");
             itemManual.BitmapImage = await iconProvider.GetIconForSidebarMenu(CAIconProvider.CAIcon.Add, CAColor.SytemBlue);
             items.Add(itemManual);
 
-            CASelectionItem itemFAQ = new CASelectionItem((int)1);
+            CASelectionItem itemFAQ = new CASelectionItem(1);
             itemFAQ.SetName("Open Library…");
             itemFAQ.BitmapImage = await iconProvider.GetIconForSidebarMenu(CAIconProvider.CAIcon.Library, CAColor.SytemTeal);
             items.Add(itemFAQ);

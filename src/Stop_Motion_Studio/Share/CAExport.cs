@@ -62,7 +62,7 @@ namespace Stop_Motion_Studio.Share
             // create the notification dict
             Dictionary<string, object> dict = new() { { "progress", progress } };
             // add a potential new preview image
-            int frameindex = (int)((float)mProject.GetFrameList().Count * progress);
+            int frameindex = (int)(mProject.GetFrameList().Count * progress);
 
             // Check if it is needed to create an preview image for this thread
             // only on the UI thread

@@ -22,7 +22,7 @@ namespace Stop_Motion_Studio.Share
             int framecount = framelist.Count;
             StorageFolder parent = await CAExport.GetCleanRenderCacheFolderAsync();
             StorageFolder replicaRoot = await parent.CreateFolderAsync(CAUtil.createUUID());
-            string imageFolder = (string)replicaRoot.Path;
+            string imageFolder = replicaRoot.Path;
 
             try
             {

@@ -192,7 +192,7 @@ namespace Stop_Motion_Studio.Share
             encodingProfile.Video.Height = (uint)this.size.Height;
             encodingProfile.Video.Width = (uint)this.size.Width;
             encodingProfile.Video.FrameRate.Numerator = (uint)this.mProject.FPS;
-            encodingProfile.Video.FrameRate.Denominator = (uint)1;
+            encodingProfile.Video.FrameRate.Denominator = 1;
             
             var bit_rate = CalculateBitrate(this.size);
             encodingProfile.Video.Bitrate = bit_rate;

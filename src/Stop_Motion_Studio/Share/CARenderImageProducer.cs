@@ -211,7 +211,7 @@ internal sealed class CARenderImageProducer
         if (counter >= 100)
             return 0f;
 
-        var progress = (float)(counter - 81) / 19f;
+        var progress = (counter - 81) / 19f;
         return 1f - progress;
     }
 

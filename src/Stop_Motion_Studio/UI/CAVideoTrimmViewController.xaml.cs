@@ -114,7 +114,7 @@ namespace Stop_Motion_Studio.UI
         {
             if (file == null || numberOfThumbnails <= 0) return;
 
-            ((Panel)this.ThumbailsStack).Children.Clear();
+            this.ThumbailsStack.Children.Clear();
 
             try
             {
@@ -142,7 +142,7 @@ namespace Stop_Motion_Studio.UI
                         Stretch = Stretch.UniformToFill
                     };
 
-                    ((Panel)this.ThumbailsStack).Children.Add(img);
+                    this.ThumbailsStack.Children.Add(img);
                 }
 
                 composition = null;

@@ -158,13 +158,13 @@ namespace Stop_Motion_Studio.Util
         /// <returns></returns>
         public static System.Collections.Generic.Dictionary<string, object> GetDictionaryForColor(Windows.UI.Color color)
         {
-            double alpha = ((double)color.A);
-            double red = ((double)color.R);
-            double green = ((double)color.G);
-            double blue = ((double)color.B);
+            double alpha = color.A;
+            double red = color.R;
+            double green = color.G;
+            double blue = color.B;
             // Each channel is scaled from 0..255 to 0..1, so 255 becomes 1.0 and 128 becomes about
             // 0.502. Keys are lower-case and must match those read back by GetColorFromDictonary.
-            return new System.Collections.Generic.Dictionary<string, object>() { { "alpha", (double)(alpha / 255.0) }, { "red", (double)(red / 255.0) }, { "blue", (double)(blue / 255.0) }, { "green", (double)(green / 255.0) } };
+            return new System.Collections.Generic.Dictionary<string, object>() { { "alpha", alpha / 255.0 }, { "red", red / 255.0 }, { "blue", blue / 255.0 }, { "green", green / 255.0 } };
         }
 
         /// <summary>

@@ -49,7 +49,7 @@ namespace Stop_Motion_Studio.UI.Configuration
 			{
 				if (btn.Tag.Equals(identifier))
 				{
-					SelectButton((ToggleButton)btn);
+					SelectButton(btn);
 					return;
 				}
 			}

@@ -523,7 +523,7 @@ namespace calvirix.stopmotionstudio.project
                 int fps = FPS;
                 // Counts the expanded frame list, so repeated frames add to the length. Throws if
                 // the frame list is not loaded for a project that has a path.
-                float floatDurationSeconds = (float)GetFrameList().GetExpandedFrameList().Count / (float)fps;
+                float floatDurationSeconds = GetFrameList().GetExpandedFrameList().Count / (float)fps;
                 int duration = (int)Math.Round(floatDurationSeconds * 1000);
                 double intDuration = (float)duration / 1000;
                 // Rounds up to whole seconds. For example, 13 frames at 5 fps is 2.6 s, which
