@@ -290,7 +290,7 @@ namespace StopMotionStudio.Painter
         /// </summary>
         void PrepareUndo(FrameworkElement element)
         {
-            var oldState = new k<float, float, float, double, double>(element.Translation.X, element.Translation.Y, element.Scale.X, element.Width, element.Height);
+            var oldState = new { X = element.Translation.X, Y = element.Translation.Y, S = element.Scale.X, W = element.Width, H = element.Height };
             CAUndoManager.Instance.prepareWithInvocationTarget(CALocalize.LocalizedString("Transform Layer"), () =>
             {
                 RestoreState(oldState.X, oldState.Y, oldState.S, element);
