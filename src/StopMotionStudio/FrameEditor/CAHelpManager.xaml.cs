@@ -11,7 +11,6 @@ using Microsoft.UI.Xaml.Data;
 using Microsoft.UI.Xaml.Input;
 using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Navigation;
-using Applicationn = Microsoft.UI.Xaml.Application;
 using Windows.Media.Playback;
 using Windows.Media.Core;
 using StopMotionStudio.Util;

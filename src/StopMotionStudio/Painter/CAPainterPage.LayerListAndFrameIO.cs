@@ -406,13 +406,13 @@ namespace StopMotionStudio.Painter
         /// <param name="e"></param>
         private void DuplicateItem_Click(object sender, RoutedEventArgs e)
         {
-            this.HandleShortDuplictae();
+            this.HandleShortCutDuplicate();
         }
 
         /// <summary>
         /// Duplicate
         /// </summary>
-        private async void HandleShortDuplictae()
+        private async void HandleShortCutDuplicate()
         {
             if (!CanPerformAction("duplicate"))
             {

@@ -157,10 +157,10 @@ namespace calvirix.stopmotion.frameeditor {
 
         public void ShowFrame(CAFrame? frame) {
             var type = CAImageProducer.ImageProducerType.ImageProducerTypePreview;
-            var ot = CADataManager.IntValueForKey("previewQuality", 0);
+            var previewQuality = CADataManager.IntValueForKey("previewQuality", 0);
             // Setting 2 renders full quality at once and marks the frame as upgraded, so no later
             // upgrade runs for it.
-            if (ot == 2) {
+            if (previewQuality == 2) {
                 type = CAImageProducer.ImageProducerType.ImageProducerTypeFrame;
             }
 
