@@ -46,8 +46,7 @@ namespace StopMotionStudio
                 ProgressView.IsIndeterminate = false;
                 // The value must be boxed as a double; a boxed int would make this unboxing cast
                 // throw.
-                var ns = (double)userData["progress"];
-                ProgressView.Value = ns;
+                ProgressView.Value = (double)userData["progress"];
             }
         }
 

@@ -599,8 +599,7 @@ public sealed partial class CAFrameEditorPage : Page, CACaptureView.CACaptureVie
         // no stored image, so a bundled sample thumbnail is used.
         if (frameForPreview.type != CAFrame.FrameType.FrameTypeCapture)
         {
-            var tp = await imageProducer.GetImageForFrame(frameForPreview);
-            previewImage = tp as BitmapImage;
+            previewImage = await imageProducer.GetImageForFrame(frameForPreview) as BitmapImage;
             
             bitmap = await imageProducer.GetSoftwareBitmapForFrameAsync(frameForPreview,
                 CAImageProducer.ImageProducerType.ImageProducerTypeThumb);
@@ -711,7 +710,7 @@ public sealed partial class CAFrameEditorPage : Page, CACaptureView.CACaptureVie
         HandleShortcutLoopPlayback();
     }
 
-    void PlayToBlackButtonn_Click (object sender, RoutedEventArgs e)
+    void PlayToBlackButton_Click (object sender, RoutedEventArgs e)
     {
         HandleShortcutPlayToBlack();
     }

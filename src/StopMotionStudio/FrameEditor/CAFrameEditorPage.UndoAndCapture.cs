@@ -159,8 +159,7 @@ namespace StopMotionStudio.FrameEditor
                 case "paste":
                     // Paste is offered only when the clipboard content carries the app's own
                     // marker format.
-                    Boolean stoken = Clipboard.GetContent().Contains("UIPASTEBOARD_STOPMOTIONSTUDIO");
-                    return stoken;
+                    return Clipboard.GetContent().Contains("UIPASTEBOARD_STOPMOTIONSTUDIO");
                 case "reverse":
                     selrange = FrameByFrameView.GetSelectionRange();
                     return selrange.length > 1;
@@ -383,8 +382,7 @@ namespace StopMotionStudio.FrameEditor
                 }
                 if (shouldCreate)
                 {
-                    StorageFolder fd = await folder.CreateFolderAsync(undoID, CreationCollisionOption.FailIfExists);
-                    return fd;
+                    return await folder.CreateFolderAsync(undoID, CreationCollisionOption.FailIfExists);
                 }
             }
             catch (Exception e)

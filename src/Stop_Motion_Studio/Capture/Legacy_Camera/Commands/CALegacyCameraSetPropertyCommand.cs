@@ -89,7 +89,6 @@ namespace Stop_Motion_Studio.Capture.Legacy_Camera.Commands
             }
 
             int value = mValue;
-            var too = mProperty;
 
             if (prop.Available)
             {
@@ -111,7 +110,7 @@ namespace Stop_Motion_Studio.Capture.Legacy_Camera.Commands
                     return true;
                 }
 
-                DLog.Debug($"Set Value: {too} -> {value} max:{max} min:{min}");
+                DLog.Debug($"Set Value: {mProperty} -> {value} max:{max} min:{min}");
 
                 // Execute the set command
                 prop.SetValue(flags, value);

@@ -75,7 +75,7 @@ namespace Stop_Motion_Studio.FrameEditor.Audio.AudioEditor
                 case 3:
                     FadeRight.Visibility = Visibility.Visible;
                     break;
-                case 5:
+                case MarkerType.VERTICAL:
                     Playhead.Visibility = Visibility.Visible;
                     break;
             }

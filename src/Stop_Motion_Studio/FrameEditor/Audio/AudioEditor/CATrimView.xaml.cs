@@ -60,7 +60,7 @@ namespace Stop_Motion_Studio.FrameEditor.Audio.AudioEditor
                 DidMovePlayhead(pos);
             };
 
-            this.Playhead.SetMarkerType(5);
+            this.Playhead.SetMarkerType(CAMarkerView.MarkerType.VERTICAL);
             this.Playhead.MarkerListener = (double pos) =>
             {
                 DidMovePlayhead(pos);
