@@ -33,9 +33,7 @@ namespace Stop_Motion_Studio.Util
         /// <returns></returns>
         public byte[] Encrypt(byte[] input)
         {
-            // The bytes pass through ASCII decoding and UTF-8 re-encoding, so any byte above 0x7F
-            // becomes '?' before encryption. Only 7-bit input round-trips unchanged.
-            Windows.Storage.Streams.IBuffer inputBuffer = CryptographicBuffer.ConvertStringToBinary(System.Text.Encoding.ASCII.GetString(input), BinaryStringEncoding.Utf8);
+            Windows.Storage.Streams.IBuffer inputBuffer = System.Runtime.InteropServices.WindowsRuntime.WindowsRuntimeBufferExtensions.AsBuffer(input);
             var encryptedMessageBuffer = CryptographicEngine.Encrypt(m_key, inputBuffer, m_iv);
             return System.Runtime.InteropServices.WindowsRuntime.WindowsRuntimeBufferExtensions.ToArray(encryptedMessageBuffer);
         }
