@@ -54,6 +54,7 @@ namespace Stop_Motion_Studio.FrameEditor.Audio.AudioEditor
         Button mButtonDelete;
 
         bool mIsPlaying = false;
+        bool mIsClosed = false;
 
         DispatcherTimer _loopTimer;
 
@@ -63,8 +64,8 @@ namespace Stop_Motion_Studio.FrameEditor.Audio.AudioEditor
         }
 
         /// <summary>
-        /// Async void: callers cannot await it, and Close() may run before the player exists if the
-        /// cached wave is missing.
+        /// Async void: callers cannot await it, and Close() may run while the files load; the
+        /// player and timer are then not created.
         /// </summary>
         public async void PrepareForProject(CAFrame frame, CAProject project)
         {
@@ -106,6 +107,10 @@ namespace Stop_Motion_Studio.FrameEditor.Audio.AudioEditor
             mButtonPlay.IsEnabled = false;
 
             var newFile = await CAAudioController.GetWaveFileFromCache(mAudioClip.FileName);
+            if (mIsClosed)
+            {
+                return;
+            }
 
             if (newFile == null)
             {
@@ -122,6 +127,10 @@ namespace Stop_Motion_Studio.FrameEditor.Audio.AudioEditor
             {
                 effectFile = newFile;
             }
+            if (mIsClosed)
+            {
+                return;
+            }
 
             mMediaPlayer = new MediaPlayer();
             mMediaPlayer.Source = MediaSource.CreateFromStorageFile(effectFile);
@@ -130,6 +139,10 @@ namespace Stop_Motion_Studio.FrameEditor.Audio.AudioEditor
             // The trim view draws from the unrendered file, so trim times refer to the original
             // audio.
             await mTrimViewController.PrepareAudioAsync(newFile);
+            if (mIsClosed)
+            {
+                return;
+            }
 
             _loopTimer = new DispatcherTimer();
             _loopTimer.Tick += LoopTimer_Tick;
@@ -245,6 +258,7 @@ namespace Stop_Motion_Studio.FrameEditor.Audio.AudioEditor
             // The timer and player handlers are detached before disposal so no tick or event
             // reaches a closed view.
             CANotificationManager.UnregisterObserver(this);
+            mIsClosed = true;
             if (_loopTimer != null)
             {
                 _loopTimer.Stop();
@@ -348,6 +362,10 @@ namespace Stop_Motion_Studio.FrameEditor.Audio.AudioEditor
                 if (!success)
                 {
                     ActionStop();
+                    return;
+                }
+                if (!mIsPlaying)
+                {
                     return;
                 }
             }
