@@ -154,6 +154,7 @@ namespace StopMotionStudio.Tests
 			Assert.Equal(5, project.FPS);
 			Assert.Equal(CAProject.CAProjectStoreImageQuality.HD, project.StoreImageQuality);
 			Assert.Equal(0, project.NumberOfFrames);
+			Assert.False(project.IsMask);
 		}
 
 		[Fact]

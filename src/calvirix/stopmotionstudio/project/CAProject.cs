@@ -249,12 +249,12 @@ namespace calvirix.stopmotionstudio.project
             get
             {
                 // When _metadata is null, these helpers only return defaults, because GetMetaData
-                // is null. SetValueForKey, however, would throw.
+                // is null.
                 if (_metadata == null)
                 {
                     if (GetBoolValueForKey("META_RECORD_ASPECT_RATIO_MASK", false) == false)
                     {
-                        SetValueForKey(16.0d / 9d, "META_RECORD_ASPECT_RATIO_MASK_FORMAT");
+                        return 16.0d / 9d;
                     }
                     return GetFloatValueForKey("META_RECORD_ASPECT_RATIO_MASK_FORMAT", 16.0f / 9.0f);
                 }
