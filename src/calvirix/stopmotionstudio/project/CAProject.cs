@@ -893,12 +893,16 @@ namespace calvirix.stopmotionstudio.project
             if (hashMetaData == null || hashFrameList == null)
                 SetValueForKey(CAUtil.TimeWithIntervalSince1970(DateTime.Now), "RecordDateModified");
 
-            //Determine thumbnail frame
-            UpdateThumbnail();
+            // Without a loaded frame list the stored thumbnail and frame count are kept.
+            if (_frameList != null)
+            {
+                //Determine thumbnail frame
+                UpdateThumbnail();
 
-            // Refreshed on every save so that NumberOfFrames and Duration can be read from
-            // metadata alone, without loading the frame list.
-            SetValueForKey(_frameList.GetExpandedFrameList().Count, "RecordNumberOfFrames");
+                // Refreshed on every save so that NumberOfFrames and Duration can be read from
+                // metadata alone, without loading the frame list.
+                SetValueForKey(_frameList.GetExpandedFrameList().Count, "RecordNumberOfFrames");
+            }
 
             SetValueForKey(CADevice.GetAppVersionInfo(), "Last modified with app version");
             SetValueForKey(CADevice.GetDeviceName(), "Last modified with device");
