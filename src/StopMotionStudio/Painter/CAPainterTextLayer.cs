@@ -205,12 +205,12 @@ namespace StopMotionStudio.Painter
         }
 
         /// <summary>
-        /// Only redraws; the grid keeps its current size after a size change.
+        /// A new size changes the measured size, so the grid is re-measured as well as redrawn.
         /// </summary>
         public void SetTextFontSize(double size)
         {
             mTextFontSize = size;
-            Invalidate();
+            UpdateTextLayout();
         }
 
         public void SetTextColor(Color color)
