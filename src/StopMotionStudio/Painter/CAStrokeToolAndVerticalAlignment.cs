@@ -192,9 +192,9 @@ namespace StopMotionStudio.Painter
                     Vector2 point = points[i+1].AsVector2;
                     path.AddQuadraticBezier(control, point);
                 }
-            }
 
-            path.EndFigure(CanvasFigureLoop.Open);
+                path.EndFigure(CanvasFigureLoop.Open);
+            }
 
             return path;
         }
