@@ -454,6 +454,7 @@ namespace Stop_Motion_Studio.Painter.Animation_Guides
 		private bool _isAnimating = false;
 		private float _animationProgress = 0f; // 0..1
 		private Stopwatch _animationStopwatch = new Stopwatch();
+		private EventHandler<object> _animationFrameHandler;
 		private const double AnimationDurationSeconds = 1.0;
 
 		public enum CAMediaTimingFunction : int
@@ -509,14 +510,16 @@ namespace Stop_Motion_Studio.Painter.Animation_Guides
 				}
 			};
 			CompositionTarget.Rendering += frameHandler;
+			_animationFrameHandler = frameHandler;
 		}
 
 		/// <summary>
-		/// Progress is reset to 0, which hides the dot. A running Rendering handler stays attached
-		/// and will set progress again on its next frame.
+		/// Progress is reset to 0, which hides the dot, and a running Rendering handler is
+		/// detached.
 		/// </summary>
 		public void Stop()
 		{
+			CompositionTarget.Rendering -= _animationFrameHandler;
 			_isAnimating = false;
 			_animationStopwatch.Stop();
 			_animationProgress = 0f;
