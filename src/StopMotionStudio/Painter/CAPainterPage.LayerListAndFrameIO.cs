@@ -61,12 +61,12 @@ namespace StopMotionStudio.Painter
             foreach (CAPainterLayerItem item in this.GridViewLayers.Items)
             {
                 
-                // Items that have no realized container give null here, so the next line expects
-                // every listed item to have a container.
+                // Items that have no realized container give null here and are passed over; the
+                // tapped item always has one.
                 var container = this.GridViewLayers.ContainerFromItem(item) as GridViewItem;
                 // The tapped sender is the item template's root grid, so its container is found by
                 // comparing template roots.
-                if (container.ContentTemplateRoot as Grid == sender)
+                if (container?.ContentTemplateRoot as Grid == sender)
                 {
                     // Right-tapping inside an existing selection keeps the whole selection, so the
                     // menu can act on several layers at once.
