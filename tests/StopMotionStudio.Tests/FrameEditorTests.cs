@@ -142,6 +142,23 @@ namespace StopMotionStudio.Tests
 		}
 
 		[Fact]
+		public void ZoomButtonsStepTowardTheirLimitsAndStayThere()
+		{
+			// The onion-skin bar's zoom buttons, on a control whose XAML is never loaded.
+			var bar = (CAOnionskinController)RuntimeHelpers.GetUninitializedObject(typeof(CAOnionskinController));
+			void Press(string handler) => typeof(CAOnionskinController).GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(bar, new object[] { null, null });
+			bar.ZoomLevel = 0.9;
+			var levels = new List<double>();
+			for (int i = 0; i < 3; i++) { Press("ZoomOut_Click"); levels.Add(Math.Round(bar.ZoomLevel, 3)); }
+			Assert.Equal(new[] { 0.4, 0.05, 0.05 }, levels);
+			bar.ZoomLevel = 3.0;
+			levels.Clear();
+			for (int i = 0; i < 16; i++) { Press("ZoomIn_Click"); levels.Add(bar.ZoomLevel); }
+			Assert.Equal(new[] { 3.5, 4.0 }, levels.Take(2));
+			Assert.Equal(10.0, levels.Last());
+		}
+
+		[Fact]
 		public void AspectRatioOptionsListKnownRatiosAndFallBackToSixteenByNine()
 		{
 			var options = new CAAspectRatioOptions();

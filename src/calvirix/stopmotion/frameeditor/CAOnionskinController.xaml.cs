@@ -322,9 +322,8 @@ namespace calvirix.stopmotion.frameeditor
         }
 
         /// <summary>
-        /// The step is additive, 0.5. The result is kept between 0.05/s and 10/s, where s is the
-        /// current level. For example, from 0.9 the step gives 0.4, which lies inside [0.056,
-        /// 11.1]. A zoom level of 0 makes both bounds infinite.
+        /// The step is additive, 0.5. The result is kept between 0.05 and 10. For example, from
+        /// 0.9 the step gives 0.4, and from 0.4 it stops at 0.05.
         /// </summary>
         private void HandleShortcutZoomOut()
         {
@@ -334,8 +333,8 @@ namespace calvirix.stopmotion.frameeditor
             float updateFactor = 0.5f;
             float zoom = s;
             zoom -= updateFactor;
-            zoom = Math.Min(zoom, maxZoomInPixel / s);
-            zoom = Math.Max(zoom, minZoomInPixel / s);
+            zoom = Math.Min(zoom, maxZoomInPixel);
+            zoom = Math.Max(zoom, minZoomInPixel);
             this.ZoomTo(zoom);
         }
 
@@ -347,8 +346,8 @@ namespace calvirix.stopmotion.frameeditor
             float updateFactor = 0.5f;
             float zoom = s;
             zoom += updateFactor;
-            zoom = Math.Min(zoom, maxZoomInPixel / s);
-            zoom = Math.Max(zoom, minZoomInPixel / s);
+            zoom = Math.Min(zoom, maxZoomInPixel);
+            zoom = Math.Max(zoom, minZoomInPixel);
             this.ZoomTo(zoom);
         }
 
