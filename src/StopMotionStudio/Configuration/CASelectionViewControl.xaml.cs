@@ -96,9 +96,12 @@ namespace StopMotionStudio.Configuration
                 return;
             }
             // Suppresses exactly one SelectionChanged callback so a programmatic selection does
-            // not invoke DidChangeBlock. If the index is already selected, no event fires and the
-            // flag stays false, so the next user selection is swallowed instead.
-            ShouldCallChangeBlock = false;
+            // not invoke DidChangeBlock. An index that is already selected raises no event, so the
+            // flag is not cleared for it.
+            if (GridView.SelectedIndex != index)
+            {
+                ShouldCallChangeBlock = false;
+            }
             GridView.SelectedIndex = index;
         }
        
