@@ -215,13 +215,15 @@ namespace StopMotionStudio.Configuration
                     DidChangeBlock?.Invoke(item);
                 }
             }
-            // Only the first removed item is reported, so a change that removes several items at
-            // once notifies the caller for just one of them.
+            // Every removed item is reported, so a change that removes several items at once, such
+            // as DeselectAll, notifies the caller for each of them.
             if (GridView.SelectionMode == ListViewSelectionMode.Multiple && e.RemovedItems != null && e.RemovedItems.Count > 0)
             {
-                CASelectionItem item = e.RemovedItems.First() as CASelectionItem;
-                item.Selected = false;
-                DidChangeBlock?.Invoke(item);
+                foreach (CASelectionItem item in e.RemovedItems)
+                {
+                    item.Selected = false;
+                    DidChangeBlock?.Invoke(item);
+                }
             }
         }
 
