@@ -7,6 +7,7 @@ using calvirix.stopmotionstudio.util;
 using Stop_Motion_Studio.Capture.Legacy_Camera;
 using StopMotionStudio.Capture;
 using StopMotionStudio.Capture.LocalCamera;
+using StopMotionStudio.Capture.RemoteCamera;
 using StopMotionStudio.Capture.RemoteCamera.Commands;
 using StopMotionStudio.Capture.XPC.Commands;
 using Xunit;
@@ -177,6 +178,30 @@ namespace StopMotionStudio.Tests
 				processor.Stop();
 				Assert.Equal(new[] { "/switchcamera?position=1", "/setISO?iso=400", "/status" }, paths);
 				Assert.All(replies, r => Assert.Equal("{\"REMOTE_CAMERA_PROTOCOL_VERSION\":1}", r));
+			}
+		}
+
+		[Fact]
+		public async Task RemoteCameraFocusesTheCameraPointUnderATapOnAClockwiseRotatedPreview()
+		{
+			var (listener, enteredID, paths) = StartRemoteCameraStandIn("{\"REMOTE_CAMERA_PROTOCOL_VERSION\":1}");
+			using (listener)
+			{
+				var camera = new CARemoteCamera(new CARemoteCameraCaptureSource(CAUtil.ConvertRemoteIDtoURL(enteredID), "Remote"));
+				var processor = new CACameraCommandProcessor();
+				processor.Start();
+				typeof(CARemoteCamera).GetField("mProcessor", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(camera, processor);
+				camera.SetOrientation(CAImageOrientation.CAImageTransformRotate90);
+
+				// Turned clockwise, the preview's top edge shows the camera's left edge.
+				camera.FocusAtPoint(new CAPoint(0.25, 0));
+				var clock = Stopwatch.StartNew();
+				while (paths.Count == 0 && clock.ElapsedMilliseconds < 10000)
+				{
+					await Task.Delay(20);
+				}
+				processor.Stop();
+				Assert.Equal(new[] { "/focusatpoint?X=0&Y=0.75" }, paths);
 			}
 		}
 

@@ -127,12 +127,12 @@ namespace StopMotionStudio.Capture
 
                 case CAImageOrientation.CAImageTransformRotate90:
                     {
-                        return new CAPoint(1.0 - point.Y, point.X);
+                        return new CAPoint(point.Y, 1.0 - point.X);
                     }
 
                 case CAImageOrientation.CAImageTransformRotate90CounterClockwise:
                     {
-                        return new CAPoint(point.Y, 1.0 - point.X);
+                        return new CAPoint(1.0 - point.Y, point.X);
                     }
 
                 case CAImageOrientation.CAImageTransformNone:
