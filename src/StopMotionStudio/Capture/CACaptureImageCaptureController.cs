@@ -185,14 +185,19 @@ namespace StopMotionStudio.Capture
             return new Windows.Foundation.Rect(x, y, drawW, drawH);
         }
 
-        protected void ProcessImage(ICanvasResourceCreator sender, CanvasDrawingSession ds, SoftwareBitmap bitmapImage, CASize canvasSize)
+        protected void ProcessImage(ICanvasResourceCreator sender, CanvasDrawingSession ds, SoftwareBitmap bitmapImage, CASize canvasSize, bool waitForGate = false)
         {
             // Re-entrancy gate: a second call while a render is in progress (preview draw or
             // capture) returns at once without drawing, so a dropped preview frame is simply
-            // skipped. The gate is reset on every exit path, including a failed copy.
-            if (Interlocked.CompareExchange(ref mIsRenderingGate, 1, 0) != 0)
+            // skipped; a capture (waitForGate) waits for the render in progress instead. The gate
+            // is reset on every exit path, including a failed copy.
+            while (Interlocked.CompareExchange(ref mIsRenderingGate, 1, 0) != 0)
             {
-                return;
+                if (!waitForGate)
+                {
+                    return;
+                }
+                Thread.Yield();
             }
 
             SoftwareBitmap copyBitmap;
@@ -355,14 +360,13 @@ namespace StopMotionStudio.Capture
             SoftwareBitmap processedBitmap;
             var device = CanvasDevice.GetSharedDevice();
             // Captured frames are rendered at the requested capture size, not the preview size,
-            // through the same effect chain as the preview. Because ProcessImage shares the render
-            // gate, a capture that coincides with a preview draw returns without drawing, and the
-            // returned bitmap is then blank.
+            // through the same effect chain as the preview. ProcessImage shares the render gate, so
+            // a capture that coincides with a preview draw waits for that draw to finish.
             using (var renderTarget = new CanvasRenderTarget(device, (float)RequestedImageSizeToCapture.Width, (float)RequestedImageSizeToCapture.Height, 96))
             {
                 using (var ds = renderTarget.CreateDrawingSession())
                 {
-                    ProcessImage(device, ds, bitmap, RequestedImageSizeToCapture);
+                    ProcessImage(device, ds, bitmap, RequestedImageSizeToCapture, true);
                 }
 
                 // Pixels are read back into a new Bgra8 premultiplied SoftwareBitmap so the result
