@@ -617,10 +617,12 @@ namespace StopMotionStudio.Capture.LocalCamera
                 if (control.Supported)
                 {
                     // Values out of range or off the step grid are ignored without notice. For
-                    // example with step 0.5, 1.5 is applied and 1.3 is dropped.
+                    // example with step 0.5, 1.5 is applied and 1.3 is dropped. The grid test
+                    // allows for float rounding, so 2.0 on a step of 0.1 is applied; a step of 0
+                    // gives NaN and drops every value.
                     if (control.Min > value) { return; }
                     if (control.Max < value) { return; }
-                    if ((value % control.Step) != 0) { return; }
+                    if (!(Math.Abs(Math.IEEERemainder(value, control.Step)) <= control.Step / 1000)) { return; }
 
                     var settings = new ZoomSettings { Value = value };
                     if (control.SupportedModes.Contains(
