@@ -50,9 +50,9 @@ namespace StopMotionStudio.Capture.LocalCamera.Commands
                     {
                         return false;
                     }
-                    // The value must also be a whole multiple of Step: with Step 0.5, a value of 3
-                    // passes.
-                    if ( mValue % compensationControl.Step != 0 )
+                    // The value must also be a whole multiple of Step, allowing for float
+                    // rounding: with Step 0.5, a value of 3 passes, and so does 1 with Step 1/3.
+                    if ( !( Math.Abs( Math.IEEERemainder( mValue, compensationControl.Step ) ) <= compensationControl.Step / 1000 ) )
                     {
                         return false;
                     }
