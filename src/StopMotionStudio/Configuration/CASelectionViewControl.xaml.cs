@@ -199,7 +199,7 @@ namespace StopMotionStudio.Configuration
                 }
                 else
                 {
-                    string label = item.Label;
+                    this.ConfigurationPanel.SelectionItemText = item.Label;
                 }
 
                 if (!item.Enabled)
@@ -265,6 +265,10 @@ namespace StopMotionStudio.Configuration
             {
                 (fe.FindName("SelectionItemIconView") as CASymbolIcon).Icon = item.Icon;
             }
+            else
+            {
+                (fe.FindName("SelectionItemIconView") as CASymbolIcon).Icon = CAIconProvider.CAIcon.None;
+            }
             TextBlock textBlock = fe.FindName("SelectionItemTextBlock") as TextBlock;
             RenderTextBlock(textBlock, item);
             TextBlock label = fe.FindName("SelectionItemLabel") as TextBlock;
@@ -288,6 +292,10 @@ namespace StopMotionStudio.Configuration
             if (item.Imagelabel != null)
             {
                 textBlock.Text = item.Imagelabel;
+            }
+            else
+            {
+                textBlock.Text = string.Empty;
             }
         }
 
