@@ -674,15 +674,23 @@ namespace StopMotionStudio.ProjectExplorer
                 return;
             }
             if (mProject.projectPath != null) { 
-                var fileToSelect = await StorageFolder.GetFolderFromPathAsync(this.mProject.projectPath);
-                var parentFolder = await fileToSelect.GetParentAsync();
+                try
+                {
+                    var fileToSelect = await StorageFolder.GetFolderFromPathAsync(this.mProject.projectPath);
+                    var parentFolder = await fileToSelect.GetParentAsync();
 
-                FolderLauncherOptions options = new FolderLauncherOptions();
-                options.ItemsToSelect.Add(fileToSelect);
+                    FolderLauncherOptions options = new FolderLauncherOptions();
+                    options.ItemsToSelect.Add(fileToSelect);
 
-                InitializeFolderLauncherWithWindow(options, App.WindowHandle);
+                    InitializeFolderLauncherWithWindow(options, App.WindowHandle);
 
-                await Windows.System.Launcher.LaunchFolderAsync(parentFolder, options);
+                    await Windows.System.Launcher.LaunchFolderAsync(parentFolder, options);
+                }
+                catch (Exception error)
+                {
+                    // A project folder moved or removed outside the app can't be found.
+                    CAUtil.ShowErrorMessage(error, "CAProjectExplorer", 670);
+                }
             }
         }
 
