@@ -480,7 +480,9 @@ namespace Stop_Motion_Studio.FrameEditor.Audio.AudioEditor
             {
                 if (mMediaPlayer.PlaybackSession.PlaybackState == MediaPlaybackState.Playing)
                 {
-                    current = (int)mMediaPlayer.PlaybackSession.Position.TotalMilliseconds;
+                    // The player position counts from the clip's start, so the trimmed part is
+                    // taken off, as in the trim listener.
+                    current = (int)mMediaPlayer.PlaybackSession.Position.TotalMilliseconds - mAudioClip.Begin;
                 }
             }
             return current + mStartRecordingAtTimeIndex;
