@@ -104,17 +104,19 @@ namespace Stop_Motion_Studio.Util
             // used instead.
             double dpi = src.DpiX > 0 ? src.DpiX : 96; // Fallback if DPI info is missing
 
-            CanvasDevice device = new CanvasDevice();
-            CanvasRenderTarget renderTarget = new CanvasRenderTarget(
+            using CanvasDevice device = new CanvasDevice();
+            using CanvasRenderTarget renderTarget = new CanvasRenderTarget(
                                 device,
                                 (float)size.Width,
                                 (float)size.Height,
                                 (float)dpi);
 
+            // The bitmaps are made before the session, so they are disposed only after it ends and
+            // its drawing is done.
+            using var converted = SoftwareBitmap.Convert(src, BitmapPixelFormat.Bgra8, BitmapAlphaMode.Premultiplied);
+            using var bitmap = CanvasBitmap.CreateFromSoftwareBitmap(device, converted);
             using (CanvasDrawingSession ds = renderTarget.CreateDrawingSession())
             {
-                var converted = SoftwareBitmap.Convert(src, BitmapPixelFormat.Bgra8, BitmapAlphaMode.Premultiplied);
-                var bitmap = CanvasBitmap.CreateFromSoftwareBitmap(device, converted);
                 Rect source = new Rect(0d, 0d, bitmap.Bounds.Width, bitmap.Bounds.Height);
 
                 ds.DrawImage(
