@@ -504,13 +504,13 @@ namespace StopMotionStudio.Capture.LocalCamera
         }
         public override async void PauseCaptureDevice()
         {
-            // mProcessor is null before init and after stop, so pausing or resuming then throws.
-            mProcessor.Stop();  
+            // mProcessor is null before init and after stop; pausing or resuming then does nothing.
+            mProcessor?.Stop();  
         }
 
         public override async void ResumeCaptureDevice()
         {
-            mProcessor.Start();   
+            mProcessor?.Start();   
         }
 
         #endregion
